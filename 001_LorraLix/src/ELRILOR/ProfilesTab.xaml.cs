@@ -1,0 +1,200 @@
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Controls;
+using System.Windows;
+using RalveTro;
+using BellaVan;
+using static LorraLix.SurfaceCmd;
+using LorraLix;
+
+namespace ELRILOR
+{
+    /// <summary>
+    /// Interaction logic for ProfilesTab.xaml
+    /// </summary>
+    public partial class ProfilesTab : UserControl
+    {
+        /// <summary>
+        /// The list is filled once when the panel is built; the Refresh button re-reads it for
+        /// drawings changed later.
+        /// </summary>
+        public ProfilesTab()
+        {
+            InitializeComponent();
+            PopulateSurfacesList();
+        }
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            PopulateSurfacesList();
+        }
+
+        /// <summary>
+        /// Clearing first keeps a refresh from duplicating names. The first stored surface is then
+        /// preselected so the handlers find a selection.
+        /// </summary>
+        private void PopulateSurfacesList()
+        {
+            SurfacesList.Items.Clear();
+
+            List<string> nams = RalveTro.NOD.ListaOsovina("ELRILOR_Surfaces");
+            foreach (string s in nams)
+            {
+                SurfacesList.Items.Add(s);
+            }
+            SurfacesList.SelectedIndex = 0;
+        }
+
+        /// <summary>
+        /// Samples the selected surface along an alignment picked in a modal dialog, at zero
+        /// offset. A cancelled dialog or an empty surface list ends the handler with nothing
+        /// sampled.
+        /// </summary>
+        private void CutSrf_Click(object sender, RoutedEventArgs e)
+        {
+            List<string> nams = RalveTro.NOD.ListaOsovina("ELRILOR_Alignments");
+            SelectDesignItem dialogform = new SelectDesignItem("ELRILOR_Alignments", false);
+            dialogform.Text = "Select alignment";
+            // Passing true makes the host remember the dialog's size and position between uses.
+            System.Windows.Forms.DialogResult res = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(null, dialogform, true);
+            if (!(res == System.Windows.Forms.DialogResult.OK))
+                return;
+            var osovina = dialogform.strResult;
+
+            if (SurfacesList.Items.Count == 0) return;
+
+            string srfName = this.SurfacesList.SelectedItem.ToString();
+
+            SurfaceCmd temp = new SurfaceCmd();
+            var kl = CutSurface(osovina, srfName, 0);
+        }
+
+        /// <summary>
+        /// Each alignment row holds an element handle, a start station, an end station and a flip
+        /// flag. Rows whose entity is not a Line, Arc or Polyline add nothing but still advance the
+        /// meter.
+        /// </summary>
+        public List<double[]> CutSurface(string osovina, string srfName, double offset)
+        {
+            Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            Database db = doc.Database;
+
+            var edatci = GetSurfaceFromXRecord(srfName);
+
+            PlanCommand pc = new PlanCommand();
+            var hlex = PlanCommand.GetHclFromXrecord(osovina);
+
+            List<double[]> presek = new List<double[]>();
+            using (ProgressMeter pm = new ProgressMeter())
+            {
+                pm.Start("Sampling profile data...");
+                pm.SetLimit(hlex.Count());
+
+                foreach (string[] ss in hlex)
+                {
+                    string hle = ss[0];
+                    double sta1 = System.Double.Parse(ss[1]);
+                    double sta2 = System.Double.Parse(ss[2]);
+                    // Only an exact "F" flips the element; any other text, including "f", counts
+                    // as unflipped.
+                    bool flip = ss[3] == "F" ? true : false;
+                    // Handles are stored as hex text, so "2A3" gives 675.
+                    long handleNumber = Convert.ToInt64(hle, 16);
+                    Handle oHandle = new Handle(handleNumber);
+                    ObjectId objId = db.GetObjectId(false, oHandle, 0);
+                    string sURLCall = "";
+                    Entity ent;
+                    // The entity is only read for its type, so the transaction ends without a
+                    // commit.
+                    using (Transaction trans = doc.TransactionManager.StartTransaction())
+                    {
+                        ent = trans.GetObject(objId, OpenMode.ForRead) as Entity;
+                        sURLCall = ent.GetType().ToString();
+                    }
+                    SurfaceCmd surf = new SurfaceCmd();
+                    // Matching on the full runtime type name accepts only these exact classes, not
+                    // types derived from them.
+                    switch (sURLCall)
+                    {
+                        case "Autodesk.AutoCAD.DatabaseServices.Line":
+                            LorraLix.ProfileCmd.LineProfile(edatci, ent, sta1, sta2, flip, offset, ref presek);
+                            break;
+                        case "Autodesk.AutoCAD.DatabaseServices.Arc":
+                            LorraLix.ProfileCmd.ArcProfile(edatci, ent, sta1, sta2, flip, offset, ref presek);
+                            break;
+                        case "Autodesk.AutoCAD.DatabaseServices.Polyline":
+                            LorraLix.ProfileCmd.PlineProfile(edatci, ent, sta1, sta2, flip, offset, ref presek);
+                            break;
+                        default:
+                            break;
+                    }
+                    pm.MeterProgress();
+                }
+
+                pm.Stop();
+            }
+            // Sorting happens once after every element has added its samples, because the rows are
+            // processed in stored order.
+            presek.Sort(new Comparison<double[]>(sortlist_minSta));
+            doc.Editor.WriteMessage("\n{0} entries...\n", presek.Count);
+            return presek;
+        }
+
+        /// <summary>
+        /// Removing a handler that is not attached does nothing. Detaching before attaching leaves
+        /// only the surface-elevation monitor running.
+        /// </summary>
+        private void ShowToolTipelevs_Checked(object sender, RoutedEventArgs e)
+        {
+            CheckBox cbo = sender as CheckBox;
+            var doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+            doc.Editor.PointMonitor -= new PointMonitorEventHandler(AppExtension.ed_PointMonitorCDD);
+            doc.Editor.PointMonitor += new PointMonitorEventHandler(SurfaceCmd.ed_PointMonitorSrfElev);
+        }
+
+        private void ShowToolTipelevs_Unloaded(object sender, RoutedEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// This reverses the Checked swap and restores the default cursor monitor.
+        /// </summary>
+        private void ShowToolTipelevs_Unchecked(object sender, RoutedEventArgs e)
+        {
+            CheckBox cbo = sender as CheckBox;
+            var doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+            doc.Editor.PointMonitor -= new PointMonitorEventHandler(SurfaceCmd.ed_PointMonitorSrfElev);
+            doc.Editor.PointMonitor += new PointMonitorEventHandler(AppExtension.ed_PointMonitorCDD);
+        }
+
+        private void buttonCreate_Click(object sender, RoutedEventArgs e)
+        {
+            var doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+            SurfaceCmd sc = new SurfaceCmd();
+            var surfline = sc.DrawSurfaceFromDictionary(SurfacesList.SelectedItem.ToString());
+            string grpName = "CS__Surface;Name=" + SurfacesList.SelectedItem?.ToString();
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                // Open the Group dictionary for write
+                DBDictionary gd = (DBDictionary)tr.GetObject(doc.Database.GroupDictionaryId, OpenMode.ForWrite);
+                // Create the new group and add it to the dictionary
+                Group acGroup = new Group(grpName, true);
+                // The "*" key makes the group anonymous, so drawing the same surface twice adds a
+                // second group instead of clashing on a name.
+                gd.SetAt("*", acGroup);
+                // The group must already be in the dictionary before entities can be appended to
+                // it.
+                acGroup.Append(surfline);
+                // Add the new object to the transaction
+                tr.AddNewlyCreatedDBObject(acGroup, true);
+                tr.Commit();
+            }
+        }
+    }
+}
