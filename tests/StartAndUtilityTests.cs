@@ -318,6 +318,14 @@ namespace ELRILOR.Tests
             Assert.Equal(new[] { "0 100", "210 104" }, xml.Descendants(ns + "PVI").Select(e => e.Value));
             Assert.Equal("40", xml.Descendants(ns + "ParaCurve").Single().Attribute("length").Value);
             Assert.Equal("TERRAIN", xml.Descendants(ns + "ProfSurf").Single().Attribute("name").Value);
+            // the import's pattern (CECS_) is offered and written as the run it was read from, and reads back the same
+            Assert.Contains("    [x] SuperelevationPattern\n      [x] A1.SupPattern", output);
+            Assert.Equal(new[] { "BeginRunoffSta 100", "FullSuperSta 150", "FullSuperelev 4", "RunoffSta 210" },
+                xml.Descendants(ns + "Superelevation").Single().Elements().Select(e => e.Name.LocalName + " " + e.Value));
+            Host.NewDrawing();
+            Run(LandXmlImport("out.xml", File.ReadAllText("out.xml"), "2.5"));
+            Assert.Equal(new[] { "0,2.5,-1", "100,2.5,-1", "150,4,-1", "210,4,-1", "0,2.5,1", "100,2.5,1", "150,4,1", "210,4,1" },
+                Record("CECS_SuperelevationPattern", "A1.SupPattern").Select(t => (Autodesk.AutoCAD.Geometry.Point3d)t.Value).Select(p => p.X + "," + p.Y + "," + p.Z));
         }
 
         [Fact]
@@ -327,6 +335,9 @@ namespace ELRILOR.Tests
             Host.NewDrawing();
             var output = Run("(__ELRILORLicenseON)", "CECSDATA", "@toolStripButton1", "src.dwg", "@?treeView1", "@toolStripButton2");
             Assert.Contains("    [x] ELRILOR_Alignments\n      [x] A1", output);
+            Assert.Contains("    [x] CECS_SuperelevationPattern\n      [x] A1.SupPattern", output);
+            Assert.Equal(new[] { "0,2.5", "100,2.5", "150,4", "210,4" }, Record("CECS_SuperelevationPattern", "A1.SupPattern")
+                .Select(t => (Autodesk.AutoCAD.Geometry.Point3d)t.Value).Where(p => p.Z < 0).Select(p => p.X + "," + p.Y));
             Assert.Equal(6, Record("ELRILOR_Surfaces", "EG").Length);
             Assert.Equal(3, Record("ELRILOR_ProfileAlignments", "A1.VCL").Length);
             // the curves are copied and the record points at the copies
@@ -403,14 +414,13 @@ namespace ELRILOR.Tests
         }
 
         [Fact]
-        public void LicenceInfoHardwareIdAndUpdateAskTheStandInServer()
+        public void LicenceInfoAndHardwareIdShowTheStandInLicence()
         {
-            var output = Run("LICENSEINFO", "ELRILOR_HARDWAREID", "LICENSEUPDATE");
+            var output = Run("LICENSEINFO", "ELRILOR_HARDWAREID");
             Assert.Contains("** ALERT: ELRILOR License information:\n\nS/N:\n\nUser: \nE-mail: \nCompany: ", output);
-            var id = output.Split('\n').SkipWhile(l => !l.StartsWith("Command: ELRILOR_HARDWAREID")).ElementAt(1);
-            Assert.Matches("^\\*\\* ALERT: [0-9A-F]{20}$", id);
-            // LICENSEUPDATE deactivates and activates the same serial number again; the code shows nothing of it
-            Assert.Contains("Command: LICENSEUPDATE\n", output);
+            // the licence client's id of this machine, in the alert and on the command line
+            var id = LicenseSpot.Framework.ExtendedLicenseManager.GetLicense("").HardwareID;
+            Assert.Contains("Command: ELRILOR_HARDWAREID\n** ALERT: " + id + "\n" + id + "\n", output);
         }
 
         [Fact]

@@ -253,10 +253,10 @@ namespace FendaDex
       foreach (var d in elrilorDicts)
       {
         // Only these five dictionary kinds are listed. The node key and label are the dictionary
-        // name without its first eight characters ("ELRILOR_").
-        if((d.Substring(8) == "Alignments" || d.Substring(8) == "Profiles" || d.Substring(8) == "ProfileAlignments" || d.Substring(8) == "SuperelevationPattern") || d.Substring(8) == "Surfaces")
+        // name without its prefix ("ELRILOR_" or "CECS_").
+        if((d.Substring(d.IndexOf('_') + 1) == "Alignments" || d.Substring(d.IndexOf('_') + 1) == "Profiles" || d.Substring(d.IndexOf('_') + 1) == "ProfileAlignments" || d.Substring(d.IndexOf('_') + 1) == "SuperelevationPattern") || d.Substring(d.IndexOf('_') + 1) == "Surfaces")
         {
-          TreeNode dictsNode = rootNode.Nodes.Add(d.Substring(8), d.Substring(8));
+          TreeNode dictsNode = rootNode.Nodes.Add(d.Substring(d.IndexOf('_') + 1), d.Substring(d.IndexOf('_') + 1));
           List<string> dictXrecords = BellaVan.NOD.ListaOsovina(d);
           foreach (var x in dictXrecords)
           {
@@ -305,7 +305,7 @@ namespace FendaDex
           DBDictionary dictsDict = (DBDictionary)t.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForWrite);
           foreach (DBDictionaryEntry item in dictsDict)
           {
-              if (item.Key.Length > 8 && item.Key.Substring(0, 8) == "ELRILOR_")
+              if ((item.Key.Length > 8 && item.Key.Substring(0, 8) == "ELRILOR_") || (item.Key.Length > 5 && item.Key.Substring(0, 5) == "CECS_"))
               {
                 dictList.Add(item.Key);
               }
@@ -402,7 +402,7 @@ namespace FendaDex
             // Citanje i upis u treeview ELRILOR NOD bloka
             foreach (DBDictionaryEntry item in NOD)
             {
-              if (item.Key.Length > 8 && item.Key.Substring(0, 8) == "ELRILOR_")
+              if ((item.Key.Length > 8 && item.Key.Substring(0, 8) == "ELRILOR_") || (item.Key.Length > 5 && item.Key.Substring(0, 5) == "CECS_"))
               {
                 // Builds one dictData entry per matching dictionary: its key first, then its entry
                 // keys, in the layout FillTreeViewWithELRILORDesignData expects.

@@ -1500,8 +1500,10 @@ namespace FendaDex
                     slope_ = slope;
                     slopePair = slopeP;
                 }
+                else sta_ = sta;
                 i++;
             }
+            if (inSuper && superNode["RunoffSta"] == null) superNode.AppendChild(xmlDoc.CreateElement("RunoffSta")).InnerText = sta_.ToString();
         }
 
         public static void BindCecsDesignDrawing(string fileName)
