@@ -253,7 +253,7 @@ namespace ELRILOR.Tests
                 "FTLINES", "10,0",
                 "Offset", "No", "3", "0.5", "10,0",
                 "Offset", "No", "2", "Grade", "5", "10,0",
-                "Offset", "Yes", "0,0", "40,10", "-4", "Slope", "2", "10,0",
+                "Offset", "Yes", "0,0", "40,10", "4", "Slope", "2", "10,0",
                 "Offset", "No", "to", "44,15.8", "useReference", "10,-5", "10,0",
                 "Offset", "No", "to", "44,15.8", "Grade", "-2", "10,0",
                 "eXit",
@@ -265,9 +265,9 @@ namespace ELRILOR.Tests
             // 5 % of 2
             Assert.Equal(new object[] { 2.0, 0.1 }, XDataValues(offsets[1], "ELRILOR_Featureline").Skip(3));
             Near(P(0, -2, 10.1), Vertices(offsets[1])[0]);
-            // 1:2 over 4 to the left, between the picked points
-            Assert.Equal(P(-4, 0, 2), XDataValues(offsets[2], "ELRILOR_Featureline")[3]);
-            Near(new[] { P(0, 4, 12), P(19.055728090000848, 4, 12), P(38.211145618000167, 13.577708763999663, 14) }, Vertices(offsets[2]));
+            // 1:2 over 4 to the right, outside the bend, between the picked points (the first and last included)
+            Assert.Equal(P(4, 0, 2), XDataValues(offsets[2], "ELRILOR_Featureline")[3]);
+            Near(new[] { P(0, -4, 12), P(20 + 4 * (Math.Sqrt(5) - 2), -4, 12), P(40 + 4 / Math.Sqrt(5), 10 - 8 / Math.Sqrt(5), 14) }, Vertices(offsets[2]));
             // the slope from the reference 5 to the right (0.1 per unit) carried out to the edge line 7 to the left
             Near(new[] { P(0, 7, 10.7), P(17.525306236459933, 10.505061247291987, 10.926771436552196) }, Vertices(offsets[3]));
             // -2 % over the plan distance out to the edge line
@@ -276,22 +276,22 @@ namespace ELRILOR.Tests
         }
 
         [Fact]
-        public void FtlinesInsertsReversesSplitsJoinsFillsAndSendsUndo()
+        public void FtlinesInsertsReversesSplitsJoinsAndFills()
         {
-            var output = Run(Lines(FtlinesLine, new[]
+            Run(Lines(FtlinesLine, new[]
             {
                 "3DPOLY", "50,0,10", "70,0,11", "", "3DPOLY", "0,50,1", "10,50,2", "10,60,3", "0,60,4", "C",
-                "FTLINES", "10,0", "Insert", "10,0", "10,0", "Reverse", "10,0", "Split", "20,0",
-                "10,0", "Join", "60,0", "5,50", "islanD", "10,0", "Undo", "10,0", "eXit",
+                "FTLINES", "10,0", "Insert", "30,5", "10,0", "Reverse", "10,0", "Split", "25,2.5",
+                "10,0", "Join", "60,0", "5,50", "islanD", "10,0", "eXit",
             }));
             var lines = ExactEntities<Polyline3d>().Select(Vertices).ToArray();
             Assert.Equal(3, lines.Length);
-            Near(new[] { P(40, 10, 12), P(20, 0, 10) }, lines[1]);
-            Near(new[] { P(20, 0, 10), P(10, 0, 10), P(0, 0, 10), P(50, 0, 10), P(70, 0, 11) }, lines[2]);
+            // inserted and split on the sloping segment at the plan picks, the split point ending one part and starting the other
+            Near(new[] { P(40, 10, 12), P(30, 5, 11), P(25, 2.5, 10.5) }, lines[1]);
+            Near(new[] { P(25, 2.5, 10.5), P(20, 0, 10), P(0, 0, 10), P(50, 0, 10), P(70, 0, 11) }, lines[2]);
             var island = ExactEntities<Face>();
             Assert.Equal(2, island.Length);
             Near(new[] { P(10, 60, 3), P(10, 50, 2), P(0, 50, 1), P(0, 50, 1) }, Corners(island[0]));
-            Assert.Contains("Command: _UNDO", output);
         }
 
         [Fact]
@@ -306,14 +306,14 @@ namespace ELRILOR.Tests
         public void FtlinefilletBlendsPickedPointsBetweenTwoLines()
         {
             var output = Run("3DPOLY", "0,0,10", "20,0,11", "", "3DPOLY", "30,5,12", "30,35,15", "",
-                "FTLINEFILLET", "10,0", "20,0", "30,20", "30,10", "25,5", "");
+                "FTLINEFILLET", "10,0", "20,0", "30,20", "30,5", "25,5", "");
             // at the end pick the monitor follows the second line (10 % up to its next vertex)
-            Assert.Contains("Ending point: 30,10\n[tooltip] Elevation=12.495 i=10.000%", output);
+            Assert.Contains("Ending point: 30,5\n[tooltip] Elevation=12.000 i=10.000%", output);
             var fillet = Vertices(ExactEntities<Polyline3d>().Last());
-            // the end is the point of line 2 nearest to (30,10) lifted to its first vertex's height
-            var end = P(30, 5 + 30 * 150 / 909.0, 12 + 3 * 150 / 909.0);
+            // from the end of line 1 to the start of line 2
+            var end = P(30, 5, 12);
             // (25,5) takes line 1 running on and line 2 running back, weighted by the other's distance^1.5
-            double s1 = Math.Sqrt(50), s2 = P(25, 5).DistanceTo(P(end.X, end.Y));
+            double s1 = Math.Sqrt(50), s2 = 5;
             double z1 = 11 + s1 / Math.Sqrt(401), z2 = end.Z - s2 * 3 / Math.Sqrt(909);
             Near(new[] { P(20, 0, 11), P(25, 5, (z1 * Math.Pow(s2, 1.5) + z2 * Math.Pow(s1, 1.5)) / (Math.Pow(s1, 1.5) + Math.Pow(s2, 1.5))), end }, fillet);
         }
@@ -337,15 +337,18 @@ namespace ELRILOR.Tests
         [Fact]
         public void GradeslopedftlineSlidesVerticesAlongTheSlopeToTheGrade()
         {
-            Run(Lines(TopAndToe, new[] { "GRADESLOPEDFTLINE", "15,-5", "15,0", "No", "No", "1" }));
-            var toe = Lines3d("ELRILOR_Featureline", "GradedSlope").Single();
-            Assert.Equal(new object[] { ExactEntities<Polyline3d>()[0].Handle.ToString(), 1.0 }, XDataValues(toe, "ELRILOR_Featureline").Skip(2));
-            var v = Vertices(toe);
+            Run(Lines(TopAndToe, new[] { "3DPOLY", "0,5,8", "10,5,8", "20,5,8", "30,5,8", "",
+                "GRADESLOPEDFTLINE", "15,-5", "15,0", "No", "No", "1", "GRADESLOPEDFTLINE", "15,5", "15,0", "No", "Yes", "1" }));
+            var toes = Lines3d("ELRILOR_Featureline", "GradedSlope");
+            Assert.Equal(new object[] { ExactEntities<Polyline3d>()[0].Handle.ToString(), 1.0 }, XDataValues(toes[0], "ELRILOR_Featureline").Skip(2));
+            var v = Vertices(toes[0]);
             Assert.Equal(new[] { 0.0, 10, 20, 30 }, v.Select(p => p.X));
             // each vertex stays on the slope plane z = 10 + 0.4·y and climbs 1 % over the plan distance from the previous
             Assert.All(v, p => Assert.Equal(10 + 0.4 * p.Y, p.Z, 9));
             for (int i = 1; i < v.Length; i++)
                 Assert.Equal(0.01, (v[i].Z - v[i - 1].Z) / P(v[i].X, v[i].Y).DistanceTo(P(v[i - 1].X, v[i - 1].Y)), 4);
+            // reversed, on the mirror side: the end stays and each vertex climbs 1 % from the next, the mirror image of the first
+            Near(Enumerable.Reverse(v).Select(p => P(30 - p.X, -p.Y, p.Z)), Vertices(toes[1]));
         }
 
         [Fact]

@@ -265,8 +265,8 @@ namespace LorraLix
                 ResultBuffer xdata = pl3.XData;
 
                 //Determine minimum stations
-                var stationref1 = pl3.GetDistAtPoint(pl3.GetClosestPointTo(new Geometry.Point3d(start.X, start.Y, 0), false));
-                var stationref2 = pl3.GetDistAtPoint(pl3.GetClosestPointTo(new Geometry.Point3d(end.X, end.Y, 0), false));
+                var stationref1 = pl3.GetDistAtPoint(pl3.GetClosestPointTo(start, Vector3d.ZAxis, false));
+                var stationref2 = pl3.GetDistAtPoint(pl3.GetClosestPointTo(end, Vector3d.ZAxis, false));
 
                 //Get offseted vertex list
                 var normalized2d = pl3.GetProjectedCurve(new Geometry.Plane(0, 0, 1, 0), Vector3d.ZAxis);
@@ -281,10 +281,9 @@ namespace LorraLix
                     // vertices are silently left out.
                     try
                     {
-                        var dd = p2d.GetDistAtPoint(vtx.Position);
-                        // Only offset vertices whose station on the offset curve falls between the
-                        // two reference stations are kept; offsetting changes length, so the
-                        // station ranges on the two curves only roughly agree.
+                        var dd = pl3.GetDistAtPoint(pl3.GetClosestPointTo(vtx.Position, Vector3d.ZAxis, false));
+                        // Only offset vertices whose plan-nearest station on the source line falls
+                        // between the two reference stations are kept.
                         if (dd >= stationref1 && dd <= stationref2) ptlist.Add(vtx.Position);
                     }
                     catch (Exception)
@@ -655,6 +654,9 @@ namespace LorraLix
                 BlockTableRecord btr = trans.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
 
                 Polyline3d pl3 = trans.GetObject(oId, OpenMode.ForWrite) as Polyline3d;
+                // Reversed, the grading runs from the end: the line and the picks are turned round
+                // here, and the line back before the XData is written.
+                if (reverse) { pl3.ReverseCurve(); var sw = start; start = end; end = sw; }
                 //Get XData
                 ResultBuffer xdata = pl3.XData;
 
@@ -764,6 +766,7 @@ namespace LorraLix
                     ii++;
                 }
 
+                if (reverse) pl3.ReverseCurve();
                 //Add XData:
                 PlanCommand.AddRegAppTableRecord("ELRILOR_Featureline");
 
@@ -923,7 +926,8 @@ namespace LorraLix
                 var ptl1 = new List<Geometry.Point3d>();
                 var ptl2 = new List<Geometry.Point3d>();
 
-                var dist = pl3.GetDistAtPoint(pl3.GetClosestPointTo(pt, false));
+                pt = pl3.GetClosestPointTo(pt, Vector3d.ZAxis, false);
+                var dist = pl3.GetDistAtPoint(pt);
 
 
                 foreach (ObjectId oid in pl3)
@@ -942,6 +946,8 @@ namespace LorraLix
                     }
                 }
 
+                ptl1.Add(pt);
+                ptl2.Insert(0, pt);
                 // Distinct removes repeated positions anywhere in a half, not only adjacent ones.
                 ptl1 = ptl1.Distinct().ToList();
                 ptl2 = ptl2.Distinct().ToList();
@@ -980,7 +986,7 @@ namespace LorraLix
             {
                 var polyline = trans.GetObject(oId, OpenMode.ForWrite) as Polyline3d;
 
-                var closestpt = polyline.GetClosestPointTo(pt, false);
+                var closestpt = polyline.GetClosestPointTo(pt, Vector3d.ZAxis, false);
                 var distptline = polyline.GetDistAtPoint(closestpt);
 
                 var prevvtx = new PolylineVertex3d();
@@ -1390,7 +1396,7 @@ namespace LorraLix
                 {
                     PolylineVertex3d pvtx = (PolylineVertex3d)trans.GetObject(oid, OpenMode.ForRead, false);
                     // The direction comes from the segment that contains the picked point.
-                    if (poly1.GetDistAtPoint(pvtx.Position) >= station)
+                    if (poly1.GetDistAtPoint(pvtx.Position) >= station && pvtx.Position != startpt)
                     {
                         pl1Extens = startpt.GetVectorTo(pvtx.Position).GetNormal();
                         break;
@@ -1404,7 +1410,7 @@ namespace LorraLix
                 foreach (ObjectId oid in poly2)
                 {
                     PolylineVertex3d pvtx = (PolylineVertex3d)trans.GetObject(oid, OpenMode.ForRead, false);
-                    if (poly2.GetDistAtPoint(pvtx.Position) >= station2)
+                    if (poly2.GetDistAtPoint(pvtx.Position) >= station2 && pvtx.Position != startpt)
                     {
                         pl2Extents = startpt.GetVectorTo(pvtx.Position).GetNormal();
                         break;
