@@ -140,8 +140,9 @@ namespace ELRILOR.Tests
             // stations 20..60 move out to 4.5, 2.5 % lower than the axis over 4.5 (11 - 0.1125 at 50)
             Near(P(10, 3.5, 10.2875), left[1]);
             Near(P(50, 4.5, 11.1125), left[5]);
+            // each moved outer corner is shared by the three faces that meet there, the second face of the next pair too
             var faces = GroupsWithMembers("CS__PavementModel").Single().members.OfType<Face>();
-            Assert.Contains(faces, f => Corners(f).Contains(left[5]));
+            Assert.Equal(3, faces.Count(f => Corners(f).Contains(left[5])));
             var line = ExactEntities<Line>().Single(l => l.StartPoint.Y == 4.5);
             Assert.Equal(P(60, 4.5), line.StartPoint);
         }
@@ -178,8 +179,9 @@ namespace ELRILOR.Tests
         [Fact]
         public void FtlineeditRebuildsTheLineWithVerticesAtTheSpacing()
         {
-            Run("3DPOLY", "0,0,0", "10,0,0", "12,0,0", "", "FTLINEEDIT", "5,0", "5", "Yes");
-            Near(new[] { P(0, 0), P(5, 0), P(10, 0), P(11.9999, 0) }, Vertices(ExactEntities<Polyline3d>().Single()));
+            // every vertex up to each spaced point is kept, in order; the end stays 0.0001 short
+            Run("3DPOLY", "0,0,0", "1,0,0", "2,0,0", "12,0,0", "", "FTLINEEDIT", "5,0", "5", "Yes");
+            Near(new[] { P(0, 0), P(1, 0), P(2, 0), P(5, 0), P(10, 0), P(11.9999, 0) }, Vertices(ExactEntities<Polyline3d>().Single()));
         }
 
         [Fact]
@@ -215,20 +217,23 @@ namespace ELRILOR.Tests
             Assert.Equal(4, ExactEntities<Face>().Length);
             var toe = Lines3d("ELRILOR_FeatureLine", "SlopeLine").Single();
             Near(new[] { P(10, -7.5, 5), P(30, -7.5, 5), P(50, -7.5, 5) }, Vertices(toe));
-            Assert.Single(GroupsWithMembers("CS__SlopeTicks"));
+            // ticks every 2 (scale 1000) on each 20-long strip: its start edge, a half centre tick, then 4 a side, long and half in turn
+            var ticks = GroupsWithMembers("CS__SlopeTicks").Single().members.Cast<Line>().ToArray();
+            Assert.Equal(20, ticks.Length);
+            Near(new[] { P(10, 0, 10), P(10, -7.5, 5), P(20, 0, 10), P(20, -3.75, 7.5), P(22, 0, 10), P(22, -7.5, 5), P(18, 0, 10), P(18, -7.5, 5) },
+                ticks.Take(4).SelectMany(l => new[] { l.StartPoint, l.EndPoint }));
         }
 
         [Fact]
         public void FtlinetwistBuildsAStripBetweenAWidthAndAnEdgeWithTwistingGrade()
         {
-            Run("(__ELRILORLicenseON)", "3DPOLY", "0,0,10", "20,0,10", "40,0,11", "", "LINE", "-5,-4", "45,-4", "",
-                "FTLINETWIST", "10,0", "No", "3", "to", "30,-4", "2", "4");
+            Run("(__ELRILORLicenseON)", "3DPOLY", "0,0,10", "20,0,10", "20,20,10", "", "PLINE", "-5,-4", "24,-4", "24,25", "",
+                "FTLINETWIST", "10,0", "No", "3", "to", "24,10", "2", "4");
             var edges = Lines3d("ELRILOR_FeatureLine");
             Assert.Equal(2, edges.Length);
-            // grade 2 % at the start, 4 % at the end, interpolated by distance along the line (2.9994 % at 20)
-            var grade20 = 2 + 2 * 20 / (20 + Math.Sqrt(401));
-            Near(new[] { P(0, 3, 9.94), P(20, 3, 10 - 0.03 * grade20), P(40, 3, 10.88) }, Vertices(edges[0]));
-            Near(new[] { P(0, -4, 10.08), P(20, -4, 10 + 0.04 * grade20), P(40, -4, 11.16) }, Vertices(edges[1]));
+            // grade 2 % at the start, 4 % at the end, 3 % at the 90° bend, where the width 3 stays square to both legs
+            Near(new[] { P(0, 3, 9.94), P(17, 3, 9.91), P(17, 20, 9.88) }, Vertices(edges[0]));
+            Near(new[] { P(0, -4, 10.08), P(24, -4, 10 + 0.03 * 4 * Math.Sqrt(2)), P(24, 20, 10.16) }, Vertices(edges[1]));
             Assert.Equal(4, GroupsWithMembers("CS__FeaturelineModel;").Single().members.Length);
         }
 
@@ -438,7 +443,8 @@ namespace ELRILOR.Tests
                 "FTLINETWIST", "15,0", "Yes", "5,0", "20,0", "*Cancel*");
             // the cursor takes the height of the vertex nearest in plan (10) before it is brought onto the line
             Assert.Contains("Starting point: 5,0\n[tooltip] Elevation=10.495 i=10.000%", output);
-            Assert.Contains("Ending point: 20,0\n[tooltip] Elevation=11.000 i=3.333%", output);
+            // the grade is of the segment under the cursor, the flat one from 10 to 30
+            Assert.Contains("Ending point: 20,0\n[tooltip] Elevation=11.000 i=0.000%", output);
         }
 
         // ---------------- slopes ----------------

@@ -307,9 +307,10 @@ namespace LorraLix
                             Vector3d vec2 = tmp2.GetNormal();
                             // At interior stations the two unit directions are summed in XY. This
                             // gives the bisector, so the cross section splits the corner angle
-                            // evenly.
+                            // evenly; its length 1/cos(half the turn in plan) widens the section so
+                            // its sides stay parallel to each segment.
                             tmp2 = new Vector3d(vec1.X + vec2.X, vec1.Y + vec2.Y, 0);
-                            vec = tmp2.GetNormal();
+                            vec = tmp2.GetNormal().MultiplyBy(1 / Math.Cos(0.5 * new Vector3d(vec1.X, vec1.Y, 0).GetAngleTo(new Vector3d(vec2.X, vec2.Y, 0))));
                         }
                     }
                     //Calculate slope

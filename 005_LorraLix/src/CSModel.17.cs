@@ -260,8 +260,9 @@ namespace LorraLix
             Point3d startPt = _vertices.First();
             double i = 0;
 
-            // The grade shown is from the first vertex to the first vertex lying past the cursor
-            // along the line, as a percentage; if the cursor is beyond the last vertex, i stays 0.
+            // The grade shown is of the segment under the cursor, from the last vertex before it to
+            // the first vertex past it, as a percentage; if the cursor is beyond the last vertex, i
+            // stays 0.
             foreach (Point3d v in _vertices)
             {
                 double distAtPv = _featureline.GetDistAtPoint(_featureline.GetClosestPointTo(v, false));
@@ -270,6 +271,7 @@ namespace LorraLix
                     i = CsUtil.grade3d(startPt, v) * 100;
                     break;
                 }
+                startPt = v;
             }
 
             e.AppendToolTipText(string.Format("Elevation={1:F3} i={0:F3}%", i, ptOnBoundary.Z));

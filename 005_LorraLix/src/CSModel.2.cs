@@ -377,9 +377,10 @@ namespace LorraLix
                                 pto = BellaVan.BellaVan.GetStationOffsetHcl(hAll, p3dcol[0], out es, out offset);
                             }
                             // An inner vertex is moved only when the intersection station is past
-                            // the start station, and an outer one only when it is before it.
-                            if (es > startStation && perk.Split('.')[1] == "inner" ||
-                                        es < startStation && perk.Split('.')[1] == "outer")
+                            // the face's own one (swap, of vertex 1), and an outer one only when it
+                            // is before it.
+                            if (es > swap && perk.Split('.')[1] == "inner" ||
+                                        es < swap && perk.Split('.')[1] == "outer")
                             {
                                 Point3d? pt = BellaVan.BellaVan.FindPtByStationOffset(hAll, es, offset, ref v);
                                 double? ho = BellaVan.BellaVan.GetElevationForStation(vAll, es);

@@ -144,10 +144,9 @@ namespace LorraLix
                     // the total length. For example, with a spacing of 5 on a 12-unit line, points
                     // go at 5 and 10.
                     Point3d p =  featureline.GetPointAtDist(Math.Min(d, dblend - 0.0001));
-                    // Each step takes at most one original vertex: the first one lying at or
-                    // before d. Breaking right after the Remove is required, because changing the
-                    // list mid-foreach would throw.
-                    foreach (Point3d pn in lp)
+                    // Each step takes every original vertex still left that lies at or before d,
+                    // in order; the loop runs over a copy, since the list changes as they are taken.
+                    foreach (Point3d pn in lp.ToList())
                     {
                         if (featureline.GetDistAtPoint(pn) <= d)
                         {
@@ -156,7 +155,6 @@ namespace LorraLix
                             if (featureline.GetDistAtPoint(pn) != d && kwd == "Yes")
                                 lpnew.Add(pn);
                             lp.Remove(pn);
-                            break;
                         }
                     }
                     lpnew.Add(p);

@@ -251,7 +251,7 @@ namespace LorraLix
                                     // Ticks are drawn between the outer edge (p2-p1) and the inner
                                     // edge (d2-d1) of this segment strip. Every tick id is
                                     // gathered into allTicksList so they can be grouped together.
-                                    Tikovi(7,doc.Database, cs, ref p2, ref p1, ref d2, ref d1, 1000, 20, ref allTicksList);
+                                    Tikovi(7,doc.Database, cs, ref p2, ref p1, ref d2, ref d1, 1000, 0.2, ref allTicksList);
                                     lsl.Add(new Line(p2, p1));
                                 }
                                 else if (i + 1 < slopeOne.Count)
@@ -263,7 +263,7 @@ namespace LorraLix
                                     // The argument order differs from the other calls here. d1 and
                                     // p1 are the same point, so the slopeTwo side of the strip
                                     // collapses to one point.
-                                    Tikovi(7, doc.Database, cs, ref p2, ref d1, ref d2, ref p1, 1000, 20, ref allTicksList);
+                                    Tikovi(7, doc.Database, cs, ref p2, ref d1, ref d2, ref p1, 1000, 0.2, ref allTicksList);
                                     lsl.Add(new Line(p2, p1));
                                 }
                                 else
@@ -272,7 +272,7 @@ namespace LorraLix
                                     var p1 = slopeTwo[i+1];
                                     var d2 = p2;
                                     var d1 = slopeTwo[i];
-                                    Tikovi(7, doc.Database, cs, ref p2, ref p1, ref d2, ref d1, 1000, 20, ref allTicksList);
+                                    Tikovi(7, doc.Database, cs, ref p2, ref p1, ref d2, ref d1, 1000, 0.2, ref allTicksList);
                                     // The line starts at d2, which equals slopeOne's last point,
                                     // so the strip edge still reaches slopeOne where it ends.
                                     lsl.Add(new Line(d2, p1));
