@@ -290,8 +290,10 @@ namespace ELRILOR.Tests
         [Fact]
         public void LabelCurveWritesRadiusAndSpiralParameterAtBothEnds()
         {
-            var output = RunAfter(DrawAndDefineWithSpirals("S1"), "LABELCURVE", "Settings", "2", "1", "R=", "A=", ArcMiddle, Spiral1, "*Cancel*");
+            var output = RunAfter(DrawAndDefineWithSpirals("S1"), "LABELCURVE", "Settings", "2", "1", "R=", "A=", ArcMiddle, Spiral1, "");
             Assert.Contains("Radius prefix:\"R=\"\t A parameter prefix \"A=\"", output);
+            // Enter at the next pick ends the command
+            Assert.DoesNotContain("Unhandled", output);
             Assert.Equal(new[] { "R=200.0", "R=200.0", "A=100.0", "A=100.0" }, AttributeTexts());
             var labels = Entities<BlockReference>();
             Assert.Equal(new[] { "CLElementUR", "CLElementLR", "CLElementUL", "CLElementLL" }, labels.Select(b => b.Name));

@@ -71,14 +71,16 @@ namespace ELRILOR.Tests
             var output = Run(Licence, "LINE", "0,0", "200,0", "", "ATTACHCLOTHOID", "100,0", "2", "100,3", "150,10");
             Assert.Contains("[tooltip] A=35.000 R=17.500", output);
             var clo = ExactEntities<Polyline>().Single();
-            Assert.Equal(new Point3d(35, 0, 17.5), Duck(clo));
+            Assert.Equal(new Point3d(-35, 0, 17.5), Duck(clo));
             Assert.True(InTransaction((tr, db) => ((RegAppTable)tr.GetObject(db.RegAppTableId, OpenMode.ForRead)).Has("DUCKPLAN")));
             Near(new Point3d(100, 0, 0), First(clo));
             Near(35 * 35 / 17.5, clo.Length, 0.05);
+            // picked above the line, the spiral toward its end bends up: L = 70, turned L/2R = 2, end by the Fresnel integrals
+            Near(new Point3d(146.7318, 34.9168, 0), Last(clo));
             var arc = ExactEntities<Arc>().Single();
             Assert.Equal(17.5, arc.Radius);
-            // the arc starts where the spiral ends and turns through L/R
-            Near(Last(clo), arc.EndPoint);
+            // the arc starts where the spiral ends and turns on through L/R
+            Near(Last(clo), arc.StartPoint);
             Near(4, arc.EndAngle - arc.StartAngle);
         }
 
@@ -90,8 +92,10 @@ namespace ELRILOR.Tests
             // 1.84 off the arc: the preview and the spiral both take A = 20
             Assert.Contains("[tooltip] A=20.000 R=100.000", output);
             var clo = ExactEntities<Polyline>().Single(p => p.GetXDataForApplication("DUCKPLAN") != null);
-            Assert.Equal(-20, Duck(clo).X);
+            Assert.Equal(20, Duck(clo).X);
             Near(new Point3d(50 * Math.Sqrt(2), 50 * Math.Sqrt(2), 0), Last(clo));
+            // it comes in from the side picked: L = 4 back along the arc's clockwise tangent, turned 0.02 (x 3.99984, y 0.02667)
+            Near(new Point3d(67.8448, 73.5011, 0), First(clo));
             // no arc is added for an arc source, nothing for a polyline without DUCKPLAN
             Assert.Single(ExactEntities<Arc>());
             Assert.Equal(2, ExactEntities<Polyline>().Length);
@@ -114,7 +118,7 @@ namespace ELRILOR.Tests
         public void AttachArcToClothoidTouchesItAtTheRoundedRadius()
         {
             Run(Licence, "LINE", "0,0", "200,0", "", "ATTACHCLOTHOID", "100,0", "2", "100,3", "150,10",
-                "ATTACHARC", "103.375,-0.005", "10", "110,-1", "120,-10");
+                "ATTACHARC", "103.375,0.005", "10", "110,1", "120,10");
             var clo = ExactEntities<Polyline>().Single();
             var arc = ExactEntities<Arc>().Last();
             // radius 122.6 at the pick, rounded up to the step of 10
@@ -329,11 +333,16 @@ namespace ELRILOR.Tests
         public void ThreeArcCurveSplitsArcAndPolylineTangentsAndSkipsParallelOnes()
         {
             var output = Run("ARC", "-198.6693,-19.9334", "165,-13.7", "198.6693,-19.9334", "PLINE", "165,-15", "250,70", "",
-                "3ARCCURVE", "165,-13.7", "180,0", "10",
+                "3ARCCURVE", "100,-5.0126", "220,40", "10",
                 "LINE", "0,100", "100,100", "", "LINE", "0,110", "100,110", "", "3ARCCURVE", "50,100", "50,110", "");
             Assert.DoesNotContain("Unhandled", output);
             var arcs = ExactEntities<Arc>();
             Assert.Equal(5, arcs.Length);
+            // picked 66 and 76 from the corner: the 2R arc starts on the tangent arc 9.0699 before the point where
+            // its tangent there meets the polyline, the 3R arc ends 11.5900 after it (deflection 0.9434, by hand)
+            Near(new Point3d(157.1918, -12.4242, 0), arcs[0].EndPoint);
+            Near(new Point3d(174.3441, -5.6559, 0), arcs[3].EndPoint);
+            Near(arcs[2].EndPoint, arcs[3].StartPoint, 0.01);
             // the tangent arc is cut where the 2R arc starts; the new piece keeps its far end
             Near(arcs[1].StartPoint, arcs[0].EndPoint);
             Near(arcs[0].EndAngle, arcs[4].StartAngle, 1e-9);

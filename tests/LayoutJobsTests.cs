@@ -101,10 +101,10 @@ namespace ELRILOR.Tests
             AssertPoint(47.5, 0, first.ViewTarget);
             Assert.Equal(2 * Math.PI, first.TwistAngle, 6);
             var last = InLayout<Viewport>("P_4").Single();
-            // 240 wide at 1:500 from the corner (10,20), as high as the frame, looking at the frame's centre
+            // 240 wide at 1:500 from the corner (10,20), as high as the 60 m frame at 1:500, looking at the frame's centre
             Assert.Equal(240, last.Width, 6);
-            Assert.Equal(60, last.Height, 6);
-            AssertPoint(130, 50, last.CenterPoint);
+            Assert.Equal(120, last.Height, 6);
+            AssertPoint(130, 80, last.CenterPoint);
             Assert.Equal(2, last.CustomScale, 6);
             Assert.True(last.Locked);
             AssertPoint(200, 173.71, new Point3d(Math.Round(last.ViewTarget.X, 2), Math.Round(last.ViewTarget.Y, 2), 0));
@@ -112,7 +112,7 @@ namespace ELRILOR.Tests
             Assert.Equal(1.5 * Math.PI, last.TwistAngle, 6);
             var border = InLayout<Polyline>("P_4").Single();
             AssertPoint(10, 20, border.GetPoint3dAt(0));
-            AssertPoint(250, 80, border.GetPoint3dAt(2));
+            AssertPoint(250, 140, border.GetPoint3dAt(2));
             Assert.Equal(new Point3d(295, 357.07963267949, 0), P(XData(border, "ELRILOR_LayoutViewports")[2]));
             Assert.Equal(1, Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("LAYOUTCREATEVIEWPORT")));
         }
@@ -139,22 +139,24 @@ namespace ELRILOR.Tests
             Run("PLINE", "0,-300", "357.07963267949,-300", "357.07963267949,-100", "0,-100", "C");
             SetXData(Last(), "CECS_ProfileView", new TypedValue(1000, "A1"), new TypedValue(1000, "A1.VCL"),
                 new TypedValue(1040, 0.0), new TypedValue(1040, 95.0), new TypedValue(1040, 10.0));
-            // sheets 180 high at 1:1000, band headers in the 50 x 40 box left of the view
-            var output = Run("profLAYOUTS", "@OK", "100,-300", "180", "1000", "-10,-300", "-60,-340", "P", "0", "0");
+            // sheets 180 high at 1:500, band headers in the 50 x 40 box left of the view
+            var output = Run("profLAYOUTS", "@OK", "100,-300", "180", "500", "-10,-300", "-60,-340", "P", "0", "0");
             Assert.Contains("Adding to layout: P_4", output);
             var vps = InLayout<Viewport>("P_1").Skip(1).ToArray();
-            Assert.Equal(4, vps.Length);
-            // plan header, then the profile of stations 0..100 widened to the 190 left on the sheet (its centre at
-            // station 50; the bottom of the view 70 below the centre: base elevation 95 = the lowest 100 less 5),
-            // its label band and the strip below it
-            var want = new[] { (25, 20, 50, 40, -35, -320), (145, 110, 190, 140, 50, -230), (42.5, 110, 15, 140, -8.75, -230), (145, 20, 190, 40, 50, -320) };
-            for (int i = 0; i < 4; i++)
+            Assert.Equal(7, vps.Length);
+            // plan header 100 x 80; above it 100 left for the profile, 50 of model: 5 m at exaggeration 10, less the
+            // margin of 2 m, so the first strip ends at station 50 (100 .. 102.78; 60 would reach 103.33), 100 wide,
+            // its view from elevation 100 up; its label band and the strip below it. The next label band starts at
+            // 200 where that strip ends; the last strip fills the 10 left, centred on stations 50..100, from 102 up.
+            var want = new[] { (50, 40, 100, 80, -35, -320), (150, 130, 100, 100, 25, -225), (85, 130, 30, 100, -8.75, -225),
+                (150, 40, 100, 80, 25, -320), (235, 130, 10, 100, 75, -205), (215, 130, 30, 100, -8.75, -205), (235, 40, 10, 80, 75, -320) };
+            for (int i = 0; i < 7; i++)
             {
                 AssertPoint(want[i].Item1, want[i].Item2, vps[i].CenterPoint);
                 Assert.Equal(want[i].Item3, vps[i].Width, 6);
                 Assert.Equal(want[i].Item4, vps[i].Height, 6);
                 AssertPoint(want[i].Item5, want[i].Item6, vps[i].ViewTarget);
-                Assert.Equal(1, vps[i].CustomScale, 6);
+                Assert.Equal(2, vps[i].CustomScale, 6);
             }
             var frame = InLayout<Polyline>("P_1").Single(p => p.XData == null);
             AssertPoint(240, 180, frame.GetPoint3dAt(2));

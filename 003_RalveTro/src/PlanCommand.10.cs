@@ -372,15 +372,15 @@ namespace RalveTro
                 var temp1 = tang1;
                 Vector3d aaa = pint.GetVectorTo(pt1);
                 aaa = aaa.GetNormal();
-                // Slide the tangent point along the curved tangent toward the computed curve
+                // Slide the tangent point half way along the curved tangent toward the computed curve
                 // start, then re-derive the local tangent direction and the intersection point
                 // from there.
-                p1 = temp1.GetClosestPointTo(pint.Add(aaa.MultiplyBy(t2len + t2d)), false);
+                p1 = temp1.GetClosestPointTo(pint.Add(aaa.MultiplyBy(t2len - t2d)), false);
 
                 var temp2 = tang2;
                 aaa = pint.GetVectorTo(pt4);
                 aaa = aaa.GetNormal();
-                p2 = temp2.GetClosestPointTo(pint.Add(aaa.MultiplyBy(t3 + t3d)), false);
+                p2 = temp2.GetClosestPointTo(pint.Add(aaa.MultiplyBy(t3 - t3d)), false);
 
                 if (t1 == typeof(Line))
                 {

@@ -380,6 +380,7 @@ namespace RalveTro
                 optPoint1.SetRejectMessage("\nSelect ARC or POLYLINE!\n");
                 optPoint1.AddAllowedClass(typeof(Polyline), true);
                 optPoint1.AddAllowedClass(typeof(Arc), true);
+                optPoint1.AllowNone = true;
                 res1 = myDoc.Editor.GetEntity(optPoint1);
             }
 

@@ -189,12 +189,12 @@ namespace RalveTro
                 // The spiral's sign follows the side of the line the point was picked on, so it
                 // bends toward that side.
                 double signed = CsUtil.LevoDesno(ln.StartPoint, ln.EndPoint, pt2) < 0 ? dovoz : -1d * dovoz;
-                // Two candidates are built from the same point, one heading toward each end of the
-                // line. The side-length pick later chooses between them.
+                // Two candidates are built from the same point, one heading toward each end of the line,
+                // with opposite signs so both bend toward that side. The side-length pick chooses between them.
                 Clothoid c1 = new Clothoid(signed, 0, _dovoz, new Point2d(_c1.X, _c1.Y), CsUtil.Point2D(ln.EndPoint.GetVectorTo(ln.StartPoint)));
                 pc2d = c1.Draw(false);
                 xdata = c1.GetXData();
-                Clothoid c2a = new Clothoid(signed, 0, _dovoz, new Point2d(_c1.X, _c1.Y), CsUtil.Point2D(ln.StartPoint.GetVectorTo(ln.EndPoint)));
+                Clothoid c2a = new Clothoid(-1d * signed, 0, _dovoz, new Point2d(_c1.X, _c1.Y), CsUtil.Point2D(ln.StartPoint.GetVectorTo(ln.EndPoint)));
                 pc2d2 = c2a.Draw(false);
                 xdata2 = c2a.GetXData();
 
@@ -216,14 +216,14 @@ namespace RalveTro
             Point2d pt3 = CsUtil.Point2D(pr2.Value);
 
             // Of the two candidate spirals, keeps the one whose end point lies nearer the
-            // side-length pick. If it is not nearer, the first candidate stays.
-            if (pt3.GetDistanceTo(pc2d2.ToArray().Last()) < pt3.GetDistanceTo(pc2d.ToArray().Last()))
+            // side-length pick. Ends as near (on an arc both end at the picked point) leave it to the starts.
+            if (pt3.GetDistanceTo(pc2d2.ToArray().Last()) < pt3.GetDistanceTo(pc2d.ToArray().Last()) - 0.0001)
             {
                 pc2d = pc2d2;
                 xdata = xdata2;
                 c = c2;
             }
-            else if (pt3.GetDistanceTo(pc2d2.ToArray().Last()) == pt3.GetDistanceTo(pc2d.ToArray().Last()))
+            else if (Math.Abs(pt3.GetDistanceTo(pc2d2.ToArray().Last()) - pt3.GetDistanceTo(pc2d.ToArray().Last())) <= 0.0001)
             {
                 if (pt3.GetDistanceTo(pc2d2.ToArray().First()) < pt3.GetDistanceTo(pc2d.ToArray().First()))
                 {

@@ -201,8 +201,8 @@ namespace RalveTro
                     // Set viewport properties
                     viewport.Width = width;
                     // Viewport width comes from the prompt, but height is the outline's second
-                    // edge, so each layout keeps the outline's proportions at the entered width.
-                    viewport.Height = copy.GetPoint3dAt(1).DistanceTo(copy.GetPoint3dAt(2));
+                    // edge at the plot scale, so the whole frame height shows on paper.
+                    viewport.Height = plotScale * copy.GetPoint3dAt(1).DistanceTo(copy.GetPoint3dAt(2));
                     // The center point is the entered lower-left corner plus half the size; with
                     // 0,0 and a 400 x 277 viewport it lands at 200, 138.5.
                     viewport.CenterPoint = Point3d.Origin.Add(new Vector3d(tx, ty, 0.0)) + new Vector3d(0.5 * viewport.Width, 0.5 * viewport.Height, 0.0);

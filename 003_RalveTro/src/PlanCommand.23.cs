@@ -222,10 +222,10 @@ namespace RalveTro
                                 }
                                 // This is the vertical fit test. The elevation range is multiplied
                                 // by the vertical scale, with two units of scale added as margin,
-                                // and compared with the paper height left for the profile. For
+                                // and compared with the model height left for the profile. For
                                 // example, with scale 10 and a range of 12, the test gives 12*10 +
                                 // 2*10 = 140.
-                                if (((yhighguess - ylowguess) * scale + 2 * scale) > availablepaperysize)
+                                if (((yhighguess - ylowguess) * scale + 2 * scale) > ysizeprof)
                                 {
                                     // The current step made the profile too tall, so the length
                                     // goes back to the previous step. If this happens on the first
@@ -243,13 +243,13 @@ namespace RalveTro
                                 shift = curend - curstart;
                             }
                             ylowguess = Math.Floor(ylowguess);
-                            if (((yhighguess - ylowguess) * scale + 2 * scale) < availablepaperysize)
+                            if (((yhighguess - ylowguess) * scale + 2 * scale) < ysizeprof)
                             {
                                 // When the range fits, the lowest elevation is lowered by about
-                                // half of the spare paper height, converted back to elevation
+                                // half of the spare model height, converted back to elevation
                                 // units. This places the profile roughly in the middle of its
                                 // viewport.
-                                ylowguess -= Math.Floor(0.5 * (availablepaperysize - (yhighguess - ylowguess) * scale + 2 * scale) / scale);
+                                ylowguess -= Math.Floor(0.5 * (ysizeprof - (yhighguess - ylowguess) * scale + 2 * scale) / scale);
                             }
                             // correcting the first profile viewport to make sure it does not bleed and move in case there's no shift
                             if (shift == 0)
@@ -325,7 +325,7 @@ namespace RalveTro
                                 // The next strip's reference elevation is taken at its new start,
                                 // so each strip's vertical range begins from its own start.
                                 initialelev = BellaVan.BellaVan.GetElevationForStation(pVCL, curstart).GetValueOrDefault(ymin);
-                                shifter = shifter.Add(new Vector3d(shift + vpProfLabel1.Width, 0, 0));
+                                shifter = shifter.Add(new Vector3d(shift * plotscale + vpProfLabel1.Width, 0, 0));
                                 if (curstart - start >= ycoord - start) finished = true;
                                 if (shifter.X >= xsizeplot) finished = true;
                             }

@@ -147,13 +147,13 @@ namespace RalveTro
                 // _ratio is the A/R ratio entered in ATTACHCLOTHOID.
                 double radius = A / _ratio;
 
-                // The sign of A follows the side of the line the cursor is on, so both curves bend
-                // toward the cursor. They start at the foot point and run in opposite directions
-                // along the line.
+                // The sign of A follows the side of the line the cursor is on, and flips for the
+                // curve running toward the end, so both curves bend toward the cursor. They start
+                // at the foot point and run in opposite directions along the line.
                 double distanceClothoid = BellaVan.CsUtil.LevoDesno(L.StartPoint, L.EndPoint, pickPoint) < 0 ? A : -1.0 * A;
                 Clothoid clothoid = new Clothoid(distanceClothoid, 0, radius, new Point2d(fp.X, fp.Y), BellaVan.CsUtil.Point2D(L.EndPoint.GetVectorTo(L.StartPoint)));
                 pc = clothoid.Draw(false);
-                Clothoid clothoid1 = new Clothoid(distanceClothoid, 0, radius, new Point2d(fp.X, fp.Y), BellaVan.CsUtil.Point2D(L.StartPoint.GetVectorTo(L.EndPoint)));
+                Clothoid clothoid1 = new Clothoid(-1.0 * distanceClothoid, 0, radius, new Point2d(fp.X, fp.Y), BellaVan.CsUtil.Point2D(L.StartPoint.GetVectorTo(L.EndPoint)));
                 pc1 = clothoid1.Draw(false);
 
                 Point2d cp = clothoid.Center;
