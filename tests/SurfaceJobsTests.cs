@@ -53,6 +53,9 @@ namespace ELRILOR.Tests
             return TinFromFile("Bowl", draw, rows.ToArray());
         }
 
+        /// <summary>A stored 10×10 square at 3 sinking to -7.3 at its centre: contours at step 2 are rings from -6 to 2.</summary>
+        static string[] Pit() => TinFromFile("Pit", "0,0,3", "10,0,3", "10,10,3", "0,10,3", "5,5,-7.3");
+
         static string RunAll(params string[][] parts) => Run(Lines(parts));
 
         /// <summary>The triangles of stored surface name (three points each), null when there is no such record.</summary>
@@ -80,6 +83,10 @@ namespace ELRILOR.Tests
             var g = GroupsWithMembers("CS__Surface;Name=Terrain").Single();
             Assert.Equal("Terrain", g.group.GetXDataForApplication("ELRILOR__Surface").AsArray()[1].Value);
             Assert.Equal(4, g.members.OfType<Face>().Count());
+
+            // a long thin strip keeps its thin hull triangle (0,0)(100,0)(50,1) of area 50
+            Run(TinFromFile("Strip", "0,0,0", "100,0,0", "100,20,0", "0,20,0", "50,1,0"));
+            Assert.Equal(2000, Surface("Strip").Sum(Area2d), 6);
         }
 
         [Fact]
@@ -122,12 +129,14 @@ namespace ELRILOR.Tests
         [Fact]
         public void PointOnSurfaceTakesStoredSurfaceOrSelectedFacesAndStopsOffSurface()
         {
-            var output = RunAll(Terrain, new[] { "PTONSURFACE", "@OK", "5,2", "20,20", "PTONSURFACE", "*Cancel*", "W -1,-1 11,11", "", "2,5", "" });
+            var output = RunAll(Terrain, new[] { "PTONSURFACE", "@OK", "5,2", "5,5", "20,20", "PTONSURFACE", "*Cancel*", "W -1,-1 11,11", "", "2,5", "" });
             Assert.Contains("X:5.000, Y:2.000, Z:14.600", output);
+            // a point on a vertex lies on the circle of each triangle around it
+            Assert.Contains("X:5.000, Y:5.000, Z:20.000", output);
             Assert.Contains("No projection!", output);
             Assert.Contains("X:2.000, Y:5.000, Z:14.300", output);
             var added = Entities<DBPoint>().Skip(5).Select(p => p.Position).ToArray();
-            Assert.Equal(new[] { new Point3d(5, 2, 14.6), new Point3d(2, 5, 14.3) }, added.Select(p => new Point3d(p.X, p.Y, Math.Round(p.Z, 9))));
+            Assert.Equal(new[] { new Point3d(5, 2, 14.6), new Point3d(5, 5, 20), new Point3d(2, 5, 14.3) }, added.Select(p => new Point3d(p.X, p.Y, Math.Round(p.Z, 9))));
         }
 
         [Fact]
@@ -166,17 +175,22 @@ namespace ELRILOR.Tests
                 Enumerable.Range(0, 3).Select(i => contours[0].GetPoint2dAt(i)).Select(p => new Point2d(Math.Round(p.X, 9), Math.Round(p.Y, 9)).ToString()).OrderBy(t => t));
             Assert.Equal(new[] { 1, 256, 1, 256 }, contours.Select(p => p.ColorIndex));
             Assert.Equal(new[] { LineWeight.LineWeight050, LineWeight.LineWeight050 }, new[] { contours[0].LineWeight, contours[2].LineWeight });
+
+            // below zero the first contour is the next multiple of the step above the lowest point
+            output = Run("3DFACE", "20,0,-7.3", "30,0,3", "25,5,3", "", "ISO", "@textBoxStep=2", "@OK", "W 19,-1 31,6", "");
+            Assert.Contains("First contour elevation = -6.000\tLast contour elevation = 2.000", output);
+            Assert.Equal(new double[] { -6, -4, -2, 0, 2 }, Entities<Polyline>().Skip(contours.Length).Select(p => p.Elevation).OrderBy(e => e));
         }
 
         [Fact]
         public void ContoursOfStoredSurfaceCanBeSplineFit()
         {
-            RunAll(Terrain, new[] { "ISO", "@radioButton5", "@textBoxStep=5", "@checkBoxSplined", "@OK", "@OK" });
-            var g = GroupsWithMembers("CS__Isolines;Step=5").Single();
-            var c = g.members.Cast<Polyline2d>().Single();
-            Assert.Equal(15, c.Elevation);
-            Assert.True(c.Cast<ObjectId>().Count() > 3, "spline-fit vertices");
-            Assert.Equal("15.000-20.000/5.000", g.group.GetXDataForApplication("CECS__Isolines").AsArray()[1].Value);
+            RunAll(new[] { "(__ELRILORLicenseON)" }, Pit(), new[] { "ISO", "@radioButton5", "@textBoxStep=2", "@checkBoxSplined", "@OK", "@OK" });
+            var g = GroupsWithMembers("CS__Isolines;Step=2").Single();
+            var c = g.members.Cast<Polyline2d>().ToArray();
+            Assert.Equal(new double[] { -6, -4, -2, 0, 2 }, c.Select(p => p.Elevation).OrderBy(e => e));
+            Assert.True(c[0].Cast<ObjectId>().Count() > 3, "spline-fit vertices");
+            Assert.Equal("-6.000-2.000/2.000", g.group.GetXDataForApplication("CECS__Isolines").AsArray()[1].Value);
         }
 
         [Fact]
@@ -208,10 +222,11 @@ namespace ELRILOR.Tests
         public void GridElevationsLabelEachNodeWithTheSurfaceHeight()
         {
             Support("buba");
-            RunAll(Terrain, new[] { "GRIDELEVS", "1,2", "9,2", "3", "9,9", "0.5", "@OK" });
+            // the node (5,5) is the peak vertex
+            RunAll(Terrain, new[] { "GRIDELEVS", "2,2", "9,2", "3", "9,9", "0.5", "@OK" });
             var blocks = Entities<BlockReference>();
             Assert.Equal(9, blocks.Length);
-            Assert.Equal(new[] { 1.0, 4, 7 }, blocks.Select(b => Math.Round(b.Position.X, 9)).Distinct().OrderBy(x => x));
+            Assert.Equal(new[] { 2.0, 5, 8 }, blocks.Select(b => Math.Round(b.Position.X, 9)).Distinct().OrderBy(x => x));
             Assert.All(blocks, b =>
             {
                 Assert.Equal(TerrainZ(b.Position.X, b.Position.Y), b.Position.Z, 9);
@@ -241,10 +256,11 @@ namespace ELRILOR.Tests
             var output = RunAll(new[] { "(__ELRILORLicenseON)" },
                 TinFromFile("Ground", "0,0,10", "10,0,10", "10,10,10", "0,10,10"),
                 TinFromFile("Design", "0,0,4", "10,0,6", "10,10,6", "0,10,4"),
-                new[] { "SRFDIFF", "@comboBox1=Ground", "@OK", "@comboBox1=Design", "@OK", "2,3", "30,30", "*Cancel*" });
-            Assert.Contains("[status] 10.000-4.400:ΔH=5.600", output);
-            Assert.Contains("[tooltip] ΔH=5.600", output);
-            Assert.Contains("10.000 - 4.400\nΔH=5.600", output);
+                new[] { "SRFDIFF", "@comboBox1=Ground", "@OK", "@comboBox1=Design", "@OK", "10,10", "30,30", "*Cancel*" });
+            // (10,10) is a vertex of both
+            Assert.Contains("[status] 10.000-6.000:ΔH=4.000", output);
+            Assert.Contains("[tooltip] ΔH=4.000", output);
+            Assert.Contains("10.000 - 6.000\nΔH=4.000", output);
             Assert.Equal(1, output.Split('\n').Count(l => l.StartsWith("ΔH=")));
             Assert.DoesNotContain(SurfaceCmd.pane, Autodesk.AutoCAD.ApplicationServices.Application.StatusBar.Panes.Cast<object>());
             Assert.Empty(Entities<Entity>());
@@ -264,7 +280,9 @@ namespace ELRILOR.Tests
             Assert.Null(Surface("Hill"));
             Assert.Contains("** ALERT: Surface area (slanted) = 105.456\nSurface area (horizontal) = 50.000", output);
             Assert.Contains("Surface: Hill\n", output);
-            Assert.Contains("Number of triangles: 2\nArea (slanted) = 105.46   Area (horizontal) = 50.00\nMin elevation = 10.000   Max elevation = 20.000", output);
+            // slopes of T1 (z = 10 + 0.2x + 1.8y) and T2 (z = 10 + 1.9x + 0.1y): √3.28 and √3.62
+            Assert.Contains("Number of triangles: 2\nArea (slanted) = 105.46   Area (horizontal) = 50.00\nMin elevation = 10.000   Max elevation = 20.000\n"
+                + "Min slope = 181.108%   Max slope = 190.263%", output);
             // 25 × 14 + 25 × 13.667
             Assert.Contains("** ALERT: Fill volume (to Z=0 plane ) = 691.667", output);
             var g = GroupsWithMembers("CS__Surface;Name=Hill").Single();
@@ -343,7 +361,7 @@ namespace ELRILOR.Tests
         [Fact]
         public void ManagerFitsBreaklinesAndAddsPointsAndPolylines()
         {
-            var output = RunAll(new[] { "LINE", "0,0,16.8", "20,10,11.6", "", "POINT", "15,16,30", "3DPOLY", "4,26,15", "25,23,15", "" },
+            var output = RunAll(new[] { "LINE", "0,0,16.8", "20,10,11.6", "", "POINT", "15,16,30", "3DPOLY", "4,26,15", "25,20,15", "" },
                 new[] { "(__ELRILORLicenseON)" }, Bowl(true),
                 new[] { "SURFMAN", "@Surface editor", "Breaklines", "W -1,-1 21,11", "", "Yes" });
             Assert.Contains("Selected surface: Bowl", output);
@@ -358,13 +376,16 @@ namespace ELRILOR.Tests
             Run("@Add points to surface", "15,16", "", "@OK");
             var withPoint = Surface("Bowl");
             Assert.Equal(fitted.Length + 2, withPoint.Length);
-            Assert.Equal(3, withPoint.Count(t => t.Any(p => p.X == 15 && p.Y == 16)));
+            // the point keeps its own height
+            Assert.Equal(3, withPoint.Count(t => t.Contains(new Point3d(15, 16, 30))));
 
             Run("@Add 3D polyline to surface", "(handent \"22\")", "", "@OK", "No");
+            // (25,20) lies on the grid edge from (20,20) to (30,20): the triangles on both sides are split, none of no area
             var withLine = Surface("Bowl");
             Assert.Equal(1125, withLine.Sum(Area2d), 6);
+            Assert.All(withLine, t => Assert.True(Area2d(t) > 1e-9));
             Assert.Contains(withLine, t => t.Contains(new Point3d(4, 26, 15)));
-            Assert.Contains(withLine, t => t.Contains(new Point3d(25, 23, 15)));
+            Assert.Contains(withLine, t => t.Contains(new Point3d(25, 20, 15)));
 
             // the polyline was not drawn: the faces of the group, redrawn after the break line, go back to the record
             Run("@Update surface", "20,0.1", "@OK", "@Quit");
@@ -375,10 +396,10 @@ namespace ELRILOR.Tests
         [Fact]
         public void ManagerContoursOfSelectedSurface()
         {
-            RunAll(Terrain, new[] { "SURFMAN", "@Create contours (isolines)", "@textBoxStep=2", "@OK", "@Quit" });
+            RunAll(new[] { "(__ELRILORLicenseON)" }, Pit(), new[] { "SURFMAN", "@Create contours (isolines)", "@textBoxStep=2", "@OK", "@Quit" });
             var g = GroupsWithMembers("CS__Isolines;Step=2;Highlight=5").Single();
-            Assert.Equal("12.000-20.000/2.000", g.group.GetXDataForApplication("CECS__Isolines").AsArray()[1].Value);
-            Assert.Equal(new double[] { 12, 14, 16, 18 }, g.members.Cast<Polyline>().Select(p => p.Elevation).Distinct().OrderBy(e => e));
+            Assert.Equal("-6.000-2.000/2.000", g.group.GetXDataForApplication("CECS__Isolines").AsArray()[1].Value);
+            Assert.Equal(new double[] { -6, -4, -2, 0, 2 }, g.members.Cast<Polyline>().Select(p => p.Elevation).Distinct().OrderBy(e => e));
         }
 
         [Fact]
@@ -387,15 +408,19 @@ namespace ELRILOR.Tests
             var output = RunAll(new[] { "(__ELRILORLicenseON)" },
                 TinFromFile("Ground", "0,0,10", "10,0,10", "10,10,10", "0,10,10"),
                 TinFromFile("Tilt", "0,0,5", "10,0,15", "10,10,15", "0,10,5"),
+                TinFromFile("Wide", "0,0,4", "10,0,4", "20,0,4", "20,10,4", "10,10,4", "0,10,4"),
                 new[] { "SURFMAN", "@listBox1=Ground", "@toolStripComboBox=Tilt", "@Calculate cut/fill", "@Yes",
-                    "@toolStripComboBoxOverlap=Tilt", "@Combine surfaces", "@comboBox1=Both", "@OK",
+                    "@toolStripComboBoxOverlap=Wide", "@Combine surfaces", "@comboBox1=Both", "@OK",
                     "@listBox1=Tilt", "@Export to LandXML", Path.GetFullPath("tilt.xml"), "@Quit" });
             Assert.Contains("Fill volume = 125.000\nCut volume = 125.000\n\nNet volume = 0.000\n\nOverlapping area = 100.000", output);
             Assert.NotNull(Surface("Volume[Ground_v_Tilt]"));
             // the fill/cut border runs along x=5, where Tilt crosses Z=10
             var edge = Vertices(Entities<Polyline3d>().Single());
             Assert.All(edge, p => { Assert.Equal(5, p.X, 9); Assert.Equal(10, p.Z, 9); });
-            Assert.NotEmpty(Surface("Both"));
+            // Ground, and of Wide the half that only meets Ground along x=10
+            var both = Surface("Both");
+            Assert.Equal(200, both.Sum(Area2d), 9);
+            Assert.Equal(2, both.Count(t => t.All(p => p.Z == 10)));
 
             var xml = System.Xml.Linq.XDocument.Load("tilt.xml");
             System.Xml.Linq.XNamespace ns = "http://www.landxml.org/schema/LandXML-1.1";

@@ -417,6 +417,8 @@ namespace LorraLix
             // All faces of fl2 are kept. A face of fl1 is added only where it neither crosses nor
             // lies inside any nearby face of fl2.
             newfl.AddRange(fl2);
+            // Two edges cross in plan when they meet at a point that is an end of neither.
+            bool Crosses(Point3d a, Point3d b, Point3d c, Point3d d) => CsUtil.inters2d(a, b, c, d, true) is Point3d x && new[] { a, b, c, d }.All(v => CsUtil.Distance2d(x, v) > 1e-9);
 
             ProgressMeter p = new ProgressMeter();
             p.Start("Combining surfaces...");
@@ -432,19 +434,21 @@ namespace LorraLix
                 {
                     try
                     {
-                        // The face conflicts with s when any of the nine edge pairs intersect in
-                        // plan or any vertex of f lies inside s. It is not tested whether s lies
+                        // The face conflicts with s when any of the nine edge pairs cross in
+                        // plan or a vertex or the centroid of f lies inside s; faces that only
+                        // touch at an edge or vertex do not. It is not tested whether s lies
                         // inside f.
-                        if ((CsUtil.inters2d(f.Vertex1, f.Vertex2, s.Vertex1, s.Vertex2, true) == null &&
-                        CsUtil.inters2d(f.Vertex1, f.Vertex2, s.Vertex3, s.Vertex2, true) == null &&
-                        CsUtil.inters2d(f.Vertex1, f.Vertex2, s.Vertex3, s.Vertex1, true) == null &&
-                        CsUtil.inters2d(f.Vertex3, f.Vertex2, s.Vertex1, s.Vertex2, true) == null &&
-                        CsUtil.inters2d(f.Vertex3, f.Vertex2, s.Vertex3, s.Vertex2, true) == null &&
-                        CsUtil.inters2d(f.Vertex3, f.Vertex2, s.Vertex3, s.Vertex1, true) == null &&
-                        CsUtil.inters2d(f.Vertex1, f.Vertex3, s.Vertex1, s.Vertex2, true) == null &&
-                        CsUtil.inters2d(f.Vertex1, f.Vertex3, s.Vertex3, s.Vertex2, true) == null &&
-                        CsUtil.inters2d(f.Vertex1, f.Vertex3, s.Vertex3, s.Vertex1, true) == null
-                        && !s.IsPointInside(f.Vertex1) && !s.IsPointInside(f.Vertex2) && !s.IsPointInside(f.Vertex3)) == false)
+                        if ((!Crosses(f.Vertex1, f.Vertex2, s.Vertex1, s.Vertex2) &&
+                        !Crosses(f.Vertex1, f.Vertex2, s.Vertex3, s.Vertex2) &&
+                        !Crosses(f.Vertex1, f.Vertex2, s.Vertex3, s.Vertex1) &&
+                        !Crosses(f.Vertex3, f.Vertex2, s.Vertex1, s.Vertex2) &&
+                        !Crosses(f.Vertex3, f.Vertex2, s.Vertex3, s.Vertex2) &&
+                        !Crosses(f.Vertex3, f.Vertex2, s.Vertex3, s.Vertex1) &&
+                        !Crosses(f.Vertex1, f.Vertex3, s.Vertex1, s.Vertex2) &&
+                        !Crosses(f.Vertex1, f.Vertex3, s.Vertex3, s.Vertex2) &&
+                        !Crosses(f.Vertex1, f.Vertex3, s.Vertex3, s.Vertex1)
+                        && !s.IsPointInside(f.Vertex1) && !s.IsPointInside(f.Vertex2) && !s.IsPointInside(f.Vertex3)
+                        && !s.IsPointInside(f.Vertex1 + (f.Vertex2 - f.Vertex1 + (f.Vertex3 - f.Vertex1)) / 3)) == false)
                         {
                             test = true;
                             break;

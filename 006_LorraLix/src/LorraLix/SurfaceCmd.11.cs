@@ -143,11 +143,11 @@ namespace LorraLix
         {
             Point3d? retnormal = null;
             comparept = pt;
-            // Only triangles whose circle strictly contains pt in plan are kept. Center and pt
-            // share the same Z, so the distance is horizontal. A point exactly on a circle is
-            // excluded.
+            // Only triangles whose circle contains pt in plan are kept. Center and pt
+            // share the same Z, so the distance is horizontal. A point exactly on a circle,
+            // as a vertex of the triangle is, is kept.
             if(order)
-                trilist = trilist.AsParallel().Where(fcr => pt.DistanceTo(new Point3d(fcr.Center.X, fcr.Center.Y, pt.Z)) < fcr.Radius).ToList();
+                trilist = trilist.AsParallel().Where(fcr => pt.DistanceTo(new Point3d(fcr.Center.X, fcr.Center.Y, pt.Z)) <= fcr.Radius).ToList();
 
             trilist.OrderBy(x => x.Center.DistanceTo(pt));
             for (int k = 0; k < trilist.Count; k++)
@@ -207,7 +207,7 @@ namespace LorraLix
             tri = default(facecrlist);
             comparept = pt;
             // Unlike the other overload, the circle filter here always runs.
-            trilist = trilist.ToList().Where(fcr => pt.DistanceTo(new Point3d(fcr.Center.X, fcr.Center.Y, pt.Z)) < fcr.Radius).ToList();
+            trilist = trilist.ToList().Where(fcr => pt.DistanceTo(new Point3d(fcr.Center.X, fcr.Center.Y, pt.Z)) <= fcr.Radius).ToList();
             trilist.OrderBy(x => x.Center.DistanceTo(pt)).ToList();
             for (int k = 0; k < trilist.Count; k++)
             {

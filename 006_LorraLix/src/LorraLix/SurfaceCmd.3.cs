@@ -278,10 +278,10 @@ namespace LorraLix
 
             ed.WriteMessage("\nMin surface elevation = {0:f3}\tMax surface elevation = {1:f3}", hmin, hmax);
             // visina prve i poslednje izolinije
-            double hfirst = (Math.Truncate(hmin / step) + 1.0) * step;
-            // The last contour is the multiple of step at or below hmax toward zero. With hmax =
+            double hfirst = (Math.Floor(hmin / step) + 1.0) * step;
+            // The last contour is the multiple of step at or below hmax. With hmax =
             // 47.8 and step = 5, hlast = 9 * 5 = 45. With hmax = 45 exactly, hlast = 45.
-            double hlast = Math.Truncate(hmax / step) * step;
+            double hlast = Math.Floor(hmax / step) * step;
             ed.WriteMessage("\nFirst contour elevation = {0:f3}\tLast contour elevation = {1:f3}", hfirst, hlast);
 
             LineWeight linew = LineWeight.ByLayer;

@@ -327,12 +327,12 @@ namespace LorraLix
       ed.WriteMessage("\nMin surface elevation = {0:f3}\tMax surface elevation = {1:f3}", minelev, maxelev);
 
       // This gives the first multiple of step strictly above the minimum. For example, 12.3 / 0.5
-      // = 24.6 truncates to 24, plus 1 gives 25, times 0.5 gives 12.5. A minimum of exactly 12.0
-      // also yields 12.5. Truncate rounds toward zero, so a minimum of -12.3 yields -11.5.
-      double minelev2 = (Math.Truncate(minelev / step) + 1) * step;
+      // = 24.6 rounds down to 24, plus 1 gives 25, times 0.5 gives 12.5. A minimum of exactly 12.0
+      // also yields 12.5, and a minimum of -12.3 yields -12.0.
+      double minelev2 = (Math.Floor(minelev / step) + 1) * step;
       // This gives the last multiple at or below the maximum. For example, 47.8 / 0.5 = 95.6
-      // truncates to 95, giving 47.5.
-      double maxelev2 = Math.Truncate(maxelev / step) * step;
+      // rounds down to 95, giving 47.5.
+      double maxelev2 = Math.Floor(maxelev / step) * step;
       ed.WriteMessage("\nFirst contour elevation = {0:f3}\tLast contour elevation = {1:f3}", minelev2, maxelev2);
 
       LineWeight lwt = LineWeight.ByLayer;

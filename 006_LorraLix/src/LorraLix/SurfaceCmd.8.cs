@@ -40,17 +40,20 @@ namespace LorraLix
 
             // Get min and max X.
             plista2.Sort(sortlist_minX); // X = Easting
-            // Pad the X range by 50 on each side so that no input point lies on the border of the
-            // starting triangles. xmin and xmax are returned with this padding.
-            xmin = plista2[0].X - 50.0;
-            xmax = plista2[plista2.Count - 1].X + 50.0;
+            // Pad the ranges on each side by 20 times the larger extent of the points (at least
+            // 50), so that no input point lies on the border of the starting triangles and the
+            // starting vertices stay outside the circles of thin hull triangles, as long strips
+            // have. xmin and xmax are returned with this padding.
+            double pad = Math.Max(50.0, 20.0 * Math.Max(plista2.Max(p => p.X) - plista2.Min(p => p.X), plista2.Max(p => p.Y) - plista2.Min(p => p.Y)));
+            xmin = plista2[0].X - pad;
+            xmax = plista2[plista2.Count - 1].X + pad;
 
             // Get min and max Y.
             plista2.Sort(sortlist_minY); // Y = Northing
             // The points are sorted by Y last, and the pruning step below relies on that order. Do
             // not sort the list again after this line.
-            double ymin = plista2[0].Y - 50.0;
-            double ymax = plista2[plista2.Count - 1].Y + 50.0;
+            double ymin = plista2[0].Y - pad;
+            double ymax = plista2[plista2.Count - 1].Y + pad;
 
             // Base triangle includes all the points.
             Point3d t1 = new Point3d(xmin, ymin, 0);

@@ -75,14 +75,14 @@ namespace LorraLix
             }
 
             /// <summary>
-            /// Is the point inside the triangle or on its border, in plan.
+            /// Is the point inside the triangle, not on its border, in plan.
             /// </summary>
             public bool IsPointInside(Point3d p)
             {
                 double s1 = (Vertex2.X - Vertex1.X) * (p.Y - Vertex1.Y) - (Vertex2.Y - Vertex1.Y) * (p.X - Vertex1.X);
                 double s2 = (Vertex3.X - Vertex2.X) * (p.Y - Vertex2.Y) - (Vertex3.Y - Vertex2.Y) * (p.X - Vertex2.X);
                 double s3 = (Vertex1.X - Vertex3.X) * (p.Y - Vertex3.Y) - (Vertex1.Y - Vertex3.Y) * (p.X - Vertex3.X);
-                return (s1 >= 0 && s2 >= 0 && s3 >= 0) || (s1 <= 0 && s2 <= 0 && s3 <= 0);
+                return (s1 > 0 && s2 > 0 && s3 > 0) || (s1 < 0 && s2 < 0 && s3 < 0);
             }
         }
 

@@ -184,10 +184,9 @@ namespace LorraLix
                 Plane pl = new Plane(p1, p2, p3);
                 Vector3d vv = pl.Normal; ;
                 // For a unit normal, sqrt(X²+Y²)/|Z| is tan of the tilt, which is the slope
-                // rise/run. This expression drops the square root, so it is (X²+Y²)/|Z|. For a
-                // normal of (0.6,0,0.8) that gives 0.45, not 0.75. A vertical face (Z=0) gets
-                // MaxValue.
-                double num = vv.Z != 0.0 ? Math.Abs((vv.Y * vv.Y + vv.X * vv.X) / vv.Z) : double.MaxValue;
+                // rise/run. For a normal of (0.6,0,0.8) that gives 0.75. A vertical face (Z=0)
+                // gets MaxValue.
+                double num = vv.Z != 0.0 ? Math.Abs(Math.Sqrt(vv.Y * vv.Y + vv.X * vv.X) / vv.Z) : double.MaxValue;
 
                 if (num < mindot) mindot = num;
                 if (num > maxdot) maxdot = num;

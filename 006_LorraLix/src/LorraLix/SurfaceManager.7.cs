@@ -58,15 +58,15 @@ namespace LorraLix
                     Point3d? nonnullablepoint = SurfaceCmd.ponsrf(ptpos, surfacelist, out foundface);
                     if (nonnullablepoint == null) continue;
 
-                    // The new vertex is the value returned by ponsrf, not the picked position. The
-                    // inserted elevation therefore comes from that call, not from the DBPoint's Z.
-                    Face newfacelist1 = new Face(nonnullablepoint.Value, foundface.Vertex1, foundface.Vertex2, true, true, true, true);
+                    // The new vertex is the picked position with the DBPoint's own Z; ponsrf only
+                    // finds the triangle that holds it.
+                    Face newfacelist1 = new Face(ptpos, foundface.Vertex1, foundface.Vertex2, true, true, true, true);
                     SurfaceCmd.facecrlist newf1 = new SurfaceCmd.facecrlist(newfacelist1);
 
-                    Face newfacelist2 = new Face(nonnullablepoint.Value, foundface.Vertex1, foundface.Vertex3, true, true, true, true);
+                    Face newfacelist2 = new Face(ptpos, foundface.Vertex1, foundface.Vertex3, true, true, true, true);
                     SurfaceCmd.facecrlist newf2 = new SurfaceCmd.facecrlist(newfacelist2);
 
-                    Face newfacelist3 = new Face(nonnullablepoint.Value, foundface.Vertex3, foundface.Vertex2, true, true, true, true);
+                    Face newfacelist3 = new Face(ptpos, foundface.Vertex3, foundface.Vertex2, true, true, true, true);
                     SurfaceCmd.facecrlist newf3 = new SurfaceCmd.facecrlist(newfacelist3);
                     // The found face is removed before its three replacements are added. A later
                     // point in the same loop then searches the refined list and can land in one of
@@ -220,7 +220,7 @@ namespace LorraLix
                         if (BellaVan.CsUtil.Distance2d(ptpos, CsUtil.ClosestPoint(ptpos, foundface.Vertex2, foundface.Vertex3)) < 0.000001) r23 = false;
                         if (BellaVan.CsUtil.Distance2d(ptpos, CsUtil.ClosestPoint(ptpos, foundface.Vertex3, foundface.Vertex1)) < 0.000001) r31 = false;
 
-                        // Unlike the point command, the polyline vertex keeps its own elevation
+                        // As in the point command, the polyline vertex keeps its own elevation
                         // here. The ponsrf result only decides whether the vertex lies on the
                         // surface.
                         Face newfacelist1 = new Face(ptpos, foundface.Vertex1, foundface.Vertex2, true, true, true, true);
@@ -233,8 +233,8 @@ namespace LorraLix
                         SurfaceCmd.facecrlist newf3 = new SurfaceCmd.facecrlist(newfacelist3);
                         surfacelist.Remove(foundface);
                         if (r12) surfacelist.Add(newf1);
-                        if (r23) surfacelist.Add(newf2);
-                        if (r31) surfacelist.Add(newf3);
+                        if (r31) surfacelist.Add(newf2);
+                        if (r23) surfacelist.Add(newf3);
                         //A point on an edge of an acute triangle gives a degenerate patch (line): split the neighbouring face too
                         if (!(r12 && r23 && r31))
                         {
@@ -263,8 +263,8 @@ namespace LorraLix
                                 newf3 = new SurfaceCmd.facecrlist(newfacelist3);
                                 surfacelist.Remove(closestf);
                                 if (r12) surfacelist.Add(newf1);
-                                if (r23) surfacelist.Add(newf2);
-                                if (r31) surfacelist.Add(newf3);
+                                if (r31) surfacelist.Add(newf2);
+                                if (r23) surfacelist.Add(newf3);
                                 // This second Remove finds nothing after the first and leaves the
                                 // list unchanged.
                                 surfacelist.Remove(closestf);
@@ -287,8 +287,8 @@ namespace LorraLix
                                 newf3 = new SurfaceCmd.facecrlist(newfacelist3);
                                 surfacelist.Remove(closestf);
                                 if (r12) surfacelist.Add(newf1);
-                                if (r23) surfacelist.Add(newf2);
-                                if (r31) surfacelist.Add(newf3);
+                                if (r31) surfacelist.Add(newf2);
+                                if (r23) surfacelist.Add(newf3);
                                 surfacelist.Remove(closestf);
                             }
                             else
@@ -309,8 +309,8 @@ namespace LorraLix
                                 newf3 = new SurfaceCmd.facecrlist(newfacelist3);
                                 surfacelist.Remove(closestf);
                                 if (r12) surfacelist.Add(newf1);
-                                if (r23) surfacelist.Add(newf2);
-                                if (r31) surfacelist.Add(newf3);
+                                if (r31) surfacelist.Add(newf2);
+                                if (r23) surfacelist.Add(newf3);
                                 surfacelist.Remove(closestf);
                             }
 

@@ -146,9 +146,9 @@ namespace LorraLix
             // The first contour is the next multiple of step strictly above minz, and the last is
             // the multiple at or below maxz. For example, minz 12.3, maxz 18.7 and step 0.5 give
             // 24.6 → 24 → 12.5 and 37.4 → 37 → 18.5. A minz of exactly 12.0 still starts at 12.5.
-            // Truncate rounds toward zero, and step must be non-zero.
-            var fCont = (Math.Truncate(minz / step) + 1) * step;
-            var lCont = Math.Truncate(maxz / step) * step;
+            // Floor rounds down, and step must be non-zero.
+            var fCont = (Math.Floor(minz / step) + 1) * step;
+            var lCont = Math.Floor(maxz / step) * step;
 
             ed.WriteMessage("\nFirst contour elevation = {0:f3}\tLast contour elevation = {1:f3}", fCont, lCont);
 
