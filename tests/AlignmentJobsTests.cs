@@ -80,14 +80,16 @@ namespace ELRILOR.Tests
         [Fact]
         public void DefineAlignmentFallsBackToThePickedElementAndSkipsAPlainPolylineSeed()
         {
-            // the selection cancelled: the picked line alone; a seed polyline without spiral data: nothing stored
+            // the selection cancelled: the picked line alone; a seed polyline without spiral data, or the name dialog
+            // cancelled: nothing stored
             var output = Run("(__ELRILORLicenseON)", "LINE", "0,0", "100,0", "", "PLINE", "0,10", "50,10", "",
-                "DEFINEALIGNMENT", "1,0", "20", "*Cancel*", "@textBox1=L", "@OK", "DEFINEALIGNMENT", "1,10", "0", "ALL", "");
+                "DEFINEALIGNMENT", "1,0", "20", "*Cancel*", "@textBox1=L", "@OK", "DEFINEALIGNMENT", "1,10", "0", "ALL", "",
+                "DEFINEALIGNMENT", "1,0", "0", "ALL", "", "@Cancel");
             Assert.Contains("Length = 100", output);
             Assert.Equal(new[] { 20.0, 20, 120 }, new[] { 1, 3, 4 }.Select(k => D(Record("ELRILOR_Alignments", "L")[k])));
             Assert.Equal(6, Record("ELRILOR_Alignments", "L").Length);
             Assert.Single(Groups("CS__Alignment"));
-            Assert.Equal(1, output.Split(new[] { "Design data explorer (DictManager) closed" }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(2, output.Split(new[] { "Design data explorer (DictManager) closed" }, StringSplitOptions.None).Length - 1);
         }
 
         [Fact]
@@ -115,30 +117,37 @@ namespace ELRILOR.Tests
         [Fact]
         public void DynamicAlignmentIsRecalculatedWhenItsTangentPolygonIsEdited()
         {
-            RunAfter(DrawAndDefine("A1"), "HCLOFFSET", "@OK", "@OK", "3.5", "", "DYNAMICALIGNMENT", "@OK");
+            // with an edge, a -5 edge line in two pieces, station text marks and point labels
+            RunAfter(DrawAndDefine("A1"), "HCLOFFSET", "@OK", "@OK", "3.5", "", "LINE", "0,-5", "40,-5", "", "LINE", "60,-5", "100,-5", "",
+                "DEFEDGELINE", "20,-5", "", "-5", "@OK", "DEFEDGELINE", "80,-5", "", "-5", "@OK", "STATIONHCL", "@OK", "100", "50",
+                "LBLALIPTS", "@OK", "Label", "Yes", "TS", "ST", "SC", "CS", "MC", "DYNAMICALIGNMENT", "@OK");
             var pol = Entities<Polyline>().Single(p => p.GetXDataForApplication("CECS_DynamicHcl") != null);
             Assert.Equal(new[] { new Point2d(0, 0), new Point2d(200, 0), new Point2d(200, 200) },
                 Enumerable.Range(0, 3).Select(pol.GetPoint2dAt));
             Assert.Equal(new Point3d(0, 100, 0), pol.GetXDataForApplication("CECS_DynamicHcl").AsArray()[2].Value);
-            // the user drags the PI to (250,0); at the end of the next command the alignment is rebuilt
-            InTransaction((tr, db) => { ((Polyline)tr.GetObject(pol.ObjectId, OpenMode.ForWrite)).SetPointAt(1, new Point2d(250, 0)); return 0; });
-            var output = Run("LINE", "500,500", "510,500", "");
+            // ludaclo moves the polygon's start to (10,0) and turns it by 0.05 there; at the command's end the alignment is rebuilt
+            var output = Run("ludaclo", "200,50", "A", "@OK", "10,0");
             Assert.Contains("Alignment geometry modified...", output);
+            var move = Matrix3d.Rotation(0.05, Vector3d.ZAxis, new Point3d(10, 0, 0)) * Matrix3d.Displacement(new Vector3d(10, 0, 0));
             var arcs = Entities<Arc>();
-            Assert.Equal(2, arcs.Length);
             var arc = arcs.Single(a => Math.Abs(a.Radius - 100) < 1e-9);
-            // the arc touches both tangents: its centre is R from the first one (y = 0) and from the second one
-            Assert.Equal(100, arc.Center.Y, 6);
-            var t2 = new Vector3d(-50, 200, 0).GetNormal();
-            Assert.Equal(100, Math.Abs(t2.X * arc.Center.Y - t2.Y * (arc.Center.X - 250)), 6);
+            Near(new Point3d(100, 100, 0).TransformBy(move), arc.Center);
             var rec = Record("ELRILOR_Alignments", "A1");
             Assert.Equal(14, rec.Length);
             Assert.Equal(arc.Handle.ToString(), rec[6].Value.ToString());
-            // the right edge is rebuilt on the new geometry
-            var edge = Groups("CS__AlignmentOffset=A1;Offset=3.5;WidFactor=0").Single();
-            var edgeArc = arcs.Single(a => a.ObjectId == edge.GetAllEntityIds()[1]);
-            Assert.Equal(103.5, edgeArc.Radius, 9);
-            Assert.Equal(arc.Center, edgeArc.Center);
+            // every edge is rebuilt on the new arc, the -5 edge line of two pieces as two
+            Assert.Equal(new[] { 95, 95, 100, 103.5 }, arcs.Select(a => Math.Round(a.Radius, 9)).OrderBy(r => r));
+            Assert.All(arcs, a => Near(arc.Center, a.Center));
+            // the station marks come back as texts 2.5 high, the first tick across the new start
+            var texts = Entities<DBText>();
+            Assert.Equal(new[] { "KM 0", "50", "0+100.00", "150", "0+200.00", "250", "0+300.00", "350", "0+100.00", "0+257.08", "0+357.08" },
+                texts.Select(t => t.TextString));
+            Assert.All(texts, t => Assert.Equal(2.5, t.Height));
+            var tick = Entities<Line>().First(l => Math.Abs(l.Length - 5) < 1e-9);
+            Near(new Point3d(10, 0, 0), tick.StartPoint + (tick.EndPoint - tick.StartPoint) * 0.5);
+            // the point labels come back as point labels: the arc's start, end and middle on the new arc
+            Assert.Equal(new[] { "SC", "CS", "MC" }, AttributeTexts("eleptcode"));
+            Near(new Point3d(100, 0, 0).TransformBy(move), Entities<BlockReference>()[0].Position);
         }
 
         // ---------------- offsets and edge lines ----------------
@@ -250,8 +259,9 @@ namespace ELRILOR.Tests
             // a station closer than 30 to a kept multiple of 5 takes its place
             Assert.Contains("Removed stations at: 0+130.00; 0+150.00; 0+250.00; 0+350.00;", output);
             Assert.Equal(new[] { 0, 50, 100, 170, 200, 257.08, 300, 357.08 }, Record("CECS_StationsSet", "SET1").Skip(1).Select(D));
-            // applied as station blocks; 357.08 (rounded up) lies past the end and is skipped
-            Assert.Equal(new[] { "Culvert", "0+050.00", "KM 0", "0+050.00", "0+100.00", "0+170.00", "0+200.00", "0+257.08", "0+300.00" }, AttributeTexts());
+            // applied as station blocks; 357.08 (rounded up) takes the end
+            Assert.Equal(new[] { "Culvert", "0+050.00", "KM 0", "0+050.00", "0+100.00", "0+170.00", "0+200.00", "0+257.08", "0+300.00", "0+357.08" }, AttributeTexts());
+            Near(new Point3d(200, 200, 0), Entities<BlockReference>().Last().Position);
             Assert.Equal("CS__AlignmentStations;Major=0;Minor=0", Groups("CS__AlignmentStations").Single().Description);
         }
 
@@ -342,6 +352,34 @@ namespace ELRILOR.Tests
             Assert.Equal(new object[] { "RightPaveEdge", "S1", baseLine.Handle.ToString() },
                 edge.GetXDataForApplication("ELRILOR_SuperelevationDiagram").AsArray().Skip(1).Select(t => t.Value.ToString()));
             Assert.Equal(new[] { "-8.3%", "-6.3%", "-6.3%" }, Entities<DBText>().Skip(Entities<DBText>().Length - 3).Select(t => t.TextString));
+        }
+
+        [Fact]
+        public void SuperelevationAfterACurveWithoutSpiralsEndsAtTheAlignmentEnd()
+        {
+            // A1: line, arc R 100 from 100 to 257.08 (-7 %), line to 357.08; fixed widths, then the edge groups
+            RunAfter(DrawAndDefine("A1"), "SUPERELEVATION", "@OK", "@Cancel", "3.5", "3.5", "@OK", "@buttonSave", "@textBox1=P1", "@OK",
+                "@buttonDraw", "0,-100", "@radioButtonCrowned", "@buttonSave", "@textBox1=P2", "@OK", "@button2",
+                "HCLOFFSET", "@OK", "@OK", "-3.5", "3.5", "", "SUPERELEVATION", "@OK", "@button1", "@OK", "@buttonSave", "@textBox1=P3", "@OK",
+                "@radioButtonCrowned", "@buttonSave", "@textBox1=P4", "@OK", "@button2");
+            Func<string, Point3d[]> right = name =>
+                Record("CECS_SuperelevationPattern", name).Select(t => (Point3d)t.Value).Where(p => p.Z == 1).ToArray();
+            // run out to -2.5 % over 2 * 3.5 * 4.5 = 31.5 after the arc, the crown back over 2 * 3.5 * 5 = 35, the end at 357.08
+            foreach (var name in new[] { "P1", "P3" })
+            {
+                Assert.Equal(new[] { 0, 92.125, 100, 257.0796, 288.5796, 357.0796 }, right(name).Select(p => Math.Round(p.X, 4)));
+                Assert.Equal(new[] { -2.5, -2.5, -7, -7, -2.5, -2.5 }, right(name).Select(p => p.Y));
+            }
+            foreach (var name in new[] { "P2", "P4" })
+            {
+                Assert.Equal(new[] { 0, 0, 100, 257.0796, 288.5796, 323.5796, 357.0796 }, right(name).Select(p => Math.Round(p.X, 4)));
+                Assert.Equal(new[] { 2.5, 2.5, -7, -7, -2.5, 2.5, 2.5 }, right(name).Select(p => p.Y));
+            }
+            // the diagram's edges end with its 0 % line
+            var baseLine = Entities<Line>().Single(l => l.GetXDataForApplication("ELRILOR_SuperelevationDiagram") != null);
+            var edges = Entities<Polyline>().Where(p => XData(p, "ELRILOR_SuperelevationDiagram")?.Length == 4).ToArray();
+            Assert.Equal(new[] { 357.0796, 357.0796, 357.0796 },
+                new[] { baseLine.EndPoint.X }.Concat(edges.Select(p => p.GetPoint2dAt(p.NumberOfVertices - 1).X)).Select(x => Math.Round(x, 4)));
         }
 
         [Fact]

@@ -149,8 +149,8 @@ namespace ELRILOR.Tests
             Run(Tangents);
             // the cursor 0.26 m under the crest gives Rv 208, taken down to the 50 step: 200
             var output = Run(Menu("Free vertical curve").Concat(new[] { "15,257.5", "50,255", "", "30,262.4" }).ToArray());
-            Assert.Contains("[tooltip] Rv=200.00", output);
-            Assert.Contains("[tooltip] Tg=10.00", output);
+            // the curve's figures, in one tool-tip after the design-data text while that is on (as from the start)
+            Assert.Contains("Rv=200.00\n[tooltip] Tg=10.00", output);
             Assert.Contains("[status] Rv=200.00", output);
             var curve = VerticalCurves().Single();
             Assert.Equal("200", Duckprof(curve)[0]);

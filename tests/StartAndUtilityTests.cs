@@ -121,6 +121,18 @@ namespace ELRILOR.Tests
             Assert.Contains("Latitude,Longitude: 44.78318978,20.43853673", output);
         }
 
+        [Fact]
+        public void CecsToolTipInTheStartDrawingSwitchesTheAttachedDesignDataToolTipOffAndOn()
+        {
+            // the tool-tip attached at the start shows once at a pick; off: none; on again: once
+            var output = RunProgram("LINE\n0,0\n100,0\n\nSELECT\n50,0\n\n(CecsToolTip)\nSELECT\n50,0\n\n(CecsToolTip)\nSELECT\n50,0\n\n",
+                ((WebProxy)WebRequest.DefaultWebProxy).Address.ToString());
+            Assert.Contains("Command: (CecsToolTip)\n0\nCommand: SELECT\nSelect objects: 50,0\n1 found", output);
+            Assert.Contains("Command: (CecsToolTip)\n1\nCommand: SELECT\nSelect objects: 50,0\n[tooltip] CECS design data\n[tooltip] L=100.000\n"
+                + "[tooltip] i=0.000%\n1 found", output);
+            Assert.Equal(2, output.Split(new[] { "[tooltip] CECS design data" }, StringSplitOptions.None).Length - 1);
+        }
+
         // ---------------- the status-bar pane ----------------
         [Fact]
         public void PaneRightClickUtilityMenuSendsItsCommandString()

@@ -18,7 +18,7 @@ namespace BellaVan
     /// </summary>
     public static class BellaVan
     {
-        public static bool _ToolTip;
+        public static bool _ToolTip = true;
         public static bool _CECSSmartData;
         public static ObjectId[] _selProfilIds = new ObjectId[0];
 
@@ -64,7 +64,8 @@ namespace BellaVan
 
         /// <summary>
         /// The point at station sta and offset off (positive to the right), and the unit travel
-        /// direction there; null when no element holds the station.
+        /// direction there; null when no element holds the station. A station listed to the cm
+        /// just past the end (0+284.25 for 284.2478) takes the end.
         /// </summary>
         public static Point3d? FindPtByStationOffset(List<string[]> hcl, double sta, double off, ref Vector3d dir)
         {
@@ -73,7 +74,7 @@ namespace BellaVan
             {
                 double s1 = double.Parse(row[1]);
                 double s2 = double.Parse(row[2]);
-                if (sta < s1 - 1e-9 || sta > s2 + 1e-9) continue;
+                if (sta < s1 - 1e-9 || sta > s2 + (row == hcl[hcl.Count - 1] ? 0.005 : 1e-9)) continue;
                 using (Transaction tr = db.TransactionManager.StartTransaction())
                 {
                     Curve c = (Curve)tr.GetObject(GetIdFromHandleString(row[0]), OpenMode.ForRead);

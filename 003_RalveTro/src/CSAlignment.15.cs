@@ -547,11 +547,12 @@ namespace RalveTro
                     edge.UpgradeOpen();
                     edge.Erase();
                     // The description is parsed as ';'-separated "key=value" fields. Fields 1 and
-                    // 2 hold the two offset values. This runs after Erase, so the erased group is
-                    // still readable inside the transaction.
+                    // 2 hold the two offset values; a "_1" suffix of a repeated description is
+                    // dropped. This runs after Erase, so the erased group is still readable inside
+                    // the transaction.
                     string[] pars = edge.Description.Split(new char[] { ';' });
                     double a = double.Parse(pars[1].Split(new char[] { '=' })[1]);
-                    double b = double.Parse(pars[2].Split(new char[] { '=' })[1]);
+                    double b = double.Parse(pars[2].Split(new char[] { '=' })[1].Split('_')[0]);
                     OffsetAlignment(osovina, a, b, true, astrLayer, astrColor);
                 }
                 tr.Commit();

@@ -33,6 +33,8 @@ namespace RalveTro
                     // without that xdata are left alone.
                     if (layer.GetXDataForApplication("CS_AlignmentLabels") == null || layer.GetXDataForApplication("CS_AlignmentLabels").AsArray()[1].Value.ToString() != osovina) continue;
                     Entity[] ents = CSAlignment.GetGroupEntities(layer);
+                    // LBLALIPTS marks (eleptcode blocks at the text height) come back as point marks.
+                    double[] pointMarks = ents.OfType<BlockReference>().Where(b => b.Name == "eleptcode").Select(b => b.ScaleFactors.X).ToArray();
                     foreach (Entity acEnt in ents)
                     {
                         // Only the first block reference found sets width, layer and color. Width
@@ -55,7 +57,8 @@ namespace RalveTro
                     layer.Erase();
                     // This is called once per matching group, so two groups for the same alignment
                     // redraw the labels twice.
-                    LabelAlignmentElements(osovina, "CLElement", width, scaleMod, "R=", "A=", true, "", lay, col);
+                    if (pointMarks.Length > 0) LabelElementPoints(osovina, "eleptcode", pointMarks[0], BellaVan.BellaVan.ReadRegistryDefaults("AlignmentPoints"));
+                    else LabelAlignmentElements(osovina, "CLElement", width, scaleMod, "R=", "A=", true, "", lay, col);
                 }
                 trans.Commit();
             }
@@ -105,6 +108,8 @@ namespace RalveTro
                 {
                     if (layer.GetXDataForApplication("CS_Stations") == null || layer.GetXDataForApplication("CS_Stations").AsArray()[1].Value.ToString() != osovina) continue;
                     Entity[] ents = CSAlignment.GetGroupEntities(layer);
+                    // STATIONHCL marks (ticks and texts) come back as text marks of their height.
+                    double textHeight = ents.OfType<DBText>().Select(t => t.Height).FirstOrDefault();
                     foreach (Entity acEnt in ents)
                     {
                         if (acEnt.GetType() == typeof(BlockReference) && width == 0)
@@ -125,7 +130,8 @@ namespace RalveTro
                     double fInt = Double.Parse(param[2].Split('=')[1]);
                     layer.UpgradeOpen();
                     layer.Erase();
-                    StationWithBlocks(osovina, sInt, fInt, width, scaleMod, null, lay, col);
+                    if (textHeight != 0) StationTextMarks(osovina, sInt, fInt, textHeight, scaleMod, null);
+                    else StationWithBlocks(osovina, sInt, fInt, width, scaleMod, null, lay, col);
                 }
                 trans.Commit();
             }

@@ -54,7 +54,7 @@ namespace RalveTro
                         if (index == elements.Count - 1)
                         {
                             last = points.Last();
-                            points.Add(new[] { last[0] + line.Length, Math.Sign(last[1]) * Ipmin });
+                            points.Add(new[] { double.Parse(elements[index][2]), Math.Sign(last[1]) * Ipmin });
                         }
                     }
                     else if (entity.GetType() == typeof(Polyline))
@@ -212,11 +212,6 @@ namespace RalveTro
                         double[] last = points.Last();
                         if (Math.Abs(last[1]) != Ipmin && 2d * width * (Math.Abs(last[1]) - Ipmin) < line.Length)
                             points.Add(new[] { last[0] + 2d * width * (Math.Abs(last[1]) - Ipmin), Math.Sign(last[1]) * Ipmin, Math.Sign(last[2]) * Ipmin });
-                        if (index == elements.Count - 1)
-                        {
-                            last = points.Last();
-                            points.Add(new[] { last[0] + line.Length, Math.Sign(last[1]) * Ipmin, Math.Sign(last[2]) * Ipmin });
-                        }
                         // After the straight's run-out, the profile is brought back to the normal
                         // crown. On the first element this repeats the starting crown point.
                         if (index == 0)
@@ -233,6 +228,11 @@ namespace RalveTro
                                 points.Add(new[] { last[0] + 2d * width * Math.Abs(last[1] + Ipmin), -Ipmin, Ipmin });
                             else if (last[2] != Ipmin && 2d * width * Math.Abs(last[2] - Ipmin) < line.Length)
                                 points.Add(new[] { last[0] + 2d * width * Math.Abs(last[2] - Ipmin), -Ipmin, Ipmin });
+                        }
+                        if (index == elements.Count - 1)
+                        {
+                            last = points.Last();
+                            points.Add(new[] { double.Parse(elements[index][2]), Math.Sign(last[1]) * Ipmin, Math.Sign(last[2]) * Ipmin });
                         }
                     }
                     else if (entity.GetType() == typeof(Polyline))
@@ -383,7 +383,7 @@ namespace RalveTro
                             if (index == elements.Count - 1)
                             {
                                 last = points.Last();
-                                points.Add(new[] { last[0] + line.Length, Math.Sign(last[1]) * Ipmin, left, right });
+                                points.Add(new[] { double.Parse(elements[index][2]), Math.Sign(last[1]) * Ipmin, left, right });
                             }
                         }
                         else if (entity.GetType() == typeof(Polyline))

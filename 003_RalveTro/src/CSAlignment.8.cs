@@ -110,11 +110,6 @@ namespace RalveTro
                                 retVal.Add(new double[] { retVal.Last()[0] + 2 * Math.Max(currentWL, currentWR) * (Math.Abs(retVal.Last()[1]) - Ipmin), Math.Sign(retVal.Last()[1]) * Ipmin, Math.Sign(retVal.Last()[2]) * Ipmin, currentWL, currentWR });
                             }
 
-                            // On the last segment, a closing row is added when the end station is
-                            // more than 1 mm past the last row.
-                            if (j == Hz.Count - 1 && double.Parse(Hz.Last()[2]) - retVal.Last()[0] > 0.001)
-                                retVal.Add(new double[] { retVal.Last()[0] + ((Line)ent).Length, Math.Sign(retVal.Last()[1]) * Ipmin, Math.Sign(retVal.Last()[2]) * Ipmin, currentWL, currentWR });
-
                             // Back on a line, the slope returns to the crowned -Ipmin/+Ipmin form
                             // over 2 * side width * the slope change. The left side is checked
                             // first and the right side only if the left needs nothing.
@@ -128,6 +123,11 @@ namespace RalveTro
                             {
                                 retVal.Add(new double[] { retVal.Last()[0] + 2 * (currentWR) * Math.Abs(retVal.Last()[2] - Ipmin), -1.0 * Ipmin, Ipmin, currentWL, currentWR });
                             }
+
+                            // On the last segment, a closing row is added when the end station is
+                            // more than 1 mm past the last row.
+                            if (j == Hz.Count - 1 && double.Parse(Hz.Last()[2]) - retVal.Last()[0] > 0.001)
+                                retVal.Add(new double[] { double.Parse(Hz.Last()[2]), Math.Sign(retVal.Last()[1]) * Ipmin, Math.Sign(retVal.Last()[2]) * Ipmin, currentWL, currentWR });
                         }
                         else if (ent.GetType() == typeof(Polyline))
                         {

@@ -414,6 +414,8 @@ namespace RalveTro
                     // The dialog may change name through ref. The group name and the XData below
                     // use this possibly updated name.
                     dr = BellaVan.NOD.DictManager("ELRILOR_Alignments", name, rb.AsArray(), out name);
+                    // A cancelled dialog stores nothing: the caller takes the empty name for that.
+                    if (dr != DialogResult.OK) return string.Empty;
                 }
                 else
                 {
