@@ -375,10 +375,10 @@ namespace ELRILOR.Tests
         [Fact]
         public void Ftline2profileDrawsTheLineIntoAProfileView()
         {
-            Run(Lines(StraightAlignment, new[] { "3DPOLY", "10,2,10", "30,-3,12", "" }));
-            // the profile view frame the absent profile module draws: A1 from station 0, base elevation 5, scale 10
-            ELRILOR.CSProfile.DrawProfile("T", P(0, 200), "A1", "P", new List<double[]>(), 0, 100, 5, 15, 10, 20, 1);
-            Run("FTLINE2PROFILE", "20,-0.5", "50,200");
+            // the profile view of A1 on G (5 at station 0 to 15 at 100) by DRAWPROFILE: from station 0, base elevation 5, scale 10
+            Run(Lines(Ground(x => 5 + x / 10.0), StraightAlignment, new[] { "DRAWPROFILE", "@comboBox1=A1", "@OK", "@comboBox1=G", "@OK", "0,200",
+                "3DPOLY", "10,2,10", "30,-3,12", "" }));
+            Run("FTLINE2PROFILE", "20,-0.5", "60,200");
             var profile = ExactEntities<Polyline>().Single(p => p.GetXDataForApplication("ELRILOR_Featureline") != null);
             Assert.Equal(new object[] { "ELRILOR_Featureline", "Profile", ExactEntities<Polyline3d>().Single().Handle.ToString() }, XDataValues(profile, "ELRILOR_Featureline"));
             Assert.Equal(new[] { P(10, 250), P(30, 270) }, Enumerable.Range(0, profile.NumberOfVertices).Select(profile.GetPoint3dAt));

@@ -511,7 +511,7 @@ namespace LorraLix
             subMenu.Click += (o, ee) => Application.DocumentManager.MdiActiveDocument.SendStringToExecute("FTLINE2PROFILE ", false, false, true);
             subMenu = ((ToolStripMenuItem)menuItem).DropDownItems.Add("Update featureline from profile");
             subMenu.ToolTipText = "Update featureline elevations based on profile for selected featureline\tFTLINE2PROFILE";
-            subMenu.Click += (o, ee) => Application.DocumentManager.MdiActiveDocument.SendStringToExecute("FTLINE2PROFILE ", false, false, true);
+            subMenu.Click += (o, ee) => Application.DocumentManager.MdiActiveDocument.SendStringToExecute("PROFILE2FTLINE ", false, false, true);
             subMenu = ((ToolStripMenuItem)menuItem).DropDownItems.Add("Apply elevations to featureline in profile");
             subMenu.ToolTipText = "Apply elevations based on picked profile entities to featureline projection in profile\tAPPLYELEVS2FTLINE";
             subMenu.Click += (o, ee) => Application.DocumentManager.MdiActiveDocument.SendStringToExecute("APPLYELEVS2FTLINE ", false, false, true);

@@ -21,6 +21,7 @@ namespace ELRILOR
 {
     public partial class CSProfile
     {
+        [CommandMethod("FREEVERTCURVE")]
         public static void FreeVerticalCurve(Entity ent = null)
         {
             Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;

@@ -139,6 +139,7 @@ namespace ELRILOR
             return g;
         }
 
+        [CommandMethod("DEFPROFALI")]
         public static void DefineProfileAlignment()
         {
             Document acdoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
@@ -278,6 +279,7 @@ namespace ELRILOR
             return pts.Select((p, i) => new double[] { p.X - view.StartPoint.X + s0, (p.Y - view.StartPoint.Y) / vscale + h0, rvs[i] }).ToList();
         }
 
+        [CommandMethod("APPLYELEVS2FTLINE")]
         public static void Pline2ProfileLines()
         {
             //parameterek beolvasása

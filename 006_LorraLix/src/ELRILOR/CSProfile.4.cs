@@ -32,6 +32,7 @@ namespace ELRILOR
         /// <param name="selected">The default value is false and this means that the user selection must be rendered
         /// on the difference zhe selected featureline is selected with the use of the internal function select profile view.
         /// On the value of true selected, the featureline is selected by the use of the global selection in ELRILOR.</param>
+        [Autodesk.AutoCAD.Runtime.CommandMethod("PROFILE2FTLINE")]
         public static void Profile2FeatureLine(bool selected = false)
         {
             var doc = AcAp.DocumentManager.MdiActiveDocument;
@@ -81,6 +82,13 @@ namespace ELRILOR
                     {
                         var pdata = pline.GetXDataForApplication("ELRILOR_SimpleProfile").AsArray();
                         var fid = BellaVan.BellaVan.GetIdFromHandleString(pdata[1].Value.ToString());
+                        // The self-profile line's data names its frame: the frame is taken as picked.
+                        if (tr.GetObject(fid, OpenMode.ForRead) is Polyline frame)
+                        {
+                            pline = frame;
+                            pdata = pline.GetXDataForApplication("ELRILOR_SimpleProfile").AsArray();
+                            fid = BellaVan.BellaVan.GetIdFromHandleString(pdata[1].Value.ToString());
+                        }
                         fline = (Polyline3d)tr.GetObject(fid, OpenMode.ForWrite);
                         // XData index 2 holds the base height and index 3 the vertical scale, both
                         // stored as text and parsed here.

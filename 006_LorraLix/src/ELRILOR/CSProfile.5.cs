@@ -11,13 +11,66 @@ namespace ELRILOR
 {
     public partial class CSProfile
     {
-        public static void StationElevation(Entity view) => LayoutLabel2Profile(view);
+        /// <summary>
+        /// Station/elevation markers in the profile view given, or picked when none is given: a
+        /// leader from each picked point to its label location, reading "station/elevation" of the
+        /// point with the CECS_StationElevation view handle that the live update reads. Text
+        /// height and precision are those of USERR1 and USERI4.
+        /// </summary>
+        [CommandMethod("STATIONELEV")]
+        public static void StationElevation(Entity view = null)
+        {
+            Document doc = Application.DocumentManager.MdiActiveDocument;
+            Editor ed = doc.Editor;
+            Handle pvid = GetProfileView(out _, out double stastart, out _, out double ymin, out _, out double vegzag, out Point3d origin, view);
+            if (pvid.Value == 0) return;
+            AddRegAppTableRecord("CECS_StationElevation");
+            double txtheight = double.Parse(Application.GetSystemVariable("USERR1").ToString());
+            txtheight = txtheight != 0 ? txtheight : 2.5;
+            int precision = int.Parse(Application.GetSystemVariable("USERI4").ToString());
+            PromptPointOptions ppo = new PromptPointOptions("\nPick point");
+            ppo.AllowNone = true;
+            PromptPointResult ppr = ed.GetPoint(ppo);
+            while (ppr.Status == PromptStatus.OK)
+            {
+                PromptPointOptions ppo2 = new PromptPointOptions("\nPick label location");
+                ppo2.BasePoint = ppr.Value;
+                ppo2.UseBasePoint = true;
+                ppo2.UseDashedLine = true;
+                PromptPointResult ppr2 = ed.GetPoint(ppo2);
+                if (ppr2.Status != PromptStatus.OK) return;
+                // As the live update computes it: station from the view's left edge, elevation
+                // from its bottom through the exaggeration.
+                double station = ppr.Value.X - origin.X + stastart, elevation = ymin + (ppr.Value.Y - origin.Y) / vegzag;
+                // A menu click is no command, so the drawing is locked before it is changed.
+                using (DocumentLock docLock = doc.LockDocument())
+                using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+                {
+                    BlockTableRecord btr = (BlockTableRecord)tr.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForWrite);
+                    MLeader mleader = new MLeader();
+                    mleader.ArrowSize = 0.6 * txtheight;
+                    mleader.AddFirstVertex(mleader.AddLeaderLine(ppr2.Value), ppr.Value);
+                    mleader.ContentType = ContentType.MTextContent;
+                    MText mtext = new MText();
+                    mtext.Contents = BellaVan.CsUtil.realtostat(station, precision) + "/" + string.Format("{0:F" + precision.ToString() + "}", elevation);
+                    mtext.TextHeight = txtheight;
+                    mleader.MText = mtext;
+                    mleader.XData = new ResultBuffer(new TypedValue((int)DxfCode.ExtendedDataRegAppName, "CECS_StationElevation"),
+                        new TypedValue((int)DxfCode.ExtendedDataAsciiString, pvid.ToString()));
+                    btr.AppendEntity(mleader);
+                    tr.AddNewlyCreatedDBObject(mleader, true);
+                    tr.Commit();
+                }
+                ppr = ed.GetPoint(ppo);
+            }
+        }
 
         /// <summary>
         /// Converts layout labels, or points picked in a profile view, into ProfileLabel blocks
         /// that show station, elevation and description. The text height and precision in USERR1
         /// and USERI4 are kept between runs.
         /// </summary>
+        [CommandMethod("PROFILELABELS")]
         public static void LayoutLabel2Profile(Entity view = null)
         {
             Document doc = Application.DocumentManager.MdiActiveDocument;
@@ -341,6 +394,7 @@ namespace ELRILOR
         /// Labels each vertex of a picked lightweight polyline with its elevation, and each segment
         /// with its slope in percent, using the Kota block.
         /// </summary>
+        [CommandMethod("LBLPROFPOLY")]
         public static void LabelProfilePolyline()
         {
             Document doc = Application.DocumentManager.MdiActiveDocument;

@@ -16,6 +16,7 @@ namespace ELRILOR
 {
     public partial class CSProfile
     {
+        [CommandMethod("LBLPROFDELTA")]
         public static void LabelProfile2TerrainDeltaElevations()
         {
             Document acDoc = Application.DocumentManager.MdiActiveDocument;

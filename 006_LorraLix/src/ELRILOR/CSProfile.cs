@@ -21,6 +21,7 @@ namespace ELRILOR
         #region Commands
 
         #region AddVerticalCurve Command
+        [CommandMethod("VERTCURVE")]
         public static void DrawVerticalCurve(Entity ent = null)
         {
             Document doc = Application.DocumentManager.MdiActiveDocument;
@@ -268,6 +269,7 @@ namespace ELRILOR
         #endregion
 
         #region FitVerticalCurve Command
+        [CommandMethod("FITVERTCURVE")]
         public static void FitVerticalCurve(Entity ent = null)
         {
             Document doc = Application.DocumentManager.MdiActiveDocument;

@@ -86,8 +86,9 @@ namespace ELRILOR
                 for (int ii = 1; ii < tanpol.NumberOfVertices - 1; ii++)
                 {
                     // Pno counts the non-polyline members seen before each DUCKPROF polyline, so
-                    // the curve at interior vertex ii was recorded at count ii.
-                    double upConstant = UpQuota.Find(x => x.Item1 == ii).Item2;
+                    // the curve at interior vertex ii was recorded at count ii; a break with no
+                    // curve keeps Rv 0.
+                    double upConstant = UpQuota.Find(x => x.Item1 == ii)?.Item2 ?? 0;
                     // Drawing to profile units: station = x - view start X + s0 and elevation = (y
                     // - view start Y) / vscale + h0. With vscale 10, h0 100 and a point 50 units
                     // above the view start, the elevation is 105.

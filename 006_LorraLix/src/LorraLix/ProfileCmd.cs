@@ -181,14 +181,18 @@ namespace LorraLix
         }
 
         /// <summary>
-        /// Draws label bands under a profile view: one closed polyline a band, starting at its top
-        /// left corner, each in its own group whose ELRILOR_ProfileViewLabel XData (view handle, band
-        /// name, text height, band height, text style) is what the CSProfile band labellers read.
+        /// Draws label bands under a profile view (picked when none is given): one closed polyline
+        /// a band, starting at its top left corner, each in its own group whose
+        /// ELRILOR_ProfileViewLabel XData (view handle, band name, text height, band height, text
+        /// style) is what the CSProfile band labellers read.
         /// </summary>
-        public static void AddProfileBands(Entity view)
+        [CommandMethod("PROFILEBANDS")]
+        public static void AddProfileBands(Entity view = null)
         {
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Editor ed = doc.Editor;
+            Handle viewHandle = CSProfile.GetProfileView(out _, out _, out _, out _, out _, out _, out _, view);
+            if (viewHandle.Value == 0) return;
             PromptIntegerResult count = ed.GetInteger(new PromptIntegerOptions("\nNumber of bands") { DefaultValue = 3, UseDefaultValue = true, AllowNegative = false, AllowZero = false });
             if (count.Status != PromptStatus.OK) return;
             PromptDoubleResult height = ed.GetDouble(new PromptDoubleOptions("\nBand height") { DefaultValue = 10, UseDefaultValue = true, AllowNegative = false, AllowZero = false });
@@ -202,7 +206,7 @@ namespace LorraLix
                 SurfaceCmd.AddRegAppTableRecord("ELRILOR_ProfileViewLabel");
                 using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
                 {
-                    view = (Entity)tr.GetObject(view.ObjectId, OpenMode.ForRead);
+                    view = (Entity)tr.GetObject(doc.Database.GetObjectId(false, viewHandle, 0), OpenMode.ForRead);
                     BlockTableRecord btr = (BlockTableRecord)tr.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForWrite);
                     DBDictionary groups = (DBDictionary)tr.GetObject(doc.Database.GroupDictionaryId, OpenMode.ForWrite);
                     Extents3d ext = view.GeometricExtents;
@@ -234,6 +238,102 @@ namespace LorraLix
                 }
             }
             ed.WriteMessage("\n{0} profile bands added.", count.Value);
+        }
+
+        /// <summary>
+        /// A profile view of a chosen alignment at a picked point, with the terrain line of a
+        /// chosen surface: the alignment's stations and the cut's elevations widened to whole
+        /// metres, ten times exaggerated, stations every 25 and elevations every metre, as
+        /// SurfaceCmd.SetParametersProfileForAlignment sets them. The line's text height, 2.5,
+        /// travels in its group description, which the profile line update reads.
+        /// </summary>
+        [CommandMethod("DRAWPROFILE")]
+        public static void DrawProfileView()
+        {
+            if (!BellaVan.LicenseManager.Instance.TestValid()) return;
+            string alignment = ChooseItem("ELRILOR_Alignments");
+            if (alignment == null) return;
+            string surface = ChooseItem("ELRILOR_Surfaces");
+            if (surface == null) return;
+            List<double[]> prof = CutSurface(alignment, surface, 2.5);
+            PromptPointResult ppr = Application.DocumentManager.MdiActiveDocument.Editor.GetPoint("\nPick insertion point:");
+            if (ppr.Status != PromptStatus.OK) return;
+            List<string[]> hcl = PlanCommand.GetHclFromXrecord(alignment);
+            CSProfile.DrawProfile(alignment + "@" + surface + "_2.5", ppr.Value, alignment, surface, prof, double.Parse(hcl[0][1]), double.Parse(hcl.Last()[2]),
+                Math.Floor(prof.Min(r => Math.Min(r[1], r[3]))), Math.Floor(prof.Max(r => Math.Max(r[1], r[3])) + 1), 10, 25, 1);
+        }
+
+        /// <summary>
+        /// Adds the terrain line of a chosen surface along the view's alignment to a picked
+        /// profile view, as DRAWPROFILE draws its own.
+        /// </summary>
+        [CommandMethod("ADDPROFILE")]
+        public static void AddProfileLine()
+        {
+            if (!BellaVan.LicenseManager.Instance.TestValid()) return;
+            Handle view = CSProfile.GetProfileView(out string alignment, out _, out _, out _, out _, out _, out _);
+            if (view.Value == 0) return;
+            string surface = ChooseItem("ELRILOR_Surfaces");
+            if (surface == null) return;
+            DrawProfile(CutSurface(alignment, surface, 2.5), Application.DocumentManager.MdiActiveDocument.Database.GetObjectId(false, view, 0),
+                alignment + "@" + surface + "_2.5", false);
+        }
+
+        /// <summary>
+        /// Draws a chosen profile alignment into a picked profile view and groups it as DEFPROFALI
+        /// does, so DYNAMICPROFILE can take it.
+        /// </summary>
+        [CommandMethod("ADDPROFALI")]
+        public static void AddProfileAlignmentToView()
+        {
+            if (!BellaVan.LicenseManager.Instance.TestValid()) return;
+            Database db = Application.DocumentManager.MdiActiveDocument.Database;
+            Handle view = CSProfile.GetProfileView(out _, out _, out _, out _, out _, out _, out _);
+            if (view.Value == 0) return;
+            string name = ChooseItem("ELRILOR_ProfileAlignments");
+            if (name == null) return;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                BlockTableRecord btr = (BlockTableRecord)tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite);
+                ObjectIdCollection ids = new ObjectIdCollection();
+                foreach (Curve curve in CSProfile.AddProfileAlignment(name, (Polyline)tr.GetObject(db.GetObjectId(false, view, 0), OpenMode.ForRead)))
+                {
+                    ids.Add(btr.AppendEntity(curve));
+                    tr.AddNewlyCreatedDBObject(curve, true);
+                }
+                DBDictionary groups = (DBDictionary)tr.GetObject(db.GroupDictionaryId, OpenMode.ForWrite);
+                Group grp = new Group("CS__ProfileViewAlignment;Name=" + name, true);
+                groups.SetAt("*", grp);
+                grp.Append(ids);
+                tr.AddNewlyCreatedDBObject(grp, true);
+                tr.Commit();
+            }
+        }
+
+        /// <summary>
+        /// Cuts a chosen surface along a chosen alignment and keeps the cut as the ELRILOR_Profiles
+        /// record "alignment.surface" as the LandXML import keeps a surface profile: each row as
+        /// its start (1010) and end (1011) point, station and elevation.
+        /// </summary>
+        [CommandMethod("CUTSURFACE")]
+        public static void CutSurfaceRecord()
+        {
+            if (!BellaVan.LicenseManager.Instance.TestValid()) return;
+            string alignment = ChooseItem("ELRILOR_Alignments");
+            if (alignment == null) return;
+            string surface = ChooseItem("ELRILOR_Surfaces");
+            if (surface == null) return;
+            BellaVan.NOD.writeXRecord("ELRILOR_Profiles", alignment + "." + surface, new ResultBuffer(CutSurface(alignment, surface, 2.5)
+                .SelectMany(r => new[] { new TypedValue(1010, new Point3d(r[0], r[1], 0)), new TypedValue(1011, new Point3d(r[2], r[3], 0)) }).ToArray()));
+        }
+
+        /// <summary>
+        /// The record of dict chosen in the design item dialog, null when the dialog is cancelled.
+        /// </summary>
+        private static string ChooseItem(string dict)
+        {
+            BellaVan.SelectDesignItem item = new BellaVan.SelectDesignItem(dict, false);
+            return Application.ShowModalDialog(item) == System.Windows.Forms.DialogResult.OK ? item.strResult : null;
         }
 
         private static List<Face> Faces(List<facecrlist> fl)

@@ -233,7 +233,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             w.Put("Description", description);
             if (!selectable) w.Put("Selectable", false);
             if (anonymous) w.Put("Anonymous", true);
-            foreach (var h in LiveMembers()) w.Put("Member", new ObjectId(db, h));
+            foreach (var h in DwgFormat.Snapping ? members : LiveMembers()) w.Put("Member", new ObjectId(db, h));
         }
         internal override void ReadFields(DwgTextReader r)
         {

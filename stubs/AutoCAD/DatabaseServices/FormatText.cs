@@ -187,13 +187,20 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal static bool Changed(DBObject o, Snapshot s)
         {
             if (o.ownerHandle != s.Owner || o.erased != s.Erased) return true;
-            var now = FieldsOf(o);
+            var now = Snap(o).Fields;
             if (now.Count != s.Fields.Count) return true;
             for (int i = 0; i < now.Count; i++) if (now[i].Key != s.Fields[i].Key || now[i].Value != s.Fields[i].Value) return true;
             return false;
         }
 
-        internal static Snapshot Snap(DBObject o) => new Snapshot { Fields = FieldsOf(o), Owner = o.ownerHandle, Erased = o.erased };
+        /// <summary>A state to put back on abort: unlike a file, it keeps a group's members erased since.</summary>
+        [ThreadStatic] internal static bool Snapping;
+        internal static Snapshot Snap(DBObject o)
+        {
+            Snapping = true;
+            try { return new Snapshot { Fields = FieldsOf(o), Owner = o.ownerHandle, Erased = o.erased }; }
+            finally { Snapping = false; }
+        }
 
         /// <summary>The stand-in class an object is written as (a plug-in subclass is written as its stand-in base).</summary>
         internal static Type StandInType(Type t)
