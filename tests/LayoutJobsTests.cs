@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
@@ -130,17 +131,25 @@ namespace ELRILOR.Tests
         [Fact]
         public void ProfileLayoutsAddPlanProfileBandAndStripViewports()
         {
-            Run(Layouts);
+            // A1 of Frames from LandXML with its profile alignment A1.VCL: 100 at station 0, 110 at 180 (vertical radius
+            // 2000), 104 at the end; the frames and layouts; a level surface at 95.5 and the view of A1 on it by DRAWPROFILE
+            // from (0,-300): base elevation 95, exaggeration 10
+            File.WriteAllLines("flat.dat", new[] { "1,-10,-10,95.5,P", "2,210,-10,95.5,P", "3,210,210,95.5,P", "4,-10,210,95.5,P" });
+            Run(Lines(LandXmlImport("a1.xml", @"<?xml version=""1.0"" encoding=""UTF-8""?>
+<LandXML xmlns=""http://www.landxml.org/schema/LandXML-1.2"" version=""1.2"">
+  <Project name=""Layouts""/>
+  <Alignments><Alignment name=""A1"" length=""357.079633"" staStart=""0"">
+    <CoordGeom><Line><Start>0 0</Start><End>0 100</End></Line>
+      <Curve rot=""ccw"" radius=""100""><Start>0 100</Start><Center>100 100</Center><End>100 200</End></Curve>
+      <Line><Start>100 200</Start><End>200 200</End></Line></CoordGeom>
+    <Profile><ProfAlign name=""VCL""><PVI>0 100</PVI><ParaCurve length=""178.877233157"">180 110</ParaCurve><PVI>357.07963267949 104</PVI></ProfAlign></Profile>
+  </Alignment></Alignments>
+</LandXML>"), Layouts.Skip(DrawAndDefine("A1").Length).ToArray(),
+                new[] { "BUILDTIN", "@radioButtonFile", "@OK", Path.GetFullPath("flat.dat"), "@comboBox1=Flat", "@OK", "No" }));
             LayoutManager.Current.CurrentLayout = "Model";  // the user goes back to the model tab
-            // the profile: 100 at station 0, 110 at 180 (vertical radius 2000), 104 at the end; its view from (0,-300),
-            // base elevation 95, exaggeration 10
-            BellaVan.NOD.writeXRecord("ELRILOR_ProfileAlignments", "A1.VCL", new ResultBuffer(new TypedValue(10, new Point3d(0, 100, 0)),
-                new TypedValue(10, new Point3d(180, 110, 2000)), new TypedValue(10, new Point3d(357.07963267949, 104, 0))));
-            Run("PLINE", "0,-300", "357.07963267949,-300", "357.07963267949,-100", "0,-100", "C");
-            SetXData(Last(), "CECS_ProfileView", new TypedValue(1000, "A1"), new TypedValue(1000, "A1.VCL"),
-                new TypedValue(1040, 0.0), new TypedValue(1040, 95.0), new TypedValue(1040, 10.0));
+            Run("DRAWPROFILE", "@comboBox1=A1", "@OK", "@comboBox1=Flat", "@OK", "0,-300");
             // sheets 180 high at 1:500, band headers in the 50 x 40 box left of the view
-            var output = Run("profLAYOUTS", "@OK", "100,-300", "180", "500", "-10,-300", "-60,-340", "P", "0", "0");
+            var output = Run("profLAYOUTS", "@OK", "357.0796,-296", "180", "500", "-10,-300", "-60,-340", "P", "0", "0");
             Assert.Contains("Adding to layout: P_4", output);
             var vps = InLayout<Viewport>("P_1").Skip(1).ToArray();
             Assert.Equal(7, vps.Length);
