@@ -33,18 +33,9 @@ namespace ELRILOR.Tests
         /// <summary>Script lines that import A1 of DrawAndDefine from LandXML with its profile alignment A1.VCL (PVIs at 0,
         /// 150 with a 40 m curve, 350: grades +4 % and -2 %) and the surface profiles A1.CL (level at 100) and A1.EDGE
         /// (3.5 m out: -2.5 % to station 100, -7 % from 150).</summary>
-        static string[] ImportWithProfiles() => LandXmlImport("a1.xml", @"<?xml version=""1.0"" encoding=""UTF-8""?>
-<LandXML xmlns=""http://www.landxml.org/schema/LandXML-1.2"" version=""1.2"">
-  <Project name=""Alignments""/>
-  <Alignments><Alignment name=""A1"" length=""357.079633"" staStart=""0"">
-    <CoordGeom><Line><Start>0 0</Start><End>0 100</End></Line>
-      <Curve rot=""ccw"" radius=""100""><Start>0 100</Start><Center>100 100</Center><End>100 200</End></Curve>
-      <Line><Start>100 200</Start><End>200 200</End></Line></CoordGeom>
-    <Profile><ProfAlign name=""VCL""><PVI>0 100</PVI><ParaCurve length=""40"">150 106</ParaCurve><PVI>350 102</PVI></ProfAlign>
+        static string[] ImportWithProfiles() => LandXmlImport("a1.xml", A1LandXml(@"<ProfAlign name=""VCL""><PVI>0 100</PVI><ParaCurve length=""40"">150 106</ParaCurve><PVI>350 102</PVI></ProfAlign>
       <ProfSurf name=""CL""><PntList2D>0 100 350 100</PntList2D></ProfSurf>
-      <ProfSurf name=""EDGE""><PntList2D>0 99.9125 100 99.9125 150 99.755 350 99.755</PntList2D></ProfSurf></Profile>
-  </Alignment></Alignments>
-</LandXML>");
+      <ProfSurf name=""EDGE""><PntList2D>0 99.9125 100 99.9125 150 99.755 350 99.755</PntList2D></ProfSurf>"));
 
         // picks on the elements of DrawAndDefineWithSpirals: a vertex of the first spiral, the middle of the
         // arc, a vertex of the second spiral

@@ -97,6 +97,18 @@ namespace ELRILOR.Tests
             "(__ELRILORLicenseON)", "LINE", "0,0", "100,0", "", "DEFINEALIGNMENT", "1,0", "0", "ALL", "", "@textBox1=A1", "@OK",
         };
 
+        /// <summary>LandXML text of A1 as DrawAndDefine draws it (357.08 long), with profile inside its Profile element.</summary>
+        protected static string A1LandXml(string profile) => @"<?xml version=""1.0"" encoding=""UTF-8""?>
+<LandXML xmlns=""http://www.landxml.org/schema/LandXML-1.2"" version=""1.2"">
+  <Project name=""Alignments""/>
+  <Alignments><Alignment name=""A1"" length=""357.079633"" staStart=""0"">
+    <CoordGeom><Line><Start>0 0</Start><End>0 100</End></Line>
+      <Curve rot=""ccw"" radius=""100""><Start>0 100</Start><Center>100 100</Center><End>100 200</End></Curve>
+      <Line><Start>100 200</Start><End>200 200</End></Line></CoordGeom>
+    <Profile>" + profile + @"</Profile>
+  </Alignment></Alignments>
+</LandXML>";
+
         /// <summary>Writes the LandXML text xml to file and returns the script lines that import all of it with LANDXML,
         /// then the answers.</summary>
         protected static string[] LandXmlImport(string file, string xml, params string[] answers)

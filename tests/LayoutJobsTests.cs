@@ -135,16 +135,7 @@ namespace ELRILOR.Tests
             // 2000), 104 at the end; the frames and layouts; a level surface at 95.5 and the view of A1 on it by DRAWPROFILE
             // from (0,-300): base elevation 95, exaggeration 10
             File.WriteAllLines("flat.dat", new[] { "1,-10,-10,95.5,P", "2,210,-10,95.5,P", "3,210,210,95.5,P", "4,-10,210,95.5,P" });
-            Run(Lines(LandXmlImport("a1.xml", @"<?xml version=""1.0"" encoding=""UTF-8""?>
-<LandXML xmlns=""http://www.landxml.org/schema/LandXML-1.2"" version=""1.2"">
-  <Project name=""Layouts""/>
-  <Alignments><Alignment name=""A1"" length=""357.079633"" staStart=""0"">
-    <CoordGeom><Line><Start>0 0</Start><End>0 100</End></Line>
-      <Curve rot=""ccw"" radius=""100""><Start>0 100</Start><Center>100 100</Center><End>100 200</End></Curve>
-      <Line><Start>100 200</Start><End>200 200</End></Line></CoordGeom>
-    <Profile><ProfAlign name=""VCL""><PVI>0 100</PVI><ParaCurve length=""178.877233157"">180 110</ParaCurve><PVI>357.07963267949 104</PVI></ProfAlign></Profile>
-  </Alignment></Alignments>
-</LandXML>"), Layouts.Skip(DrawAndDefine("A1").Length).ToArray(),
+            Run(Lines(LandXmlImport("a1.xml", A1LandXml(@"<ProfAlign name=""VCL""><PVI>0 100</PVI><ParaCurve length=""178.877233157"">180 110</ParaCurve><PVI>357.07963267949 104</PVI></ProfAlign>")), Layouts.Skip(DrawAndDefine("A1").Length).ToArray(),
                 new[] { "BUILDTIN", "@radioButtonFile", "@OK", Path.GetFullPath("flat.dat"), "@comboBox1=Flat", "@OK", "No" }));
             LayoutManager.Current.CurrentLayout = "Model";  // the user goes back to the model tab
             Run("DRAWPROFILE", "@comboBox1=A1", "@OK", "@comboBox1=Flat", "@OK", "0,-300");
