@@ -254,9 +254,10 @@ namespace FendaDex
       {
         // Only these five dictionary kinds are listed. The node key and label are the dictionary
         // name without its prefix ("ELRILOR_" or "CECS_").
-        if((d.Substring(d.IndexOf('_') + 1) == "Alignments" || d.Substring(d.IndexOf('_') + 1) == "Profiles" || d.Substring(d.IndexOf('_') + 1) == "ProfileAlignments" || d.Substring(d.IndexOf('_') + 1) == "SuperelevationPattern") || d.Substring(d.IndexOf('_') + 1) == "Surfaces")
+        string kind = d.Substring(d.IndexOf('_') + 1);
+        if((kind == "Alignments" || kind == "Profiles" || kind == "ProfileAlignments" || kind == "SuperelevationPattern") || kind == "Surfaces")
         {
-          TreeNode dictsNode = rootNode.Nodes.Add(d.Substring(d.IndexOf('_') + 1), d.Substring(d.IndexOf('_') + 1));
+          TreeNode dictsNode = rootNode.Nodes.Add(kind, kind);
           List<string> dictXrecords = BellaVan.NOD.ListaOsovina(d);
           foreach (var x in dictXrecords)
           {
