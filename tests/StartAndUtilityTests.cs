@@ -18,12 +18,12 @@ namespace ELRILOR.Tests
         public StartAndUtilityTests(HostFixture fixture) : base(fixture) { }
 
         // ---------------- shared input ----------------
-        /// <summary>A LandXML file: two COGO points, surface EG (two faces and an invisible one), alignment A1 (line
-        /// 0,0-100,0, clothoid A=100 to R=200 turning left, arc of 0.3 rad: 210 long) with a profile alignment, a
-        /// surface profile and one superelevation run.</summary>
+        /// <summary>A LandXML file of project P1 (a name shorter than 3 characters): two COGO points, surface EG (two
+        /// faces and an invisible one), alignment A1 (line 0,0-100,0, clothoid A=100 to R=200 turning left, arc of 0.3
+        /// rad: 210 long) with a profile alignment, a surface profile and one superelevation run.</summary>
         const string DemoXml = @"<?xml version=""1.0"" encoding=""UTF-8""?>
 <LandXML xmlns=""http://www.landxml.org/schema/LandXML-1.2"" version=""1.2"">
-  <Project name=""Demo""/>
+  <Project name=""P1""/>
   <CgPoints name=""PTS"">
     <CgPoint name=""1"" desc=""TREE"">4960000.5 7456000.25 101.5</CgPoint>
     <CgPoint name=""2"" desc=""POLE"">4960010 7456020 102</CgPoint>
@@ -296,7 +296,7 @@ namespace ELRILOR.Tests
         {
             var output = Run(Lines(ImportDemo(), new[] { "LANDXML", "I", "@toolStripButton1", "demo.xml", "@?treeView1", "@Cancel" }));
             Assert.Contains("Alignment: A1\nLength = 210\nStarting station: 0\nEnding station: 210.0000\nTangency test: PASS!", output);
-            Assert.Contains("[x] Demo\n    [x] CgPoints\n      [x] PTS\n    [x] Surfaces\n      [x] EG", output);
+            Assert.Contains("[x] P1\n    [x] CgPoints\n      [x] PTS\n    [x] Surfaces\n      [x] EG", output);
             // two visible faces of EG, as point triples (text is northing easting)
             Assert.Equal(6, Record("ELRILOR_Surfaces", "EG").Length);
             // line, clothoid (a polyline) and arc in the record, 210 long

@@ -422,6 +422,13 @@ namespace ELRILOR.Tests
             Assert.Equal(200, both.Sum(Area2d), 9);
             Assert.Equal(2, both.Count(t => t.All(p => p.Z == 10)));
 
+            // a face of Flat whose corners are Pit's and whose centroid lies on an edge of Pit still lies over Pit
+            RunAll(TinFromFile("Pit", "0,0,10", "100,0,10", "100,100,10", "0,100,10", "50,50,2"),
+                TinFromFile("Flat", "0,0,2", "100,0,2", "100,100,2", "0,100,2"),
+                new[] { "SURFMAN", "@listBox1=Pit", "@toolStripComboBoxOverlap=Flat", "@Combine surfaces", "@comboBox1=PitFlat", "@OK", "@Quit" });
+            Assert.Equal(10000, Surface("PitFlat").Sum(Area2d), 9);
+            Assert.Equal(4, Surface("PitFlat").Length);
+
             var xml = System.Xml.Linq.XDocument.Load("tilt.xml");
             System.Xml.Linq.XNamespace ns = "http://www.landxml.org/schema/LandXML-1.1";
             Assert.Equal("Tilt", xml.Root.Element(ns + "Surfaces").Element(ns + "Surface").Attribute("name").Value);

@@ -445,7 +445,7 @@ namespace FendaDex
       {
         string projectName = treeView1.Nodes[0].Text;
 
-        string extension = projectName.Substring(projectName.Length - 3).ToLower();
+        string extension = projectName.Substring(Math.Max(0, projectName.Length - 3)).ToLower();
         if (Text == "ELRILOR data importer")
         {
           // The dialog stays hidden while the import writes into the active drawing.

@@ -435,9 +435,8 @@ namespace LorraLix
                     try
                     {
                         // The face conflicts with s when any of the nine edge pairs cross in
-                        // plan or a vertex or the centroid of f lies inside s; faces that only
-                        // touch at an edge or vertex do not. It is not tested whether s lies
-                        // inside f.
+                        // plan, a vertex or the centroid of f lies inside s or the centroid of s
+                        // lies inside f; faces that only touch at an edge or vertex do not.
                         if ((!Crosses(f.Vertex1, f.Vertex2, s.Vertex1, s.Vertex2) &&
                         !Crosses(f.Vertex1, f.Vertex2, s.Vertex3, s.Vertex2) &&
                         !Crosses(f.Vertex1, f.Vertex2, s.Vertex3, s.Vertex1) &&
@@ -448,7 +447,8 @@ namespace LorraLix
                         !Crosses(f.Vertex1, f.Vertex3, s.Vertex3, s.Vertex2) &&
                         !Crosses(f.Vertex1, f.Vertex3, s.Vertex3, s.Vertex1)
                         && !s.IsPointInside(f.Vertex1) && !s.IsPointInside(f.Vertex2) && !s.IsPointInside(f.Vertex3)
-                        && !s.IsPointInside(f.Vertex1 + (f.Vertex2 - f.Vertex1 + (f.Vertex3 - f.Vertex1)) / 3)) == false)
+                        && !s.IsPointInside(f.Vertex1 + (f.Vertex2 - f.Vertex1 + (f.Vertex3 - f.Vertex1)) / 3)
+                        && !f.IsPointInside(s.Vertex1 + (s.Vertex2 - s.Vertex1 + (s.Vertex3 - s.Vertex1)) / 3)) == false)
                         {
                             test = true;
                             break;
