@@ -447,8 +447,8 @@ namespace LorraLix
                         !Crosses(f.Vertex1, f.Vertex3, s.Vertex3, s.Vertex2) &&
                         !Crosses(f.Vertex1, f.Vertex3, s.Vertex3, s.Vertex1)
                         && !s.IsPointInside(f.Vertex1) && !s.IsPointInside(f.Vertex2) && !s.IsPointInside(f.Vertex3)
-                        && !s.IsPointInside(f.Vertex1 + (f.Vertex2 - f.Vertex1 + (f.Vertex3 - f.Vertex1)) / 3)
-                        && !f.IsPointInside(s.Vertex1 + (s.Vertex2 - s.Vertex1 + (s.Vertex3 - s.Vertex1)) / 3)) == false)
+                        && !s.IsPointInside(Teziste(f.Vertex1, f.Vertex2, f.Vertex3))
+                        && !f.IsPointInside(Teziste(s.Vertex1, s.Vertex2, s.Vertex3))) == false)
                         {
                             test = true;
                             break;
