@@ -649,6 +649,7 @@ namespace FendaDex
                         // The handle string is parsed as base 16. For example "1A3" becomes 419.
                         long handleInt = Convert.ToInt64(handleStr, 16);
                         Handle h = new Handle(handleInt);
+                        int copiedBefore = objectList.Count;
                         try
                         {
                           ObjectId id = db.GetObjectId(false, h, 0); // Obtains object ids from handle.      
@@ -691,6 +692,8 @@ namespace FendaDex
                           }
                         }
                         catch (Exception) { }
+                        if (objectList.Count == copiedBefore)
+                          objectList.Add(null); // keeps one entry per group of four
                         i++;
                         i++;
                         i++;
@@ -727,6 +730,7 @@ namespace FendaDex
               // the same order as the Alignments entries.
               foreach (DBObject dbo in dbObjects.First())
               { 
+                if (dbo == null) { copiedCurvesHandles.Add(new Handle(0)); continue; }
                 ObjectId id = btr.AppendEntity((Entity)dbo);
                 acArradd.Add(id);
                 myT.AddNewlyCreatedDBObject(dbo, true);
@@ -772,6 +776,7 @@ namespace FendaDex
             TypedValue[] xrecTypedValues = (xrec.Item3.Data.AsArray()).Skip(2).ToArray(); // CurvesList
             for (int i = 0; i < xrecTypedValues.Length; i++)
             {
+              if (copiedCurvesHandles[i / 4].Value == 0) { i += 3; continue; } // curve not copied
               // i / 4 maps each group of four to its copied curve. i = 0 gives curve 0 and i = 4
               // gives curve 1. The handle is replaced by a soft pointer to the copy, and the other
               // three values are kept.
