@@ -226,15 +226,15 @@ namespace FendaDex
                 ali.CoordGeom.Spiral.Count > 0 ? ali.CoordGeom.Spiral[0].End.Point.ToPoint() : Point3d.Origin;
             Point3d startPt = Point3d.Origin;
 
-            // The first line is taken as the start when its start does not coincide (within
+            // The first line, if any, is taken as the start when its start does not coincide (within
             // 0.0001) with the end of the first curve or first spiral. If it coincides, the first
-            // curve is tried the same way, and otherwise the first spiral is used.
-            if (CsUtil.Distance2d(coordLine, coordCurve2) > 0.0001 &&
+            // curve, if any, is tried the same way, and otherwise the first spiral is used.
+            if (ali.CoordGeom.Line.Count > 0 && CsUtil.Distance2d(coordLine, coordCurve2) > 0.0001 &&
                 CsUtil.Distance2d(coordLine, coordSpiral2) > 0.0001)
             {
                 startPt = coordLine;
             }
-            else if (CsUtil.Distance2d(coordCurve, coordLine2) > 0.0001 && CsUtil.Distance2d(coordCurve, coordSpiral2) > 0.0001)
+            else if (ali.CoordGeom.Curve.Count > 0 && CsUtil.Distance2d(coordCurve, coordLine2) > 0.0001 && CsUtil.Distance2d(coordCurve, coordSpiral2) > 0.0001)
             {
                 startPt = coordCurve;
             }
@@ -263,9 +263,9 @@ namespace FendaDex
                     sa = ea;
                     ea = swap;
                 }
-                // The radius is parsed with the current culture, so a file written with a decimal
-                // point may fail or be misread on a system that uses a decimal comma.
-                Arc arc = new Arc(center, double.Parse(c.Radius), sa, ea);
+                // The radius is parsed with the invariant culture, so a decimal point in the file
+                // is read the same way on every system.
+                Arc arc = new Arc(center, double.Parse(c.Radius, System.Globalization.CultureInfo.InvariantCulture), sa, ea);
 
                 alignCurves.Add(arc);
             }
@@ -282,9 +282,9 @@ namespace FendaDex
                 Point3d pt2 = s.End.Point.ToPoint();
                 Point3d ptipk = s.PI.Point.ToPoint();
                 // An "INF" radius is held as 0, meaning the straight (tangent) end of the spiral.
-                double r1 = s.RadiusEnd=="INF"?0:double.Parse(s.RadiusEnd);
-                double r2 = s.RadiusStart == "INF" ? 0 : double.Parse(s.RadiusStart);
-                double length = double.Parse(s.Length);
+                double r1 = s.RadiusEnd=="INF"?0:double.Parse(s.RadiusEnd, System.Globalization.CultureInfo.InvariantCulture);
+                double r2 = s.RadiusStart == "INF" ? 0 : double.Parse(s.RadiusStart, System.Globalization.CultureInfo.InvariantCulture);
+                double length = double.Parse(s.Length, System.Globalization.CultureInfo.InvariantCulture);
                 string spiType = s.SpiType;
                 string rot = s.Rot;
                 Point3d ptstart = Point3d.Origin; double rh = 0; double rl = 0; double a = 0;
@@ -353,15 +353,20 @@ namespace FendaDex
                 tr.Commit();
                 
             }
-            double startSta = double.Parse(ali.StaStart);
+            double startSta = double.Parse(ali.StaStart, System.Globalization.CultureInfo.InvariantCulture);
             double tmp = startSta;
             // The element with an endpoint closest to the chosen start point is used as the first
-            // element. This throws when the alignment has no lines or arcs, because alignCurves is
-            // then empty.
-            ObjectId startId =
-                alignCurves.OrderBy(
-                    x =>
-                        Math.Min(CsUtil.Distance2d(x.StartPoint, startPt), CsUtil.Distance2d(x.EndPoint, startPt))).ToList().First().ObjectId;
+            // element. Spirals are candidates too, so an alignment may begin with one.
+            ObjectId startId;
+            using (Transaction tr = doc.Database.TransactionManager.StartOpenCloseTransaction())
+            {
+                startId = geometryIdCollection.Cast<ObjectId>().OrderBy(
+                    id =>
+                    {
+                        Curve x = (Curve)tr.GetObject(id, OpenMode.ForRead);
+                        return Math.Min(CsUtil.Distance2d(x.StartPoint, startPt), CsUtil.Distance2d(x.EndPoint, startPt));
+                    }).First();
+            }
             ObjectIdCollection orderedCurves = null;
             // OrderAlignment chains the elements from startId and fills orderedCurves and the
             // per-element station info; tmp is passed by ref so startSta is left unchanged.
@@ -378,7 +383,7 @@ namespace FendaDex
             // Length and StaStart are passed as strings, so {0:F4} and {1:F4} print them
             // unformatted; only the ending station is numeric.
             doc.Editor.WriteMessage("\nAlignment: " + alignName + "\nLength = {0:F4}\nStarting station: {1:F4}\nEnding station: {2:F4}\nTangency test: " + tangencyTest ,
-                ali.Length, ali.StaStart, double.Parse(ali.Length) + double.Parse(ali.StaStart));
+                ali.Length, ali.StaStart, double.Parse(ali.Length, System.Globalization.CultureInfo.InvariantCulture) + double.Parse(ali.StaStart, System.Globalization.CultureInfo.InvariantCulture));
 
             if (ali.Profile == null) return;
 
@@ -395,11 +400,11 @@ namespace FendaDex
                         // A PVI is stored as {station, elevation, 0}. A parabolic curve keeps its
                         // length as the third value, and the two kinds are merged and sorted by
                         // station below.
-                        pvis.Add(new[] { double.Parse(s.Split(' ')[0]), double.Parse(s.Split(' ')[1]), 0 });
+                        pvis.Add(new[] { double.Parse(s.Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(s.Split(' ')[1], System.Globalization.CultureInfo.InvariantCulture), 0 });
                     }
                     foreach (ParaCurve paraCurve in prfAlg.ParaCurve)
                     {
-                        pvis.Add(new[] { double.Parse(paraCurve.Text.Split(' ')[0]), double.Parse(paraCurve.Text.Split(' ')[1]), double.Parse(paraCurve.Length) });                        
+                        pvis.Add(new[] { double.Parse(paraCurve.Text.Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(paraCurve.Text.Split(' ')[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(paraCurve.Length, System.Globalization.CultureInfo.InvariantCulture) });                        
                     }
                     pvis = pvis.OrderBy(x => x[0]).ToList();
                     int ind = 0; double thisSlope = 0, nextSlope = 0;
@@ -439,8 +444,8 @@ namespace FendaDex
                     // once as the next top point.
                     for (int i = 0; i < points.Count-3; i++)
                     {
-                        Point3d topPoint = new Point3d(double.Parse(points[i]), double.Parse(points[i + 1]),0);
-                        Point3d botPoint = new Point3d(double.Parse(points[i + 2]), double.Parse(points[i + 3]), 0);
+                        Point3d topPoint = new Point3d(double.Parse(points[i], System.Globalization.CultureInfo.InvariantCulture), double.Parse(points[i + 1], System.Globalization.CultureInfo.InvariantCulture),0);
+                        Point3d botPoint = new Point3d(double.Parse(points[i + 2], System.Globalization.CultureInfo.InvariantCulture), double.Parse(points[i + 3], System.Globalization.CultureInfo.InvariantCulture), 0);
                         param.Add(new TypedValue(1010, topPoint));
                         param.Add(new TypedValue(1011, botPoint));
                         i++;
@@ -462,7 +467,7 @@ namespace FendaDex
                 // entered as a positive percentage.
                 double normalSlopeLeft = pdr.Value;
                 double normalSlopeRight = normalSlopeLeft;
-                double clStart = double.Parse(ali.StaStart);
+                double clStart = double.Parse(ali.StaStart, System.Globalization.CultureInfo.InvariantCulture);
            
                 List<double[]> suppatternLt = new List<double[]>();
                 List<double[]> suppatternRt = new List<double[]>();
@@ -476,13 +481,13 @@ namespace FendaDex
                 {
                     if (supers.FullSuperelev == null) continue;
 
-                    double fullsuperslope = double.Parse(supers.FullSuperelev);
-                    double sta_startOfRunoutRT = supers.BeginRunoutSta != null ? double.Parse(supers.BeginRunoutSta) : 0;
-                    double sta_startOfRunoffRT = supers.BeginRunoffSta != null ? double.Parse(supers.BeginRunoffSta) : 0;
-                    double sta_fullSuperRT = double.Parse(supers.FullSuperSta);
-                    double sta_endOfRunoffRT = double.Parse(supers.RunoffSta);
-                    double sta_startOfRunoutLT = supers.StartofRunoutSta != null ? double.Parse(supers.StartofRunoutSta) : 0;
-                    double sta_endOfRunoutLT = supers.EndofRunoutSta != null ? double.Parse(supers.EndofRunoutSta) : 0;
+                    double fullsuperslope = double.Parse(supers.FullSuperelev, System.Globalization.CultureInfo.InvariantCulture);
+                    double sta_startOfRunoutRT = supers.BeginRunoutSta != null ? double.Parse(supers.BeginRunoutSta, System.Globalization.CultureInfo.InvariantCulture) : 0;
+                    double sta_startOfRunoffRT = supers.BeginRunoffSta != null ? double.Parse(supers.BeginRunoffSta, System.Globalization.CultureInfo.InvariantCulture) : 0;
+                    double sta_fullSuperRT = double.Parse(supers.FullSuperSta, System.Globalization.CultureInfo.InvariantCulture);
+                    double sta_endOfRunoffRT = double.Parse(supers.RunoffSta, System.Globalization.CultureInfo.InvariantCulture);
+                    double sta_startOfRunoutLT = supers.StartofRunoutSta != null ? double.Parse(supers.StartofRunoutSta, System.Globalization.CultureInfo.InvariantCulture) : 0;
+                    double sta_endOfRunoutLT = supers.EndofRunoutSta != null ? double.Parse(supers.EndofRunoutSta, System.Globalization.CultureInfo.InvariantCulture) : 0;
 
                     // Any runout station means the normal crown is reversed on one side, which
                     // later negates the normal slopes on the left.
@@ -539,10 +544,10 @@ namespace FendaDex
 
                 // When the pattern stops more than 0.01 before the alignment end, a normal-slope
                 // row is added at the end station (StaStart + Length).
-                if ((suppatternLt.Last()[0] - (double.Parse(ali.StaStart) + double.Parse(ali.Length))) < -0.01)
+                if ((suppatternLt.Last()[0] - (double.Parse(ali.StaStart, System.Globalization.CultureInfo.InvariantCulture) + double.Parse(ali.Length, System.Globalization.CultureInfo.InvariantCulture))) < -0.01)
                 {
-                    suppatternLt.Add(new[] { double.Parse(ali.StaStart) + double.Parse(ali.Length), normalSlopeLeft, -1 });
-                    suppatternRt.Add(new[] { double.Parse(ali.StaStart) + double.Parse(ali.Length), normalSlopeRight, 1 });
+                    suppatternLt.Add(new[] { double.Parse(ali.StaStart, System.Globalization.CultureInfo.InvariantCulture) + double.Parse(ali.Length, System.Globalization.CultureInfo.InvariantCulture), normalSlopeLeft, -1 });
+                    suppatternRt.Add(new[] { double.Parse(ali.StaStart, System.Globalization.CultureInfo.InvariantCulture) + double.Parse(ali.Length, System.Globalization.CultureInfo.InvariantCulture), normalSlopeRight, 1 });
                 }
                 if (reverseSign)
                 {
@@ -1688,6 +1693,11 @@ namespace FendaDex
         }
 
         [CommandMethod("DYNAMICPROFILE")]
+        public static void DynamicProfileAlignment()
+        {
+            DynamicProfileAlignment("");
+        }
+
         public static void DynamicProfileAlignment(string niveleta = "")
         {
             if (!LicenseManager.Instance.TestValid()) return;
