@@ -53,8 +53,11 @@ namespace LorraLix
         private void _bubble_Closed(object sender, TrayItemBubbleWindowClosedEventArgs e)
         {
             Autodesk.AutoCAD.ApplicationServices.Application.StatusBar.TrayItems.Remove(_item);
-            _bubble.Dispose();
-            _bubble = null;
+            TrayItemBubbleWindow closed = sender as TrayItemBubbleWindow ?? _bubble;
+            if (closed != null)
+                closed.Dispose();
+            if (ReferenceEquals(_bubble, closed))
+                _bubble = null;
         }
     }
 }
