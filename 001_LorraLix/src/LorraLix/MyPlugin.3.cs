@@ -20,6 +20,8 @@ namespace LorraLix
     public partial class MyPlugin : IExtensionApplication
     {
         #region mapping
+        // Id of the object the context menu was last built for.
+        private ObjectId _entityId;
         //Misc mapping: polylines, lines, texts etc
         private void getContextMenu(ref ContextMenuStrip cms, Autodesk.AutoCAD.EditorInput.PromptSelectionResult ss)
         {
@@ -28,15 +30,17 @@ namespace LorraLix
             // sections), so one object can add several sections to the same menu.
             var doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             // This transaction is only disposed, never committed, so nothing opened here is
-            // changed. _entity keeps a reference to an object opened in it, which the click
-            // handlers use after it has ended.
+            // changed. _entity keeps a reference to an object opened in it; the click handlers
+            // reopen the object by its id after it has ended.
             Transaction tr = doc.Database.TransactionManager.StartTransaction();
             // Only the first selected id is used. The result must have status OK with at least one
             // object, or this indexing throws.
             Entity ent = (Entity)tr.GetObject(ss.Value.GetObjectIds()[0], OpenMode.ForRead);
-            // Stored for UpdateProfileLine_Click, which reads the profile view xdata from it
+            // The id is stored for UpdateProfileLine_Click, which reads the profile view xdata
             // later, outside this method.
             _entity = ent;
+            ObjectId entId = ent.ObjectId;
+            _entityId = entId;
             //test if group
             if (BellaVan.BellaVan.GetGroupsForObjectId(_entity.ObjectId).Length != 0)
             {
@@ -244,35 +248,35 @@ namespace LorraLix
 
                     tsi = cms.Items.Add("Update profile lines in view");
                     tsi.ForeColor = Color.ForestGreen;
-                    // A named handler rather than a lambda. It reads the profile from _entity, not
+                    // A named handler rather than a lambda. It reads the profile from _entityId, not
                     // from a captured variable.
                     tsi.Click += UpdateProfileLine_Click;
                     cms.Items.Add("-");
                     //style 1
                     tsi = cms.Items.Add("Vertical curve");
                     tsi.ForeColor = color;
-                    // The lambdas capture ent, which was opened in the transaction above that is
-                    // disposed at the end of this method.
-                    tsi.Click += (o, ee) => CSProfile.DrawVerticalCurve(ent);
+                    // The lambdas capture the id and reopen the entity, since the transaction
+                    // above is disposed at the end of this method.
+                    tsi.Click += (o, ee) => RunWithEntity(entId, en => CSProfile.DrawVerticalCurve(en));
                     //style 2
                     tsi = cms.Items.Add("Free vertical curve");
                     tsi.ForeColor = color;
-                    tsi.Click += (o, ee) => CSProfile.FreeVerticalCurve(ent);
+                    tsi.Click += (o, ee) => RunWithEntity(entId, en => CSProfile.FreeVerticalCurve(en));
                     //style 3
                     tsi = cms.Items.Add("Fit vertical curve");
                     tsi.ForeColor = color;
-                    tsi.Click += (o, ee) => CSProfile.FitVerticalCurve(ent);
+                    tsi.Click += (o, ee) => RunWithEntity(entId, en => CSProfile.FitVerticalCurve(en));
                     cms.Items.Add("-");
                     //horizontal bands
                     tsi = cms.Items.Add("Define profile bands");
                     tsi.ForeColor = color;
-                    tsi.Click += (o, ee) => ProfileCmd.AddProfileBands(ent);
+                    tsi.Click += (o, ee) => RunWithEntity(entId, en => ProfileCmd.AddProfileBands(en));
 
                     //station - elevation markers
 
                     tsi = cms.Items.Add("Station / Elevation marker");
                     tsi.ForeColor = color;
-                    tsi.Click += (o, ee) => CSProfile.StationElevation(ent);
+                    tsi.Click += (o, ee) => RunWithEntity(entId, en => CSProfile.StationElevation(en));
 
                 }
                 //simple profile
@@ -394,6 +398,17 @@ namespace LorraLix
             // Called on the normal path only, so an exception above leaves the transaction
             // undisposed.
             tr.Dispose();
+        }
+        // Opens the entity by id in a new transaction and passes it to the action.
+        private void RunWithEntity(ObjectId id, Action<Entity> action)
+        {
+            Document doc = acApp.DocumentManager.MdiActiveDocument;
+            using (DocumentLock docLock = doc.LockDocument())
+            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            {
+                action((Entity)tr.GetObject(id, OpenMode.ForRead));
+                tr.Commit();
+            }
         }
         /// <summary>
         /// Shows the utility menu at the given screen coordinates. Every item sends a command
@@ -522,7 +537,7 @@ namespace LorraLix
         }
         /// <summary>
         /// Redraws every surface profile line that belongs to the profile view whose base polyline
-        /// is _entity. It erases the old line entities and cuts the surface again.
+        /// is _entityId. It erases the old line entities and cuts the surface again.
         /// </summary>
         private void UpdateProfileLine_Click(object sender, EventArgs e)
         {
@@ -533,12 +548,15 @@ namespace LorraLix
             {
                 // Expected xdata layout: [1] view name, [3] and [4] doubles, [5] a double named
                 // VES. A non-double value at [3] to [5] makes the casts throw.
-                TypedValue[] tv = _entity.GetXDataForApplication("CECS_ProfileView").AsArray();
+                using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+                {
+                Entity pvEnt = (Entity)tr.GetObject(_entityId, OpenMode.ForRead);
+                TypedValue[] tv = pvEnt.GetXDataForApplication("CECS_ProfileView").AsArray();
                 string pwname = tv[1].Value.ToString();
                 double rl = (double)tv[3].Value;
                 double rr = (double)tv[4].Value;
                 double VES = (double)tv[5].Value;
-                Polyline ent = (Polyline)_entity;    //base line
+                Polyline ent = (Polyline)pvEnt;    //base line
                 Point3d Pt = ent.StartPoint;
                 // Window selection picks only objects fully inside the base line's extents, so
                 // profile lines reaching outside them are not found.
@@ -546,8 +564,6 @@ namespace LorraLix
                 if (SS.Status != Autodesk.AutoCAD.EditorInput.PromptStatus.OK) return;
                 List<ObjectId> oids = SS.Value.GetObjectIds().ToList();//get polylines
                 List<Group> groups = new List<Group>();
-                using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-                {
                     foreach (ObjectId oid in oids)
                     {
                         Group group = RalveTro.PlanCommand.GetGroupForObjectId(oid);
@@ -597,7 +613,7 @@ namespace LorraLix
                         List<double[]> profile = ProfileCmd.CutSurface(pwname, surfename, txtH);
                         // Redraws using the old group description, so the new line keeps the same
                         // view name, surface and text height.
-                        ProfileCmd.DrawProfile(profile, _entity.ObjectId, gr.Description, true);
+                        ProfileCmd.DrawProfile(profile, _entityId, gr.Description, true);
                         doc.Editor.WriteMessage("\n" + gr.Description + " profile line modified!");
 
                     }
