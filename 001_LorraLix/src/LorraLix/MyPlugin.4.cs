@@ -52,12 +52,14 @@ namespace LorraLix
 				// or change.
 				if (dlg.listBox1.Items.Count == 0) return;
 				dlg.listBox1.SelectedIndex = 0;
-				// Only a double-click sets _name; closing the dialog otherwise leaves _name as it
-				// was, so the lookup below uses the previous value.
+				// Only a double-click sets _name; closing the dialog otherwise leaves _name empty,
+				// so no group matches and the command ends.
+				_name = null;
 				dlg.listBox1.DoubleClick += (object s, EventArgs ea) => { _name = dlg.listBox1.SelectedItem.ToString(); dlg.Close(); };
 				DialogResult dr = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(dlg);
 				// Find returns null when no group description matches _name.
-				modelGr = groupsList.Find(x => x.Description.Split(';')[1].Split('=')[1] == _name);
+				modelGr = groupsList.Find(x => { var p = x.Description.Split(';'); return p[0] == "CS__PavementModel" && p[1].Split('=')[1] == _name; });
+				if (modelGr == null) return;
 			}
 			else
 			{
