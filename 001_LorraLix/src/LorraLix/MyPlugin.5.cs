@@ -170,9 +170,9 @@ namespace LorraLix
                             }
 
                             //replace ticklines group
-                            sourceGroup = (Group)acTrans.GetObject(group.ObjectId, OpenMode.ForWrite);
-                            sourceGroup.Remove(_objids);
-                            sourceGroup.Erase(true);
+                            var tickGroup = (Group)acTrans.GetObject(group.ObjectId, OpenMode.ForWrite);
+                            tickGroup.Remove(_objids);
+                            tickGroup.Erase(true);
                         }
                     }
 
