@@ -148,6 +148,7 @@ namespace LorraLix
                                 vDir2 = vDir;
                                 var v = new Vector3d(vDir1.X + vDir2.X, vDir1.Y + vDir2.Y, 0);
                                 vDir = v.GetNormal();
+                                locScaleFactor = 1 / Math.Cos(0.5 * vDir1.GetAngleTo(vDir2));
                             }
                         }
                     }
@@ -168,6 +169,7 @@ namespace LorraLix
                             vDir2 = vDir;
                             var v = new Vector3d(vDir1.X + vDir2.X, vDir1.Y + vDir2.Y, 0);
                             vDir = v.GetNormal();
+                            locScaleFactor = 1 / Math.Cos(0.5 * vDir1.GetAngleTo(vDir2));
                         }
 
                     }
