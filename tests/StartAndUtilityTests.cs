@@ -112,11 +112,10 @@ namespace ELRILOR.Tests
         }
 
         [Fact]
-        public void StartOfflineReportsTheFailedUpdateCheckAndTheCommandsStillRun()
+        public void StartOfflineSkipsTheFailedUpdateCheckAndTheCommandsStillRun()
         {
             var output = RunProgram("LATLONG\n7456000,4960000\n", "http://127.0.0.1:1");
-            Assert.Contains("** Unhandled exception in Initialize of LorraLix.MyPlugin:", output);
-            Assert.Contains("System.Net.WebException", output);
+            Assert.DoesNotContain("** Unhandled exception in Initialize of LorraLix.MyPlugin:", output);
             Assert.DoesNotContain("[bubble]", output);
             Assert.Contains("Latitude,Longitude: 44.78318978,20.43853673", output);
         }

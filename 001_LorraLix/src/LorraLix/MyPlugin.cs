@@ -107,6 +107,8 @@ namespace LorraLix
             }
             AcadApplication.SetSystemVariable("ATTDIA", 0);
 
+            try
+            {
             var webClient = new WebClient();
             var buildVersion = webClient.DownloadString("http://www.vendor.example/cecs/CECS3_BUILDNUMBER.txt");
             // The downloaded text is parsed with the invariant culture so "25.130" reads the same
@@ -121,6 +123,10 @@ namespace LorraLix
                         " is now available! Your current version is: " + _productVersion.ToString())),
                     @"Go to CECS 3 download page", "https://cecs.vendor.example/FileSection.html", "");
 
+            }
+            }
+            catch (System.Exception)
+            {
             }
         }
         void Database_ObjectErased(object sender, ObjectErasedEventArgs e)
