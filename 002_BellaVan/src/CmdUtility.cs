@@ -257,6 +257,7 @@ namespace BellaVan
             using (Transaction Trans = AcDoc.Database.TransactionManager.StartTransaction())
             {
                 AcTb.Position = pt1;
+                AcTbs = (TableStyle)Trans.GetObject(AcTb.TableStyle, OpenMode.ForRead);
 
                 double Ht1 = AcTbs.TextHeight("Title");
                 double Ht2 = AcTbs.TextHeight("Header");
@@ -457,6 +458,7 @@ namespace BellaVan
             }
 
             tv[1] = new TypedValue(1000, prec); // the precision the labels are written with
+            PPO.Keywords.Clear();
             PPO.AppendKeywordsToMessage = true;
             // Pressing Enter on the point prompt (allowed by AllowNone) or cancelling ends
             // labelling.
@@ -572,6 +574,7 @@ namespace BellaVan
             }
 
             tv[1] = new TypedValue(1000, prec); // the precision the labels are written with
+            PPO.Keywords.Clear();
             PPO.AppendKeywordsToMessage = true;
             while (PPR.Status != PromptStatus.Cancel && PPR.Status != PromptStatus.None)
             {
@@ -776,7 +779,7 @@ namespace BellaVan
                         break;
                     case "BlockReference":
                         BlockReference BR = (BlockReference)ent;
-                        SW.WriteLine(ent.BlockName);
+                        SW.WriteLine(BR.Name);
                         SW.WriteLine(BR.Position.X.ToString() + "," + BR.Position.Y.ToString() + "," + BR.Position.Z.ToString());
                         SW.WriteLine(BR.Rotation.ToString() + "," + BR.ScaleFactors.X.ToString() + "," + BR.ScaleFactors.Y.ToString() + "," + BR.ScaleFactors.Z.ToString());
                         using (Transaction Trans = AcDoc.Database.TransactionManager.StartTransaction())
@@ -990,8 +993,6 @@ namespace BellaVan
                                         lineF = SR.ReadLine();
                                         fParts = lineF.Split(',');
                                         Point3d pnt = new Point3d(double.Parse(fParts[0]), double.Parse(fParts[1]), double.Parse(fParts[2]));
-                                        lineF = SR.ReadLine();
-                                        fParts = lineF.Split(',');
                                         DBPoint PT = new DBPoint(pnt);
                                         PT.Layer = layr3;
                                         PT.ColorIndex = int.Parse(color3);
@@ -1038,6 +1039,9 @@ namespace BellaVan
                                         string dbTxStl = fParts[0];
                                         string dbText = fParts[1];
                                         TXT.TextString = dbText;
+                                        TXT.Position = pnt2;
+                                        TextStyleTable tsTbl = (TextStyleTable)Trans.GetObject(AcDoc.Database.TextStyleTableId, OpenMode.ForRead);
+                                        if (tsTbl.Has(dbTxStl)) { TXT.TextStyleId = tsTbl[dbTxStl]; }
                                         lineF = SR.ReadLine();
                                         if (lineF != "")
                                         {
@@ -1126,15 +1130,17 @@ namespace BellaVan
                                         string color6 = fParts[3];
                                         lineF = SR.ReadLine();
                                         fParts = lineF.Split(',');
-                                        Point3d cen2 = new Point3d(double.Parse(fParts[0]), double.Parse(fParts[1]), double.Parse(fParts[2]));
+                                        Point2d cen2 = new Point2d(double.Parse(fParts[0]), double.Parse(fParts[1]));
                                         Polyline Pl = new Polyline();
                                         Pl.Layer = layr6;
                                         Pl.ColorIndex = int.Parse(color6);
+                                        Pl.AddVertexAt(0, cen2, 0, 0, 0);
                                         lineF = SR.ReadLine();
                                         fParts = lineF.Split(',');
-                                        while (fParts[0] != "True" || fParts[0] != "False")
+                                        while (fParts[0] != "True" && fParts[0] != "False")
                                         {
-                                            cen2 = new Point3d(double.Parse(fParts[0]), double.Parse(fParts[1]), double.Parse(fParts[2]));
+                                            cen2 = new Point2d(double.Parse(fParts[0]), double.Parse(fParts[1]));
+                                            Pl.AddVertexAt(Pl.NumberOfVertices, cen2, 0, 0, 0);
                                             lineF = SR.ReadLine();
                                             fParts = lineF.Split(',');
                                         }
@@ -1168,6 +1174,11 @@ namespace BellaVan
                         }
                     }
 
+                    foreach (Entity ent in AcEnts.Values)
+                    {
+                        AcBlkTblRec.AppendEntity(ent);
+                        Trans.AddNewlyCreatedDBObject(ent, true);
+                    }
                     Trans.Commit();
                 }
             }
