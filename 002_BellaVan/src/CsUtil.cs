@@ -201,9 +201,9 @@ namespace BellaVan
                 {
                     if (i == num)
                     {
-                        pvert = (PolylineVertex3d)trans.GetObject(id, OpenMode.ForRead);
+                        pvert = (PolylineVertex3d)trans.GetObject(id, OpenMode.ForRead).Clone();
                     }
-                    if (pvert != null) pvert.Close();
+                    if (pvert != null) break;
                     num++;
                 }
                 trans.Commit();
