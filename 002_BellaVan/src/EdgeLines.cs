@@ -130,7 +130,12 @@ namespace BellaVan
                 Autodesk.AutoCAD.EditorInput.Editor ed = doc.Editor;
                 Autodesk.AutoCAD.EditorInput.PromptEntityOptions peo = new Autodesk.AutoCAD.EditorInput.PromptEntityOptions("\nSelect edgeline");
                 var per = doc.Editor.GetEntity(peo);
-                if (per.Status != Autodesk.AutoCAD.EditorInput.PromptStatus.OK) return;
+                if (per.Status != Autodesk.AutoCAD.EditorInput.PromptStatus.OK)
+                {
+                    combo.SelectedIndex = 0;
+                    this.Show();
+                    return;
+                }
                 ObjectId idLin3D = per.ObjectId;
                 var grupaName = RalveTro.PlanCommand.GetGroupForObjectId(idLin3D).Name;
                 List<string> comboItems = new List<string>();
@@ -151,13 +156,15 @@ namespace BellaVan
                 string RIPE = (string)comboBoxRI.SelectedItem == null ? "" : (string)comboBoxRI.SelectedItem;
                 string ROPE = (string)comboBoxRO.SelectedItem == null ? "" : (string)comboBoxRO.SelectedItem;
 
-                // Rebuilt on every change. Every offset group needs a numeric second field and a
-                // unique offset, otherwise Parse or Add throws here.
+                // Rebuilt on every change. Every offset group needs a numeric second field,
+                // otherwise Parse throws here. As at load, a repeated offset keeps the first group.
                 List<Group> grupeOff = RalveTro.PlanCommand.GetGroupsForAlignment(_osovina, "HCL_OFFSET");
                 Dictionary<double, Group> orderedGrupeDict = new Dictionary<double, Group>();
                 foreach (var grupa in grupeOff)
                 {
-                    orderedGrupeDict.Add(Double.Parse(grupa.Description.Split(';')[1].Split('=')[1]), grupa);
+                    double offsetKey = Double.Parse(grupa.Description.Split(';')[1].Split('=')[1]);
+                    if (!orderedGrupeDict.ContainsKey(offsetKey))
+                        orderedGrupeDict.Add(offsetKey, grupa);
                 }
                 if (LOPE != "")
                 {
