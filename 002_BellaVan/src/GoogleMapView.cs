@@ -18,6 +18,7 @@ namespace BellaVan
     using Point2d = Autodesk.AutoCAD.Geometry.Point2d;
     using Application = Autodesk.AutoCAD.ApplicationServices.Application;
     using System.Runtime.InteropServices;
+    using System.Globalization;
     using System.Net;
     using System.IO;
     using Newtonsoft.Json.Linq;
@@ -76,7 +77,6 @@ namespace BellaVan
             toolStripComboBox1.Items.AddRange(OSOVINE.ToArray());
             if (toolStripComboBox1.Items.Count > 0)
                 toolStripComboBox1.SelectedItem = toolStripComboBox1.Items[0];
-            InitGMapWindow();
 
         }
         private async void InitializeAsync()
@@ -92,6 +92,7 @@ namespace BellaVan
             // Messages sent to the page are shown there as alerts.
             await webView21.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync("window.chrome.webview.addEventListener('message', event => alert(event.data));").ConfigureAwait(true);
             webView21.WebMessageReceived += WebView21_WebMessageReceived;
+            InitGMapWindow();
         }
         private async void InitGMapWindow()
         {
@@ -152,6 +153,7 @@ namespace BellaVan
             // commas gives "", "\"Coords\"", "15.5", "45.8", "". Index 1 is the quoted tag, and 2
             // and 3 are the two numbers in E, N order.
             string[] result = _parameter.Split(new Char[] { '[', ',', ']' });
+            if (result.Length < 2) return;
             if (result[1] == "\"Coords\"")
             {
                 CallMe(result[2] + ":" + result[3]);
@@ -173,8 +175,8 @@ namespace BellaVan
         public void FillPoly(string arg)
         {
             string[] destinacija = arg.Split(":".ToCharArray());
-            double E = Convert.ToDouble(destinacija[0]);
-            double N = Convert.ToDouble(destinacija[1]);
+            double E = Convert.ToDouble(destinacija[0], CultureInfo.InvariantCulture);
+            double N = Convert.ToDouble(destinacija[1], CultureInfo.InvariantCulture);
             double[] ET_NTpt = AGROS.Konvert(new double[] { E, N, 0 });
 
             _alignment.Add(new double[] { ET_NTpt[0], ET_NTpt[1] });
@@ -214,8 +216,8 @@ namespace BellaVan
         public void CallMe(string arg)
         {
             string[] destinacija = arg.Split(":".ToCharArray());
-            double E = Convert.ToDouble(destinacija[0]);
-            double N = Convert.ToDouble(destinacija[1]);
+            double E = Convert.ToDouble(destinacija[0], CultureInfo.InvariantCulture);
+            double N = Convert.ToDouble(destinacija[1], CultureInfo.InvariantCulture);
             double[] ET_NTpt = AGROS.Konvert(new double[] { E, N, 0 });
 
             _pointOnMap = ET_NTpt;
