@@ -97,6 +97,10 @@ namespace BellaVan
                     dbDict.SetAt(dict, newDict);
                     acTrans.AddNewlyCreatedDBObject(newDict, true);
                 }
+                else
+                {
+                    newDict.Dispose();
+                }
 
                 //commit DB.
                 acTrans.Commit();
@@ -196,6 +200,8 @@ namespace BellaVan
             // throw.
             CheckorCreateAppDictionary(dictKey);   // app name //appkey
 
+            try
+            {
             // start transaction
             using (Transaction Tx = doc.TransactionManager.StartTransaction())
             {
@@ -229,7 +235,11 @@ namespace BellaVan
                 // commit transaction
                 Tx.Commit();
             }
-            lck.Dispose();
+            }
+            finally
+            {
+                lck.Dispose();
+            }
         }
 
         /// <summary>
@@ -283,10 +293,11 @@ namespace BellaVan
             var lck = doc.LockDocument();
 
             CheckorCreateAppDictionary(dictKey);   // app name //appkey
-            // Undo recording is switched off for the whole write and switched back on only after
-            // the commit. If an exception escapes between here and that point, recording stays
-            // off.
+            // Undo recording is switched off for the whole write and switched back on when the
+            // write ends. If an exception escapes, the finally block still switches it back on.
             db.DisableUndoRecording(true);
+            try
+            {
             // start transaction
             using (Transaction Tx = doc.TransactionManager.StartTransaction())
             {
@@ -319,8 +330,12 @@ namespace BellaVan
                 // commit transaction
                 Tx.Commit();
             }
-            db.DisableUndoRecording(false);
-            lck.Dispose();
+            }
+            finally
+            {
+                db.DisableUndoRecording(false);
+                lck.Dispose();
+            }
         }
         /// <summary>
         /// Returns true only when the record existed and was removed.
