@@ -23,9 +23,9 @@ namespace RalveTro
            Dictionary<string, Group> ivice)
         {
             var document = AcApp.DocumentManager.MdiActiveDocument;
-            // Rows longer than three values carry their own right-side slope in vm[2]. Shorter
+            // Rows of three or more values carry their own right-side slope in vm[2]. Shorter
             // rows make the right side the negated left slope.
-            var middleElevation = supList[0].Length > 3;
+            var middleElevation = supList[0].Length > 2;
 
             var hclData = PlanCommand.GetHclFromXrecord(osovina).ToList();
             var foreignIds = new ObjectIdCollection();
