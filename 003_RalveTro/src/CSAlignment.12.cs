@@ -240,7 +240,7 @@ namespace RalveTro
                         new TypedValue(1000,"RightPaveEdge"),
                         new TypedValue(1000,osovina),
                         new TypedValue(1005,hAxis),
-                        new TypedValue(1000,rightInnerPaveEdge.Handle)
+                        new TypedValue(1005,rightInnerPaveEdge.Handle)
                     };
                     rightPaveEdge.XData = new ResultBuffer(tp);
 
