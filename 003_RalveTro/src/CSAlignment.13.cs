@@ -29,6 +29,9 @@ namespace RalveTro
         {
             Document doc = AcadApp.DocumentManager.MdiActiveDocument;
             DocumentLock loc = doc.LockDocument();
+            bool detached = false;
+            try
+            {
 
             Plane pl = new Plane(0, 0, 1, 0);
 
@@ -154,7 +157,9 @@ namespace RalveTro
                             pt2 = prevDir.RotateBy(-1 * Math.Sign(rStart) * angStart, Vector3d.ZAxis);
                         }
                         #endregion
-                        Point3d? intS = CsUtil.inters(c.StartPoint, c.StartPoint.Add(prevDir.RotateBy(angEnd, Vector3d.ZAxis)), c.EndPoint, c.EndPoint.Add(pt2));
+                        Point3d pIn = dirOfElem[indC] || rb != null ? c.StartPoint : c.EndPoint;
+                        Point3d pOut = dirOfElem[indC] || rb != null ? c.EndPoint : c.StartPoint;
+                        Point3d? intS = CsUtil.inters(pIn, pIn.Add(prevDir.RotateBy(angEnd, Vector3d.ZAxis)), pOut, pOut.Add(pt2));
 
                         if (intS.HasValue)
                         {
@@ -324,7 +329,6 @@ namespace RalveTro
 
                     // On this path the polyline is never appended, so the caller gets an object
                     // that is not in the database, and the transaction ends without commit.
-                    loc.Dispose();
                     return tangPol;
                 }
 
@@ -370,6 +374,7 @@ namespace RalveTro
                     // The modification handler is detached while the tagged polyline is added. It
                     // is attached again after the transaction, on every drawing path.
                     doc.Database.ObjectModified -= new ObjectEventHandler(AppExtension.db_ObjectModified);
+                    detached = true;
 
                     tangPol.XData = rb;
                     ObjectId aid = ms.AppendEntity(tangPol);
@@ -431,10 +436,17 @@ namespace RalveTro
                 trans.Commit();
             }
 
+            doc.Database.ObjectModified -= new ObjectEventHandler(AppExtension.db_ObjectModified);
             doc.Database.ObjectModified += new ObjectEventHandler(AppExtension.db_ObjectModified);
+            detached = false;
 
-            loc.Dispose();
             return tangPol;
+            }
+            finally
+            {
+                if (detached) doc.Database.ObjectModified += new ObjectEventHandler(AppExtension.db_ObjectModified);
+                loc.Dispose();
+            }
         }
     }
 }
