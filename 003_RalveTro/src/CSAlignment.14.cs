@@ -23,6 +23,7 @@ namespace RalveTro{
             // The document is locked because the commands write to the current space. The lock is
             // released at the end, after the markers are drawn.
             var curlock = doc.LockDocument();
+            try {
             // define the Drawing Plane
             Plane plane = new Plane(0, 0, 1, 0);
                 Polyline tang = new Polyline();
@@ -118,6 +119,7 @@ namespace RalveTro{
                             // by tauV) meets the end tangent.
                             ep = CsUtil.inters(en.StartPoint, en.StartPoint.Add(fd1.RotateBy(tauV, Vector3d.ZAxis)),
                             en.EndPoint, en.EndPoint.Add(fd2), false);
+                            if (ep == null) ep = CsUtil.mid(en.StartPoint, en.EndPoint);
                             if(ep != null) tanPoints2.Add((Point3d)ep);
                             if (contObjCl == 0) tanSeg = new LineSegment3d(startPointTangentPoly, (Point3d)ep);
                             else if(((object)firstEnt).GetType() == typeof(Polyline) || contObjCl == cAsse.Count - 1) {
@@ -132,7 +134,8 @@ namespace RalveTro{
                                     tagvalues.Add(new Tuple<string, double>("Tangent", introPointTangent.DistanceTo((Point3d)inspt2)));
                                     tagvalues.Add(new Tuple<string, double>("Tangent", lmidpt.DistanceTo((Point3d)inspt2)));
                                     LabelCurveElements(tagvalues, showList, (Point3d)inspt2, "Standard", thei, prec, pfx, labeledTangents);
-                                    labeledTangents++;  tagvalues.RemoveRange(tagvalues.Count - 4, 3);
+                                    labeledTangents++;  int taIdx = tagvalues.FindLastIndex(x => x.Item1 == "Turning angle");
+                                    tagvalues.RemoveRange(taIdx, tagvalues.Count - taIdx);
                                     introPointTangent = lmidpt;
                                 }
                                 var inspt = CsUtil.inters(tanSeg.StartPoint, tanSeg.EndPoint, en.StartPoint, (Point3d)ep, false);
@@ -246,7 +249,7 @@ namespace RalveTro{
                 // Markers go only on the tangent polygon points, not on the per-curve tangent
                 // points collected in tanPoints2.
                 LabelPIsOnTangentPolygon(tanPoints, pfx, T0, thei);
-            curlock.Dispose();
+            } finally { curlock.Dispose(); }
         }
         /// <summary>
         /// Inserts a numbered "PI" block at each polygon point, oriented by the incoming and
