@@ -149,9 +149,9 @@ namespace RalveTro
                         double hcl_sta = 0, hcl_offset = 0;
                         var ptTransition = BellaVan.BellaVan.FindPtByStationOffset(hcl, Math.Min(staEnd, staend), 0, ref ve);
                         // Only the widening at the arc's end station sets the new radius, so the
-                        // whole offset arc is concentric with a constant offset. Unlike lines and
-                        // spirals, this value is not floored by the base offset.
-                        double WideningNow = FindWidthForEdges(Math.Min(staEnd, staend), ptTransition.Value, ve, SGNtira, fullcurves);
+                        // whole offset arc is concentric with a constant offset. As with lines and
+                        // spirals, this value is floored by the base offset.
+                        double WideningNow = Math.Max(Math.Abs(tiraOS), FindWidthForEdges(Math.Min(staEnd, staend), ptTransition.Value, ve, SGNtira, fullcurves));
                         var ptstardiv = BellaVan.BellaVan.GetStationOffsetHcl(hcl, ptTransition.Value, out hcl_sta, out hcl_offset);
                         var ptRadStart = BellaVan.BellaVan.FindPtByStationOffset(hcl, hcl_sta, SGNtira * (WideningNow + offset), ref ve).Value;
                         a.Radius = (ptRadStart.DistanceTo(a.Center));
