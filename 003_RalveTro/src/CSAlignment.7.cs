@@ -188,6 +188,7 @@ namespace RalveTro
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             var points = new List<double[]>();
             double width = Math.Max(wL, wR);
+            bool spiralRunIn = false;
             List<string[]> elements = PlanCommand.GetHclFromXrecord(name);
             var ids = new ObjectIdCollection();
             foreach (string[] element in elements)
@@ -258,14 +259,17 @@ namespace RalveTro
                         if (spiralData.Y != 0d)
                         {
                             index++;
+                            previousTurn = turn;
+                            spiralRunIn = false;
                             continue;
                         }
                         if (previousTurn != 0d && previousTurn * turn > 0d && points.Last()[0] == station)
                         {
                             points.RemoveAt(points.Count - 1);
-                            // Two points are removed here, not one, because a crowned spiral may
-                            // have added a run-in point besides its end point.
-                            points.RemoveAt(points.Count - 1);
+                            // A second point is removed only when the earlier crowned spiral also
+                            // added a run-in point besides its end point.
+                            if (spiralRunIn)
+                                points.RemoveAt(points.Count - 1);
                             points.Add(new[] { station, 0d, 0d });
                             index++;
                             continue;
@@ -274,7 +278,8 @@ namespace RalveTro
                         // The crowned run-in is always the full crown change, 2·width·2·Ipmin. For
                         // example, width 3 and Ipmin 0.025 give 0.3 before the station.
                         double runIn = station - 2d * direction * width * (2d * Ipmin);
-                        if (forward && points.Last()[0] < runIn)
+                        spiralRunIn = forward && points.Last()[0] < runIn;
+                        if (spiralRunIn)
                             points.Add(new[] { runIn, -Ipmin, Ipmin });
                         if (Math.Sign(turn) * direction > 0)
                             points.Add(new[] { station, Ipmin, Ipmin });
