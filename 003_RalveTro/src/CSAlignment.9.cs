@@ -42,7 +42,8 @@ namespace RalveTro
                     // Both ends are pt + forward*150 turned +90° and -90° about Z around pt, so
                     // the line is 300 long, runs square to forward and is centred on pt. A sign
                     // change in side only swaps the ends.
-                    e.IntersectWith(new Line(pt.Add(forward.MultiplyBy(maksVidljivost)).RotateBy(side * 0.5 * Math.PI, Vector3d.ZAxis, pt), pt.Add(forward.MultiplyBy(maksVidljivost)).RotateBy(side * -0.5 * Math.PI, Vector3d.ZAxis, pt)), Intersect.OnBothOperands, tacke, IntPtr.Zero, IntPtr.Zero);
+                    using (Line sideLine = new Line(pt.Add(forward.MultiplyBy(maksVidljivost)).RotateBy(side * 0.5 * Math.PI, Vector3d.ZAxis, pt), pt.Add(forward.MultiplyBy(maksVidljivost)).RotateBy(side * -0.5 * Math.PI, Vector3d.ZAxis, pt)))
+                        e.IntersectWith(sideLine, Intersect.OnBothOperands, tacke, IntPtr.Zero, IntPtr.Zero);
                     if (tacke.Count != 0)
                     {
                         var sorted = tacke.Cast<Point3d>().OrderBy(x => x.DistanceTo(pt));
@@ -62,7 +63,8 @@ namespace RalveTro
             {
                 foreach (Entity e in outer)
                 {
-                    e.IntersectWith(new Line(pt.Add(forward.MultiplyBy(maksVidljivost)).RotateBy(side * 0.5 * Math.PI, Vector3d.ZAxis, pt), pt.Add(forward.MultiplyBy(maksVidljivost)).RotateBy(side * -0.5 * Math.PI, Vector3d.ZAxis, pt)), Intersect.OnBothOperands, tacke, IntPtr.Zero, IntPtr.Zero);
+                    using (Line sideLine = new Line(pt.Add(forward.MultiplyBy(maksVidljivost)).RotateBy(side * 0.5 * Math.PI, Vector3d.ZAxis, pt), pt.Add(forward.MultiplyBy(maksVidljivost)).RotateBy(side * -0.5 * Math.PI, Vector3d.ZAxis, pt)))
+                        e.IntersectWith(sideLine, Intersect.OnBothOperands, tacke, IntPtr.Zero, IntPtr.Zero);
                     if (tacke.Count != 0)
                     {
                         var sorted = tacke.Cast<Point3d>().OrderBy(x => x.DistanceTo(pt));
