@@ -49,6 +49,9 @@ namespace RalveTro
             double stacionaza = 0;
             // The first entity in elements is the seed. An empty array throws at hclIds[0].
             List<string[]> hcl = CSAlignment.OrderAlignment(hclIds, hclIds[0], acCurDb, startPoint, out ObjectIdCollection oidColl, ref stacionaza);
+            _elementcount = hcl.Count;
+            _length = (int)stacionaza;
+            StationEnd = startsta + stacionaza;
         }
 
 
@@ -130,7 +133,7 @@ namespace RalveTro
                         cl1 = point.X;
                         cl2 = point.Y;
                         radio = point.Z;
-                        dirVec = (Vector3d)array[2].Value;
+                        dirVec = ((Point3d)array[2].Value).GetAsVector();
                         rb.Dispose();
                     }
                 }
@@ -403,8 +406,8 @@ namespace RalveTro
                     // the same order and the same count, because row k is read for each id.
                     start += Convert.ToDouble(hcl[k][1]);
                     rb.Add(new TypedValue((int)DxfCode.Real, start));
-                    // Group code 280 stores the direction flag as the string read from the row.
-                    rb.Add(new TypedValue(280, hcl[k][2]));
+                    // Group code 280 stores the direction flag read from the row as an integer.
+                    rb.Add(new TypedValue(280, Convert.ToInt16(hcl[k][2])));
                     k++;
                 }
 
