@@ -411,8 +411,10 @@ namespace RalveTro
 
             // Centre of the circle of radius R in local coordinates, xm = x − R·sin φ and ym = y +
             // R·cos φ, where dR = ym − R is the shift of that circle.
-            xm = xc - R * Math.Sin(Fitemp);
-            ym = yc + R * Math.Cos(Fitemp);
+            // x and y are first turned into the frame of the start tangent, by the start angle A²/(2R0²).
+            double fi0 = R0 == 0.0 ? 0.0 : _a * _a / (2 * R0 * R0);
+            xm = xc * Math.Cos(fi0) + yc * Math.Sin(fi0) - R * Math.Sin(Fitemp);
+            ym = -xc * Math.Sin(fi0) + yc * Math.Cos(fi0) + R * Math.Cos(Fitemp);
             dr = ym - R;
 
             // End tangent is the start tangent turned by l²/(2A²) = l/(2R), toward the side of Za.
@@ -667,8 +669,8 @@ namespace RalveTro
                                 klotoidk.XData = kloBuffer;
                                 kloBuffer.Dispose();
                                 // Replaces the CloData polyline, so GetRadiusAt and GetVectorAt
-                                // then measure along the added entity.
-                                klotoida = klotoidk;
+                                // then measure along a copy of the added entity.
+                                klotoida = (Polyline)klotoidk.Clone();
                                 BlockTableRecord btr = (BlockTableRecord)trans.GetObject(
                                                                             db.CurrentSpaceId,
                                                                             OpenMode.ForWrite
