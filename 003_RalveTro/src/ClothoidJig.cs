@@ -81,7 +81,7 @@ namespace RalveTro
                 // This flag makes Jig() call Drag again and makes Update skip redrawing.
                 kword = true;
             }
-            else { _pt0 = res.Value; kword = false; return SamplerStatus.OK; }
+            else if (res.Status == PromptStatus.OK) { _pt0 = res.Value; kword = false; return SamplerStatus.OK; }
 
             if (res.Status == PromptStatus.Cancel) return SamplerStatus.Cancel;
 
