@@ -52,8 +52,9 @@ namespace RalveTro
 					}
 				}
 			}
-			// With no crossings at all, r is null and the next line throws.
+			// With no crossings at all, r is null and false is returned.
 			var r = pl.Count == 0 ? null : pl.OrderBy(x => x.Item1.Distance2d(intPt)).First();
+			if (r == null) return false;
 			var ipt = r.Item1;
 			var c = r.Item2;
 			var ctan = r.Item3;
@@ -339,7 +340,8 @@ namespace RalveTro
 						case "Autodesk.AutoCAD.DatabaseServices.Polyline":
 							Polyline pol = (Autodesk.AutoCAD.DatabaseServices.Polyline) ent;
 							// The spiral parameters come from the polyline's DUCKPLAN XData. A
-							// polyline without that XData fails here.
+							// polyline without that XData is skipped.
+							if (pol.GetXDataForApplication("DUCKPLAN") == null) break;
 							Clothoid cl = new Clothoid(pol.GetXDataForApplication("DUCKPLAN").AsArray(),
 								pol.StartPoint.Convert2d(new Plane(0, 0, 1, 0)));
 
