@@ -202,7 +202,9 @@ namespace RalveTro
                             f = 0;
                             // The clothoid data is read from the DUCKPLAN xdata on the polyline.
                             if (tangent.XData == null) return;
-                            TypedValue[] args = tangent.GetXDataForApplication("DUCKPLAN").AsArray();
+                            ResultBuffer rbDuck = tangent.GetXDataForApplication("DUCKPLAN");
+                            if (rbDuck == null) return;
+                            TypedValue[] args = rbDuck.AsArray();
                             // The polyline's start point, projected to 2D, anchors the clothoid so
                             // that its centre can be found.
                             Clothoid i = new Clothoid(args, tangent.StartPoint.Convert2d(new Plane()));
