@@ -208,6 +208,8 @@ namespace RalveTro
 				// PICKSTYLE 1 turns on group selection, so a pick selects the whole group; the
 				// earlier value is restored at the end.
 				Variable.Core.Application.SetSystemVariable("PICKSTYLE", 1);
+				try
+				{
 				PromptEntityOptions acPrEntOpt = new PromptEntityOptions("\nPick LOPE offset line <" + lope.Name + ":" + lope.Description + ">");
 				acPrEntOpt.AllowNone = true; acPrEntOpt.SetRejectMessage("\nPicked entity MUST be LINE, ARC or LWPOLYLINE!");
 				acPrEntOpt.AddAllowedClass(typeof(Line), true); acPrEntOpt.AddAllowedClass(typeof(Arc), true); acPrEntOpt.AddAllowedClass(typeof(Polyline), true);
@@ -307,8 +309,12 @@ namespace RalveTro
 					ROPE = lstGrp[lstIds.FindIndex(x => acEnt.HasPersistentReactor(x))].Name;
 				}
 
-				Variable.Core.Application.SetSystemVariable("PICKSTYLE", pickstyle);
-				docTransaction.Dispose();
+				}
+				finally
+				{
+					Variable.Core.Application.SetSystemVariable("PICKSTYLE", pickstyle);
+					docTransaction.Dispose();
+				}
 			}
 			return true;
 		}
