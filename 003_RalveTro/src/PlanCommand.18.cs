@@ -265,7 +265,8 @@ namespace RalveTro
 
             SelectDesignItem itemsel = new SelectDesignItem("ELRILOR_Alignments", false);
             DialogResult res = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(itemsel);
-            // The result is unused here; the alignment name alone is passed on.
+            // Cancelling the alignment selection aborts; otherwise the alignment name is passed on.
+            if (res == DialogResult.Cancel) return;
             List<string[]> lopts = GetHclFromXrecord(itemsel.strResult);
             PromptKeywordOptions pko1 = new PromptKeywordOptions("\nSelect tangent polygon type");
             pko1.Keywords.Add("Typical");
@@ -289,6 +290,7 @@ namespace RalveTro
             Database db = doc.Database;
             SelectDesignItem itemsel = new SelectDesignItem("ELRILOR_Alignments", false);
             DialogResult res = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(itemsel);
+            if (res == DialogResult.Cancel) return;
             List<string[]> lopts = GetHclFromXrecord(itemsel.strResult);
 
             CurveDataLabelsDlg curlbl = new CurveDataLabelsDlg();
