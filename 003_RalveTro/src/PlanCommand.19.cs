@@ -238,6 +238,12 @@ namespace RalveTro
                 // tangent lines meet. Both tangent lengths are measured from this point, and it is
                 // also where the label is placed.
                 Plocation = BellaVan.CsUtil.inters2d(point1, point1.Add(vect1), point2, point2.Add(vect2), false);
+                if (Plocation == null)
+                {
+                    ed.WriteMessage("\nTangent lines do not intersect!\n");
+                    doclock.Dispose();
+                    return;
+                }
 
                 curvedata.Add(new Tuple<string, double>("Turning angle", dangle));
                 curvedata.Add(new Tuple<string, double>("Tangent", point1.DistanceTo(Plocation.Value)));
@@ -245,8 +251,8 @@ namespace RalveTro
             }
             #endregion
 
-            // Plocation.Value throws if inters2d returned no intersection, for example with
-            // parallel tangents.
+            // Plocation holds a value here; when inters2d finds no intersection, for example with
+            // parallel tangents, the command has already ended.
             CSAlignment.LabelCurveElements(curvedata, dlg._dataList, Plocation.Value, "Standard", tekst_visina, preciznost, "", 0);
 
             doclock.Dispose();
@@ -318,11 +324,9 @@ namespace RalveTro
 
             List<string[]> datatable = GetHclFromXrecord(osovina);
 
-            DocumentLock dl = doc.LockDocument();
             // Building the tangent polygon writes to the drawing, so the document must be locked
             // around it.
-            CSAlignment.TangentPolygon(osovina, "Typical", true, true);
-            dl.Dispose();
+            using (doc.LockDocument()) CSAlignment.TangentPolygon(osovina, "Typical", true, true);
 
 
             ed.WriteMessage("\nUse tangent polygon's vertices to modify alignment geometry!");
@@ -485,9 +489,14 @@ namespace RalveTro
 
                         if (res2.Status != PromptStatus.OK)
                         {
-                            // When the label pick is cancelled, the loop continues without
-                            // attaching the monitor again here. The check before the next point
-                            // prompt attaches it again.
+                            // When the label pick is cancelled, the monitor is attached again and
+                            // the next point is asked for before the loop continues.
+                            if (!_StatOffsetMonitorActive)
+                            {
+                                doc.Editor.PointMonitor += new PointMonitorEventHandler(ed_PointMonitorStationOffset);
+                                _StatOffsetMonitorActive = true;
+                            }
+                            res = ed.GetPoint(opt);
                             continue;
                         }
 
