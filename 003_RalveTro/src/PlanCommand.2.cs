@@ -39,7 +39,7 @@ namespace RalveTro
 
             using (Transaction Tx = AcDoc.TransactionManager.StartTransaction())
             {
-                _ent = (Entity)Tx.GetObject(per.ObjectId, OpenMode.ForRead);
+                _ent = (Entity)((Entity)Tx.GetObject(per.ObjectId, OpenMode.ForRead)).Clone();
             }
 
             double rad = 0;
