@@ -71,14 +71,26 @@ namespace RalveTro
                 pkop.Keywords.Add("picked Point");
                 pkop.AppendKeywordsToMessage = true;
                 var ppr = doc.Editor.GetKeywords(pkop);
-                if (ppr.Status != PromptStatus.OK) return;
+                if (ppr.Status != PromptStatus.OK)
+                {
+                    ed.PointMonitor -= new PointMonitorEventHandler(ed_PointMonitorStationOffset);
+                    _StatOffsetMonitorActive = false;
+                    SurfaceCmd.ClearTransientGraphics();
+                    return;
+                }
                 onAlignment = (ppr.StringResult == "Alignment");
 
                 PromptDoubleOptions pdo = new PromptDoubleOptions("\nText height");
                 pdo.DefaultValue = textheight;
                 pdo.UseDefaultValue = true;
                 PromptDoubleResult result = doc.Editor.GetDouble(pdo);
-                if (result.Status != PromptStatus.OK) return;
+                if (result.Status != PromptStatus.OK)
+                {
+                    ed.PointMonitor -= new PointMonitorEventHandler(ed_PointMonitorStationOffset);
+                    _StatOffsetMonitorActive = false;
+                    SurfaceCmd.ClearTransientGraphics();
+                    return;
+                }
                 textheight = result.Value;
                 // Height and precision are stored in USERR1 and USERI4, so the next run of either
                 // command starts with them.
@@ -89,7 +101,13 @@ namespace RalveTro
                 pio.UseDefaultValue = true;
                 pio.AllowNegative = false;
                 PromptIntegerResult resultInt = doc.Editor.GetInteger(pio);
-                if (resultInt.Status != PromptStatus.OK) return;
+                if (resultInt.Status != PromptStatus.OK)
+                {
+                    ed.PointMonitor -= new PointMonitorEventHandler(ed_PointMonitorStationOffset);
+                    _StatOffsetMonitorActive = false;
+                    SurfaceCmd.ClearTransientGraphics();
+                    return;
+                }
                 precision = resultInt.Value;
                 Application.SetSystemVariable("USERI4", precision);
                 ed.WriteMessage("\nLabel placement:{2}\tText height: {0:F2}\tDecimal precision: {1}\n", textheight, precision, ppr.StringResult);
@@ -217,9 +235,9 @@ namespace RalveTro
                                 {
                                     pc[0].Value = (short)1;
                                 }
-                                // The second dynamic property gets the offset, but never less than
-                                // 0.1. An offset of -3.2 stores 0.1, and 4.7 stays 4.7.
-                                pc[1].Value = Math.Max(dOffset, 0.1);
+                                // The second dynamic property gets the offset magnitude, but never
+                                // less than 0.1. An offset of -3.2 stores 3.2, and 4.7 stays 4.7.
+                                pc[1].Value = Math.Max(Math.Abs(dOffset), 0.1);
                             }
                             br.RecordGraphicsModified(true);
                             trans.Commit();
