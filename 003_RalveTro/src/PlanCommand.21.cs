@@ -132,7 +132,7 @@ namespace RalveTro
                             ml.ArrowSize = 0.4 * txth;
                             int i = ml.AddLeaderLine(end + new Vector3d(10 * txth, 0, 0));
                             ml.AddFirstVertex(i, start);
-                            ml.ContentType = ContentType.BlockContent;
+                            ml.ContentType = ContentType.MTextContent;
                             MText mtext = new MText();
                             // The label reads as the formatted station, a slash, then the offset
                             // with prec decimals.
@@ -182,6 +182,8 @@ namespace RalveTro
                             {
                                 // Declining to pick a location skips this label and goes back to
                                 // the Station prompt.
+                                pdro.Message = "\nStation";
+                                pdrr = ed.GetDouble(pdro);
                                 continue;
                             }
 
@@ -196,7 +198,7 @@ namespace RalveTro
                                 ml.ArrowSize = 0.4 * txth;
                                 int i = ml.AddLeaderLine(txtLoc + new Vector3d(10 * txth, 0, 0));
                                 ml.AddFirstVertex(i, wpt);
-                                ml.ContentType = ContentType.BlockContent;
+                                ml.ContentType = ContentType.MTextContent;
                                 MText mtext = new MText();
                                 mtext.Contents = $"{BellaVan.CsUtil.realtostat(start, prec)}/{string.Format($"{{0:F{prec}}}", offset)}";
                                 mtext.TextHeight = txth;
@@ -249,6 +251,7 @@ namespace RalveTro
             double vpl = pdrr.Value;
 
             pdro = new PromptDoubleOptions("\nCorridor width around alignment to display (Left+Right)");
+            pdro.AllowZero = false;
             pdrr = doc.Editor.GetDouble(pdro);
             if (pdrr.Status != PromptStatus.OK) return;
             double cw = pdrr.Value;
