@@ -53,8 +53,13 @@ namespace RalveTro
             }
 
             // Get teplate layout
-            BellaVan.ComboBoxDlg dlg = new BellaVan.ComboBoxDlg("Select template layout", layoutNames.Skip(1).ToArray());
+            BellaVan.ComboBoxDlg dlg = new BellaVan.ComboBoxDlg("Select template layout", layoutNames.Where(n => !n.Equals("Model", StringComparison.OrdinalIgnoreCase)).ToArray());
             System.Windows.Forms.DialogResult dres = cad.ShowModalDialog(dlg);
+            if (dres != System.Windows.Forms.DialogResult.OK)
+            {
+                acApp.SetSystemVariable("LAYOUTCREATEVIEWPORT", oldLayoutCreateViewport);
+                return;
+            }
             string mname = dlg._resultString;
 
             // Get name sequence
