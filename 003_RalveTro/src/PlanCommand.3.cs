@@ -21,7 +21,8 @@ namespace RalveTro
             Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             Database db = HostApplicationServices.WorkingDatabase;
 
-            DocumentLock docLock = doc.LockDocument();
+            using (DocumentLock docLock = doc.LockDocument())
+            {
 
             Point3d pickPoint = e.Context.ComputedPoint;
 
@@ -197,6 +198,7 @@ namespace RalveTro
             _transientgraphics.Add(pl1);
             tsm.AddTransient(pl, TransientDrawingMode.DirectShortTerm, style, new IntegerCollection());
             tsm.AddTransient(pl1, TransientDrawingMode.DirectShortTerm, style, new IntegerCollection());
+            }
         }
 
         [CommandMethod("ATTACHARC", CommandFlags.Modal)]
@@ -229,7 +231,7 @@ namespace RalveTro
             {
                 // The entity is kept in a static field so the point monitor can read it during the
                 // next prompt.
-                _ent = (Entity)tr.GetObject(solEnt.ObjectId, OpenMode.ForRead);
+                _ent = (Entity)((Entity)tr.GetObject(solEnt.ObjectId, OpenMode.ForRead)).Clone();
                 tr.Dispose();
             }
 
