@@ -308,6 +308,7 @@ namespace RalveTro
             if (pdr.Status == PromptStatus.Keyword)
             {
                 PromptDoubleResult temp = ed.GetDouble(new PromptDoubleOptions("\nClothoid length L1"));
+                if (temp.Status != PromptStatus.OK) return;
                 // Converts a length the user enters into a parameter by A = sqrt(L·R). For
                 // example, L = 50 and R = 200 give A = 100.
                 Alength = Math.Sqrt(temp.Value * r1);
@@ -327,6 +328,7 @@ namespace RalveTro
             if (pdr.Status == PromptStatus.Keyword)
             {
                 PromptDoubleResult temp = ed.GetDouble(new PromptDoubleOptions("\nClothoid length L2"));
+                if (temp.Status != PromptStatus.OK) return;
                 Arclength = Math.Sqrt(temp.Value * r2);
             }
             else
@@ -538,8 +540,8 @@ namespace RalveTro
             ed.WriteMessage("\nR = {0:F2}", new object[] { r });
 
             // The foot of the perpendicular from the arc centre to the line, found by intersecting
-            // the line with a 100-unit ray perpendicular to it. The extension flag is false, and
-            // Value throws if no intersection is returned.
+            // the line with a 100-unit ray perpendicular to it. With the last argument false both
+            // are unbounded lines, so they always meet.
             Point3d? intc1 = CsUtil.inters2d(sc, ec, c1, new Point3d(horplane, CsUtil.polar(c1, CsUtil.angle(sc, ec) + 0.5 * Math.PI, 100)), false);
            
             Point3d c2 = intc1.Value;
