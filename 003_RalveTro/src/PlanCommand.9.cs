@@ -309,6 +309,8 @@ namespace RalveTro
                 tm.AddTransient(pom.klotoida, GraphicsInterface.TransientDrawingMode.DirectTopmost, vpenmap, new IntegerCollection());
                 tm.AddTransient(secLine, GraphicsInterface.TransientDrawingMode.Main, vpenmap, new IntegerCollection());
             }
+
+            docLock.Dispose();
         }
 
 	private static void ConstructTSC(bool floatingarc, double a, Entity ent2, Entity ent1, Point3d p1, Point3d p2)
