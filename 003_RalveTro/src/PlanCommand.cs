@@ -46,7 +46,7 @@ namespace RalveTro
             Entity ent;
             using (Transaction trx = doc.TransactionManager.StartTransaction())
             {
-                ent = (Entity)trx.GetObject(per.ObjectId, OpenMode.ForRead);
+                ent = (Entity)trx.GetObject(per.ObjectId, OpenMode.ForRead).Clone();
             }
             // The picked entity is kept in a static field because the point monitor handler has no
             // other way to reach it.
@@ -231,8 +231,8 @@ namespace RalveTro
             {
                 Point3d cntemp = new Point3d(C.X, C.Y, 0);
                 // AutoCAD arcs run counterclockwise from the start angle to the end angle, so the
-                // point with the smaller angle about the centre becomes the start.
-                if (CsUtil.angle(cntemp, selP1) < CsUtil.angle(cntemp, P1))
+                // start is the point from which the counterclockwise sweep to the other is shorter.
+                if ((CsUtil.angle(cntemp, P1) - CsUtil.angle(cntemp, selP1) + 2 * Math.PI) % (2 * Math.PI) < Math.PI)
                 {
                     ptarc = selP1;
                     ptline = P1;
@@ -363,6 +363,7 @@ namespace RalveTro
             xline.ColorIndex = 7;
             _transientgraphics.Add(xline);
             transientManager.AddTransient(xline, TransientDrawingMode.Main, colorindex, new IntegerCollection());
+            dl.Dispose();
         }
         #endregion
     }
