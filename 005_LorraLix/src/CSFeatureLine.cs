@@ -146,11 +146,11 @@ namespace LorraLix
 
                     if (i != 0)
                     {
-                        // Coincident consecutive offset vertices (closer than 0.0001) are skipped
-                        // without advancing i, so for the rest of the loop i no longer indexes the
-                        // current point.
+                        // Coincident consecutive offset vertices (closer than 0.0001) are skipped;
+                        // i still advances so it keeps indexing the current point.
                         if (list[i - 1].DistanceTo(pt) < 0.0001)
                         {
+                            i++;
                             continue;
                         }
 
@@ -369,6 +369,7 @@ namespace LorraLix
                     {
                         if (ofsLista[i - 1].DistanceTo(pt) < 0.0001)
                         {
+                            i++;
                             continue;
                         }
 
@@ -506,6 +507,7 @@ namespace LorraLix
                         {
                             if (oldpts[j - 1].DistanceTo(pt) < 0.0001)
                             {
+                                j++;
                                 continue;
                             }
 
@@ -553,9 +555,9 @@ namespace LorraLix
                     trg.IntersectWith(
                       tmpl, Intersect.ExtendArgument, new Geometry.Plane(0, 0, 1, 0), pts2, 0, 0
                     );
-                    // Vertices with no hit are skipped without advancing j, so the output may have
-                    // fewer points than the source range.
-                    if (pts2.Count == 0) continue;
+                    // Vertices with no hit are skipped, so the output may have fewer points than
+                    // the source range.
+                    if (pts2.Count == 0) { j++; continue; }
                     var p = pts2[0];
                     double dt = pt.DistanceTo(new Geometry.Point3d(p.X, p.Y, pt.Z));
 
@@ -573,7 +575,7 @@ namespace LorraLix
                         refpl3.IntersectWith(
                       tmpl, Intersect.ExtendArgument, new Geometry.Plane(0, 0, 1, 0), pts2, 0, 0
                     );
-                        if (pts2.Count == 0) continue;
+                        if (pts2.Count == 0) { j++; continue; }
 
                         var pts = new List<Geometry.Point3d>();
                         foreach (Geometry.Point3d hgh in pts2)
@@ -586,7 +588,7 @@ namespace LorraLix
                         refpl3.IntersectWith(
                       tmpl, Intersect.ExtendArgument, pts2, 0, 0
                     );
-                        if (pts2.Count == 0) continue;
+                        if (pts2.Count == 0) { j++; continue; }
 
                         var fg = pts2[0];
                         var dist = pt.Distance2d(fg);
@@ -726,10 +728,15 @@ namespace LorraLix
                     var origg = CsUtil.grade(closestpt, pt, false); //Original sloped grade
 
                     // The point slides along the line from the nearest reference vertex until its
-                    // Z equals the target nz; a direction with zero Z gives infinity, which is
-                    // skipped below.
+                    // Z equals the target nz; a direction with zero Z gives no such point, so that
+                    // vertex keeps its original position.
                     var offst = dir.MultiplyBy((nz - closestpt.Z) / dir.Z);
                     pt = closestpt.Add(offst);
+                    if (double.IsNaN(pt.Z) || double.IsInfinity(pt.Z))
+                    {
+                        createdpts.Add(x.Item1);
+                        continue;
+                    }
 
                     //Iterate until we find our point with the grade offset
 
@@ -1388,6 +1395,8 @@ namespace LorraLix
             {
                 //We need both polyline's neighboring points
                 BlockTableRecord btr = trans.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
+                poly1 = (Polyline3d)trans.GetObject(poly1.ObjectId, OpenMode.ForRead);
+                poly2 = (Polyline3d)trans.GetObject(poly2.ObjectId, OpenMode.ForRead);
 
 
                 var station = poly1.GetDistAtPoint(poly1.GetClosestPointTo(p1, false));
@@ -1579,7 +1588,7 @@ namespace LorraLix
                         new TypedValue((int)DxfCode.ExtendedDataRegAppName, "ELRILOR_SimpleProfile"),
                         new TypedValue((int)DxfCode.ExtendedDataHandle, plinija.Handle),
                         new TypedValue((int)DxfCode.ExtendedDataReal, Math.Floor(goodpts.First())),
-                        new TypedValue((int)DxfCode.ExtendedDataInteger16, vegzag)
+                        new TypedValue((int)DxfCode.ExtendedDataInteger16, (short)vegzag)
                     });
 
                 btr.AppendEntity(newpl);
