@@ -239,7 +239,12 @@ namespace LorraLix
                     if (paramEnd == 0) paramEnd = featureline.Length;
                 }
                 // If the end is picked before the start along the line, nothing is built.
-                if (paramEnd < paramStart) return;
+                if (paramEnd < paramStart)
+                {
+                    adTrans.Abort();
+                    dl.Dispose();
+                    return;
+                }
                 foreach (ObjectId id in featureline)
                 {
                     PolylineVertex3d v = (PolylineVertex3d)adTrans.GetObject(id, OpenMode.ForRead);
@@ -257,6 +262,12 @@ namespace LorraLix
                 }
                 // Exact duplicates anywhere in the list are also dropped, not only neighbours.
                 tmp = tmp.Distinct().ToList();
+                if (tmp.Count == 0)
+                {
+                    adTrans.Abort();
+                    dl.Dispose();
+                    return;
+                }
                 double length = featureline.GetDistAtPoint(tmp.Last()) - featureline.GetDistAtPoint(tmp.First());
                 int idx = 0;
                 List<Point3d> lefts = new List<Point3d>();
@@ -332,7 +343,11 @@ namespace LorraLix
                         // With no hit, the whole station is skipped: no faces are made for it and
                         // no edge point is added. The next faces then span back to the previous
                         // station that did hit.
-                        if (pts.Count == 0) continue;
+                        if (pts.Count == 0)
+                        {
+                            idx++;
+                            continue;
+                        }
                         Point3d pt11 = pts[0];
                         double xxx = pt.DistanceTo(new Point3d(pt11.X, pt11.Y, pt.Z));
                         // Grades are in percent. The left side is lowered by 0.01 × grade × plan
@@ -357,7 +372,11 @@ namespace LorraLix
                         Point3dCollection pts = new Point3dCollection();
                         edgeRight.IntersectWith(formRelationShip, Intersect.ExtendArgument,
                             new Plane(0.0, 0.0, 1.0, 0.0), pts, 0, 0);
-                        if (pts.Count == 0) continue;
+                        if (pts.Count == 0)
+                        {
+                            idx++;
+                            continue;
+                        }
                         Point3d pt22 = pts[0];
                         double xxx = pt.DistanceTo(new Point3d(pt22.X, pt22.Y, pt.Z));
                         // The right side uses the opposite sign to the left, so a positive grade
