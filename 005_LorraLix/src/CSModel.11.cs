@@ -186,6 +186,12 @@ namespace LorraLix
                 {
                     paramAtStartPoint = featureline2.GetDistAtPoint(featureline2.GetClosestPointTo(startPt, false));
                     paramAtEndPoint = featureline2.GetDistAtPoint(featureline2.GetClosestPointTo(endPt, false));
+                    if (paramAtEndPoint < paramAtStartPoint)
+                    {
+                        double tmpDist = paramAtStartPoint;
+                        paramAtStartPoint = paramAtEndPoint;
+                        paramAtEndPoint = tmpDist;
+                    }
                 }
                 else
                 {
@@ -211,9 +217,9 @@ namespace LorraLix
 
                 int i = 0; Point3d sP2 = Point3d.Origin, eP2 = Point3d.Origin;
 
-                // For a closed line the first vertex is repeated so that the strip also spans the
-                // closing segment.
-                if (featureline.Closed)
+                // For a closed line used whole, the first vertex is repeated so that the strip also
+                // spans the closing segment.
+                if (featureline.Closed && !addedPointMonitor)
                 {
                     vertices.Add(vertices[0]);
                 }
