@@ -50,7 +50,7 @@ namespace LorraLix
                     peo1.SetRejectMessage("Please select featureline 3d polyline entity!");
                     peo1.AddAllowedClass(typeof(AcDb.Polyline3d), true);
                     AcEd.PromptEntityResult per1 = doc.Editor.GetEntity(peo1);
-                    if (per1.Status != AcEd.PromptStatus.OK) return;
+                    if (per1.Status != AcEd.PromptStatus.OK) { dtrans.Dispose(); return; }
                     fLineIId = per1.ObjectId;
                 }
                 dtrans.Dispose();
@@ -329,7 +329,13 @@ namespace LorraLix
                             {
                                 // Without defined start and end points the offset spans the whole
                                 // featureline, from its own start to its end point.
-                                CSFeatureLine.OffsetFeatureLineToPolyline(fLineIId, eid, off, lGrade, _featureline.StartPoint, _featureline.EndPoint, true);
+                                using (AcDb.Transaction acTrans2 = doc.Database.TransactionManager.StartTransaction())
+                                {
+                                    AcDb.Polyline3d fLine = (AcDb.Polyline3d)acTrans2.GetObject(fLineIId, AcDb.OpenMode.ForRead);
+                                    startPt = fLine.StartPoint;
+                                    endPt = fLine.EndPoint;
+                                }
+                                CSFeatureLine.OffsetFeatureLineToPolyline(fLineIId, eid, off, lGrade, startPt, endPt, true);
                             }
                             else
                                 CSFeatureLine.OffsetFeatureLine(fLineIId, xyOff, off, false, true);
