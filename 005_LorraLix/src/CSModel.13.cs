@@ -67,6 +67,8 @@ namespace LorraLix
             // The lock is held across the surface dialog and the projection, since the projection
             // changes the database.
             DocumentLock m_DocLock = doc.LockDocument();
+            try
+            {
             using (var tr = doc.Database.TransactionManager.StartTransaction())
             {
                 _featureline = (Polyline3d)tr.GetObject(objId, OpenMode.ForRead);
@@ -145,7 +147,11 @@ namespace LorraLix
             // The projection takes the ObjectId, not the cached vertices, so it works on the line
             // as stored in the database.
             CSFeatureLine.ProjectFeatureLineToSurface(objId, surface, false, true);
-            m_DocLock.Dispose();
+            }
+            finally
+            {
+                m_DocLock.Dispose();
+            }
         }
 
         [CommandMethod("FTLINEFILLET")]
@@ -211,7 +217,15 @@ namespace LorraLix
             PromptPointOptions ppo = new PromptPointOptions("\nStarting point");
             PromptPointResult ppr = doc.Editor.GetPoint(ppo);
             if (ppr.Status != PromptStatus.OK)
+            {
+                doc.Editor.PointMonitor -= new PointMonitorEventHandler(Editor_PointMonitor);
+                foreach (DBObject item in collection)
+                {
+                    tm.EraseTransient(item, new IntegerCollection());
+                    item.Dispose();
+                }
                 return;
+            }
             Point3d startPt = ppr.Value;
             // The picked point lies on the drawing plane, so it takes the Z of the plan-nearest
             // vertex before snapping. Without that, GetClosestPointTo would measure 3D distance
@@ -220,7 +234,8 @@ namespace LorraLix
             startPt = new Point3d(startPt.X, startPt.Y, vertex.Z);
             // The result is a point on the first featureline itself, not the raw pick, so the
             // fillet starts on that line.
-            startPt = _featureline.GetClosestPointTo(startPt, false);
+            using (var trs = doc.Database.TransactionManager.StartTransaction())
+                startPt = ((Polyline3d)trs.GetObject(objId, OpenMode.ForRead)).GetClosestPointTo(startPt, false);
             doc.Editor.PointMonitor -= new PointMonitorEventHandler(Editor_PointMonitor);
 
             peo = new PromptEntityOptions("\nPick second featureline");
@@ -236,6 +251,7 @@ namespace LorraLix
             tr = doc.Database.TransactionManager.StartTransaction();
             {
                 _featureline2 = (Polyline3d)tr.GetObject(objId, OpenMode.ForRead);
+                _vertices2.Clear();
                 foreach (ObjectId item in _featureline2)
                 {
                     PolylineVertex3d vertice = (PolylineVertex3d)tr.GetObject(item, OpenMode.ForRead);
@@ -280,13 +296,24 @@ namespace LorraLix
             ppo = new PromptPointOptions("\nEnding point");
             ppr = doc.Editor.GetPoint(ppo);
             if (ppr.Status != PromptStatus.OK)
+            {
+                doc.Editor.PointMonitor -= new PointMonitorEventHandler(Editor_PointMonitor);
+                _featureline = firstFeatureline;
+                _vertices = firstVertices;
+                foreach (DBObject item in collection)
+                {
+                    tm.EraseTransient(item, new IntegerCollection());
+                    item.Dispose();
+                }
                 return;
+            }
             Point3d endPt = ppr.Value;
             // The same plan-distance snapping as for the starting point, applied here to the
             // second line's vertices.
             vertex = _vertices2.OrderBy(x => Math.Pow(x.X - endPt.X, 2) + Math.Pow(x.Y - endPt.Y, 2)).First();
             endPt = new Point3d(endPt.X, endPt.Y, vertex.Z);
-            endPt = _featureline2.GetClosestPointTo(endPt, false);
+            using (var trs = doc.Database.TransactionManager.StartTransaction())
+                endPt = ((Polyline3d)trs.GetObject(objId, OpenMode.ForRead)).GetClosestPointTo(endPt, false);
             doc.Editor.PointMonitor -= new PointMonitorEventHandler(Editor_PointMonitor);
             _featureline = firstFeatureline;
             _vertices = firstVertices;
