@@ -48,7 +48,7 @@ namespace LorraLix
                     peo.AddAllowedClass(typeof(Polyline3d), true);
 
                     per = doc.Editor.GetEntity(peo);
-                    if (per.Status != PromptStatus.OK) return;
+                    if (per.Status != PromptStatus.OK) { trIm.Dispose(); return; }
                     firstVal = per.ObjectId;
                 }
                 trIm.Dispose();
@@ -64,8 +64,8 @@ namespace LorraLix
                 firstVal = per.ObjectId;
             }
             // The lock is released only at the end of the method, so it stays held while transient
-            // graphics and prompts run; the early returns after the point and value prompts leave
-            // without disposing it.
+            // graphics and prompts run; the early returns after the point and value prompts
+            // dispose it before leaving.
             DocumentLock docLock = doc.LockDocument();
 
             // Shared state read by Editor_PointMonitor; it is reset here and again at the end so
@@ -141,12 +141,13 @@ namespace LorraLix
                 if (vert.IsErased) { continue; }
                 _vertices.Add(vert.Position);
             }
+            Point3d startPoint = _featureline.StartPoint;
             tr2.Dispose();
 
             doc.Editor.PointMonitor += Editor_PointMonitor;
             // _start has to be set before GetPoint, because the point monitor can fire as soon as
             // the prompt opens.
-            _start = _featureline.StartPoint;
+            _start = startPoint;
 
             PromptPointOptions ppo = new PromptPointOptions("\nSelection point");
 
@@ -155,6 +156,7 @@ namespace LorraLix
             {
                 doc.Editor.PointMonitor -= Editor_PointMonitor;
                 SurfaceCmd.ClearTransientGraphics();
+                docLock.Dispose();
                 return;
             }
             if (ppr.Status == PromptStatus.OK)
@@ -198,6 +200,7 @@ namespace LorraLix
                 if (pdr.Status != PromptStatus.OK)
                 {
                     SurfaceCmd.ClearTransientGraphics(tempEnts);
+                    docLock.Dispose();
                     return;
                 }
 
@@ -216,10 +219,16 @@ namespace LorraLix
                 pko.AppendKeywordsToMessage = true;
                 PromptResult prs = doc.Editor.GetKeywords(pko);
                 // Keyword results are the global names: "Current", "all" or "current". GetKeywords
-                // returns the first word of a multi-word keyword, so "Adjust" never matches and
-                // that branch is not taken. A cancel here leaves StringResult null, which also
-                // falls through to the following-vertices behaviour.
+                // returns the first word of a multi-word keyword, so "current" is mapped to
+                // "Adjust" below. A cancel here ends the command.
+                if (prs.Status != PromptStatus.OK)
+                {
+                    docLock.Dispose();
+                    SurfaceCmd.ClearTransientGraphics(tempEnts);
+                    return;
+                }
                 string groupChangeOption = prs.StringResult;
+                if (groupChangeOption == "current") groupChangeOption = "Adjust";
 
                 bool adjustToGrade = false;
 
