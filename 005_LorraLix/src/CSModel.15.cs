@@ -327,14 +327,16 @@ namespace LorraLix
                     doc.Editor.WriteMessage("\nSelf-profile construction:");
                     PromptPointOptions opt = new PromptPointOptions("\nPick insertion point:");
                     PromptPointResult res = doc.Editor.GetPoint(opt);
-                    if (res.Status != PromptStatus.OK) return;
+                    if (res.Status != PromptStatus.OK) { docLock.Dispose(); return; }
                     Point3d pointToInsertProfile = res.Value;
                     // The self-profile uses the Polyline3d read earlier in this command, which is
                     // held in _featureline.
                     CSFeatureLine.CreateSelfProfile(pointToInsertProfile, _featureline, 10);
+                    docLock.Dispose();
                 }
                 else
                 {
+                    docLock.Dispose();
                     return;
                 }
             }
