@@ -85,10 +85,17 @@ namespace LorraLix
                 PromptPointOptions ppo = new PromptPointOptions("\nStarting point");
                 PromptPointResult ppr = doc.Editor.GetPoint(ppo);
 
-                // Cancelling here returns with the point monitor still attached and the static
-                // fields still set.
+                // Cancelling here detaches the point monitor and clears the static fields before
+                // returning.
                 if (ppr.Status != PromptStatus.OK)
+                {
+                    doc.Editor.PointMonitor -= new PointMonitorEventHandler(Editor_PointMonitor);
+                    _featureline = null;
+                    _vertices = new List<Point3d>();
+                    _start = null;
+                    SurfaceCmd.ClearTransientGraphics();
                     return;
+                }
 
                 startPt = ppr.Value;
                 // Z comes from the vertex nearest in plan (squared XY distance, no square root),
@@ -105,7 +112,14 @@ namespace LorraLix
                 ppr = doc.Editor.GetPoint(ppo);
 
                 if (ppr.Status != PromptStatus.OK)
+                {
+                    doc.Editor.PointMonitor -= new PointMonitorEventHandler(Editor_PointMonitor);
+                    _featureline = null;
+                    _vertices = new List<Point3d>();
+                    _start = null;
+                    SurfaceCmd.ClearTransientGraphics();
                     return;
+                }
 
                 endPt = ppr.Value;
                 endPt = new Point3d(endPt.X, endPt.Y, _vertices.OrderBy(
@@ -244,7 +258,7 @@ namespace LorraLix
                     poe.SetRejectMessage("Please select featureline 3d polyline entity!");
                     poe.AddAllowedClass(typeof(Polyline3d), true);
                     per = doc.Editor.GetEntity(poe);
-                    if (per.Status != PromptStatus.OK) return;
+                    if (per.Status != PromptStatus.OK) { trSel.Dispose(); return; }
                     ftlId = per.ObjectId;
                 }
                 trSel.Dispose();
@@ -285,9 +299,11 @@ namespace LorraLix
             // SelectAll with no matches returns a null Value, so the scan below is skipped and
             // numbering starts at 1.
             ObjectId[] blockRef = (prSel.Value != null) ? prSel.Value.GetObjectIds() : null;
-                // The document is locked before the scan and released only at the end. An early
-                // return after this point leaves the lock held.
+                // The document is locked before the scan and released when the command ends,
+                // including on an early return.
                 DocumentLock docLock = doc.LockDocument();
+            try
+            {
 
             if (blockRef != null)
             {
@@ -402,7 +418,11 @@ namespace LorraLix
                 tr.Commit();
             }
 
-            docLock.Dispose();
+            }
+            finally
+            {
+                docLock.Dispose();
+            }
         }
 
         // FEATURELINE COORDINATES
