@@ -33,6 +33,7 @@ namespace LorraLix
 
             SelectDesignItem sd = new SelectDesignItem("ELRILOR_Alignments", false);
             DialogResult dlResult = Application.ShowModalDialog(sd);
+            if (dlResult == DialogResult.Cancel) return;
 
             List<string[]> hclNames = PlanCommand.GetHclFromXrecord(sd.strResult);
 
@@ -78,7 +79,7 @@ namespace LorraLix
                     ly.AddAllowedClass(typeof(Polyline3d), true);
 
                     PromptEntityResult entResultH = doc.Editor.GetEntity(ly);
-                    if (entResultH.Status != PromptStatus.OK) return;
+                    if (entResultH.Status != PromptStatus.OK) { aTransaction.Dispose(); return; }
                     lyrId = entResultH.ObjectId;
                 }
                 aTransaction.Dispose();
@@ -95,8 +96,10 @@ namespace LorraLix
             }
 
             // The document is locked for the rest of the command; cancelling a later prompt
-            // returns before the unlock at the end.
+            // still releases the lock.
             DocumentLock docLock = doc.LockDocument();
+            try
+            {
 
             MLeader ml = null;
 
@@ -140,6 +143,8 @@ namespace LorraLix
                 pPtRes = ed.GetPoint(pPtOpts);
 
             }
+
+            if (pPtRes.Status == PromptStatus.Cancel) return;
 
             using (Transaction acTrans = doc.Database.TransactionManager.StartTransaction())
             {
@@ -214,7 +219,11 @@ namespace LorraLix
                 acTrans.Commit();
             }
 
-            docLock.Dispose();
+            }
+            finally
+            {
+                docLock.Dispose();
+            }
         }
 
 
