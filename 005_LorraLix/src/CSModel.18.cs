@@ -63,7 +63,11 @@ namespace LorraLix
                     opt.SetRejectMessage("Please select featureline 3d polyline entity!");
                     opt.AddAllowedClass(typeof(Polyline3d), true);
                     PromptEntityResult promreslt = Application.DocumentManager.MdiActiveDocument.Editor.GetEntity(opt);
-                    if (promreslt.Status != PromptStatus.OK) return;
+                    if (promreslt.Status != PromptStatus.OK)
+                    {
+                        tr.Dispose();
+                        return;
+                    }
                     idd = promreslt.ObjectId;
                 }
                 tr.Dispose();
@@ -79,6 +83,8 @@ namespace LorraLix
             }
 
             acLckDoc = doc.LockDocument();
+            try
+            {
             // _vertices is shared static state used by the point monitor, so it is cleared before
             // refilling to avoid mixing vertices from a previous run.
             _vertices.Clear();
@@ -130,8 +136,8 @@ namespace LorraLix
             pko.AppendKeywordsToMessage = true;
             PromptResult pkr = doc.Editor.GetKeywords(pko);
             Point3d[] endpt = new Point3d[2];
-            // A cancelled keyword prompt clears the shared vertex list, but the document lock
-            // taken above stays held on this path.
+            // A cancelled keyword prompt clears the shared vertex list; the document lock taken
+            // above is released in the finally block.
             if (pkr.Status != PromptStatus.OK)
             {
                 _vertices.Clear();
@@ -205,6 +211,12 @@ namespace LorraLix
                     // the end point's distance.
                     double startdist = autofeatpoints ? pl3d.GetDistAtPoint(pl3d.GetClosestPointTo(endpt[0], false)) : 0;
                     double enddist = autofeatpoints ? pl3d.GetDistAtPoint(pl3d.GetClosestPointTo(endpt[1], false)) : pl3d.GetDistAtPoint(pl3d.EndPoint);
+                    if (startdist > enddist)
+                    {
+                        double tmpdist = startdist;
+                        startdist = enddist;
+                        enddist = tmpdist;
+                    }
                     // On a closed polyline the end point is the start point, so its distance is 0;
                     // the full length is used instead so every vertex falls inside the range.
                     if (enddist == 0)
@@ -569,6 +581,10 @@ namespace LorraLix
                     prog.Stop();
                     prog.Dispose();
                 }
+            }
+            }
+            finally
+            {
                 acLckDoc.Dispose();
             }
         }
