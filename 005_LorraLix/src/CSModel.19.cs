@@ -80,9 +80,8 @@ namespace LorraLix
             // the prompt warns that CCW is active.
             double radiart3 = CsUtil.NormalizeAngle(radiart2 - radiart1);
             // Sweep is split into 15-degree sectors (PI/12), truncated to whole steps. A 90-degree
-            // sweep gives 6 steps and 7 rays. A sweep under 15 degrees gives 0 steps, so the
-            // divisions by steps below produce NaN.
-            double steps = (int)(radiart3 / (Math.PI / 12));
+            // sweep gives 6 steps and 7 rays. A sweep under 15 degrees still uses 1 step.
+            double steps = Math.Max(1, (int)(radiart3 / (Math.PI / 12)));
             // Ray length is three times the sum of both plan distances, so each ray reaches well
             // past the picked points and can meet the terrain beyond them.
             double d = 3 * (CsUtil.distance(pp, sp, false) + CsUtil.distance(pp, ep, false));
@@ -140,9 +139,10 @@ namespace LorraLix
                 // The application name must be registered before XData that uses it is attached.
                 PlanCommand.AddRegAppTableRecord("ELRILOR_FeatureLine");
                 Polyline3d poly = new Polyline3d(Poly3dType.SimplePoly, new Point3dCollection(literalist.ToArray()), false);
+                btr.AppendEntity(poly);
 
 #pragma warning disable CS0618 // Type or member is obsolete
-                // The handle is read before the polyline is appended to the database.
+                // The handle is read after the polyline is appended to the database.
                 TypedValue[] acXtdataAlign11 = new TypedValue[3]
                     {
                         new TypedValue((int) DxfCode.ExtendedDataRegAppName, "ELRILOR_FeatureLine"),
@@ -153,7 +153,6 @@ namespace LorraLix
 
                 poly.XData = new ResultBuffer(acXtdataAlign11);
 
-                btr.AppendEntity(poly);
                 ta.AddNewlyCreatedDBObject(poly, true);
 
                 ta.Commit();
