@@ -64,7 +64,14 @@ namespace LorraLix
 
             // Find returns the first group whose description's second field carries the chosen
             // name.
-            Group group = groups.ToList().Find(x => x.Description.Split(';')[1].Split('=')[1] == name);
+            Group group = groups.ToList().Find(x =>
+            {
+                string[] parts = x.Description.Split(';');
+                if (parts.Length < 2) return false;
+                string[] kv = parts[1].Split('=');
+                return kv.Length > 1 && kv[1] == name;
+            });
+            if (group == null) return;
             //Define edge to modify
             PromptEntityOptions peo1 = new PromptEntityOptions("\nPick new edge to apply");
             peo1.SetRejectMessage("\nPick LINE, POLYLINE or ARC entity!");
