@@ -258,7 +258,12 @@ namespace LorraLix
             bool _createface = _slopedlg.checkBox4.Checked;
 
             // The side is taken from pt0 against the second sampled point, so at least two
-            // featureline points must fall inside the chosen range or _ppoints[1] throws.
+            // featureline points must fall inside the chosen range.
+            if (_ppoints.Count < 2)
+            {
+                _ed.WriteMessage("\nAt least two featureline points are needed in the chosen range.");
+                return;
+            }
             short _leftRightIndx = CsUtil.LevoDesno(pt0, _ppoints[1], pt1);
             string _directionSlope = (_leftRightIndx == -1) ? "Left" : "Right";
 
