@@ -163,7 +163,7 @@ namespace LorraLix
             c2.IntersectWith(new Line(p1, p2), Intersect.OnBothOperands, p3dc, 0, 0);
             // Returns without committing when any tick finds no crossing, so nothing built so far
             // is added.
-            if (p3dc.Count == 0) return;
+            if (p3dc.Count == 0) { foreach (Line l in liniije) l.Dispose(); tr.Dispose(); return; }
             List<Point3d> plist = new List<Point3d>();
             foreach (Point3d p in p3dc)
             {
@@ -185,7 +185,7 @@ namespace LorraLix
             tp2 = pt11 + pt11.GetVectorTo(pt12).RotateBy(Math.PI * 0.5, Vector3d.ZAxis).MultiplyBy(-10000);
             p2 = new Point3d(tp2.X, tp2.Y, 0);
             c2.IntersectWith(new Line(p1, p2), Intersect.OnBothOperands, p3dc, 0, 0);
-            if (p3dc.Count == 0) return;
+            if (p3dc.Count == 0) { foreach (Line l in liniije) l.Dispose(); tr.Dispose(); return; }
             foreach (Point3d p in p3dc)
             {
                 plist.Add(p);
@@ -209,7 +209,7 @@ namespace LorraLix
                 tp2 = bc1 + bc1.GetVectorTo(pt12).RotateBy(Math.PI * 0.5, Vector3d.ZAxis).MultiplyBy(-10000);
                 p2 = new Point3d(tp2.X, tp2.Y, 0);
                 c2.IntersectWith(new Line(p1, p2), Intersect.OnBothOperands, p3dc, 0, 0);
-                if (p3dc.Count == 0) return;
+                if (p3dc.Count == 0) { foreach (Line l in liniije) l.Dispose(); tr.Dispose(); return; }
                 foreach (Point3d p in p3dc)
                 {
                     plist.Add(p);
@@ -227,7 +227,7 @@ namespace LorraLix
                 tp2 = bc2 + bc2.GetVectorTo(pt12).RotateBy(Math.PI * 0.5, Vector3d.ZAxis).MultiplyBy(-10000);
                 p2 = new Point3d(tp2.X, tp2.Y, 0);
                 c2.IntersectWith(new Line(p1, p2), Intersect.OnBothOperands, p3dc, 0, 0);
-                if (p3dc.Count == 0) return;
+                if (p3dc.Count == 0) { foreach (Line l in liniije) l.Dispose(); tr.Dispose(); return; }
                 foreach (Point3d p in p3dc)
                 {
                     plist.Add(p);
@@ -311,8 +311,12 @@ namespace LorraLix
                     p0 = strlist[i];
                     p1 = strlist[i + 1];
 
-                    // The offset copy is replaced at line 285 before it is read, so the offset
-                    // does not reach the ponsrf calls.
+                    prosek = p0.mid(p1);
+                    // Keeps only faces whose plan circle lies within half the segment length of
+                    // the segment midpoint, so the surface heights and crossing use nearby faces.
+                    filteredSurface = surface.Where(x => new Point3d(prosek.X, prosek.Y, 0).DistanceTo(x.c) - x.r < prosek.DistanceTo(p1)).ToList();
+
+                    // The nearby faces are shifted by the offset before the ponsrf calls.
                     if (vOffset != 0)
                     {
                         List<SurfaceCmd.facecrlist> t1 = new List<SurfaceCmd.facecrlist>();
@@ -327,10 +331,6 @@ namespace LorraLix
                         }
                     }
 
-                    prosek = p0.mid(p1);
-                    // Keeps only faces whose plan circle lies within half the segment length of
-                    // the segment midpoint, so the surface heights and crossing use nearby faces.
-                    filteredSurface = surface.Where(x => new Point3d(prosek.X, prosek.Y, 0).DistanceTo(x.c) - x.r < prosek.DistanceTo(p1)).ToList();
                     Point3d? pons, popans;
                     pons = SurfaceCmd.ponsrf(p0, filteredSurface, true);
                     popans = SurfaceCmd.ponsrf(p1, filteredSurface, true);
