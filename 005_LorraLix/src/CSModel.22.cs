@@ -142,7 +142,7 @@ namespace LorraLix
 											// decides up or down.
 											double hslp = fill[lopD, 0];
 											double vslp = fill[lopD, 1];
-											Autodesk.AutoCAD.Geometry.Point3d ptout = new Autodesk.AutoCAD.Geometry.Point3d(new Autodesk.AutoCAD.Geometry.Plane(0, 0, pt.Z, 0), CsUtil.polar(pt, rotang, hslp / cosmodi));
+											Autodesk.AutoCAD.Geometry.Point3d ptout = new Autodesk.AutoCAD.Geometry.Point3d(dummyplane, CsUtil.polar(pt, rotang, hslp / cosmodi));
 											ptout = new Autodesk.AutoCAD.Geometry.Point3d(ptout.X, ptout.Y, pt.Z + hslp / vslp);
 
 											// Faces are prefiltered to those whose circle could
@@ -173,7 +173,7 @@ namespace LorraLix
 										{
 											double hslp = cut[lopD, 0];
 											double vslp = cut[lopD, 1];
-											Autodesk.AutoCAD.Geometry.Point3d ptout = new Autodesk.AutoCAD.Geometry.Point3d(new Autodesk.AutoCAD.Geometry.Plane(0, 0, pt.Z, 0), CsUtil.polar(pt, rotang, hslp / cosmodi));
+											Autodesk.AutoCAD.Geometry.Point3d ptout = new Autodesk.AutoCAD.Geometry.Point3d(dummyplane, CsUtil.polar(pt, rotang, hslp / cosmodi));
 											ptout = new Autodesk.AutoCAD.Geometry.Point3d(ptout.X, ptout.Y, pt.Z + hslp / vslp);
 
 											jp = CSModel.Vector2Face(pt, ptout, Enumerable.ToList(surface.Where(x => { SurfaceCmd.facecrlist fci = x; if (fci.c.DistanceTo(new Autodesk.AutoCAD.Geometry.Point3d(pt.X, pt.Y, 0)) - x.r < pt.DistanceTo(ptout)) return true; else return false; })));
@@ -206,7 +206,7 @@ namespace LorraLix
 								{
 									double hslp = fill[lopD, 0];
 									double vslp = fill[lopD, 1];
-									Autodesk.AutoCAD.Geometry.Point3d ptout = new Autodesk.AutoCAD.Geometry.Point3d(new Autodesk.AutoCAD.Geometry.Plane(0, 0, pt.Z, 0), CsUtil.polar(pt, rotang, hslp / cosmodi));
+									Autodesk.AutoCAD.Geometry.Point3d ptout = new Autodesk.AutoCAD.Geometry.Point3d(dummyplane, CsUtil.polar(pt, rotang, hslp / cosmodi));
 									ptout = new Autodesk.AutoCAD.Geometry.Point3d(ptout.X, ptout.Y, pt.Z + hslp / vslp);
 
 									jp = CSModel.Vector2Face(pt, ptout, Enumerable.ToList(surface.Where(x => { SurfaceCmd.facecrlist fci = x; if (x.c.DistanceTo(new Autodesk.AutoCAD.Geometry.Point3d(pt.X, pt.Y, 0)) - x.r < pt.DistanceTo(ptout)) return true; else return false; })));
@@ -236,7 +236,7 @@ namespace LorraLix
 									{
 										double hslp = cut[lopD, 0];
 										double vslp = cut[lopD, 1];
-										Autodesk.AutoCAD.Geometry.Point3d ptout = new Autodesk.AutoCAD.Geometry.Point3d(new Autodesk.AutoCAD.Geometry.Plane(0, 0, pt.Z, 0), CsUtil.polar(pt, rotang, hslp / cosmodi));
+										Autodesk.AutoCAD.Geometry.Point3d ptout = new Autodesk.AutoCAD.Geometry.Point3d(dummyplane, CsUtil.polar(pt, rotang, hslp / cosmodi));
 										ptout = new Autodesk.AutoCAD.Geometry.Point3d(ptout.X, ptout.Y, pt.Z + hslp / vslp);
 
 										jp = CSModel.Vector2Face(pt, ptout, Enumerable.ToList(surface.Where(x => { SurfaceCmd.facecrlist fci = x; if (x.c.DistanceTo(new Autodesk.AutoCAD.Geometry.Point3d(pt.X, pt.Y, 0)) - x.r < pt.DistanceTo(ptout)) return true; else return false; })));
