@@ -10,6 +10,7 @@ using Autodesk.AutoCAD.Runtime;
 using RalveTro;
 using BellaVan;
 using System.IO;
+using System.Globalization;
 
 namespace LorraLix
 {
@@ -97,9 +98,10 @@ namespace LorraLix
                 sta.Add(currStation);
             }
             // Key stations outside the chosen range are dropped here. The start and end stations
-            // added above keep the ends of the line exact. If nothing falls in the range, `sta[0]`
-            // below throws.
+            // added above keep the ends of the line exact. If nothing falls in the range, the
+            // command exits without drawing.
             sta = sta.Where(x => x >= startSta && x <= endSta).OrderBy(x=>x).ToList();
+            if (sta.Count == 0) return;
 
             List<Autodesk.AutoCAD.Geometry.Point3d> plPoint = new List<Autodesk.AutoCAD.Geometry.Point3d>();
             // The seed is set 10 below the first station, so the first station always passes the
@@ -327,10 +329,10 @@ namespace LorraLix
                         sw.WriteLine("Section,Station,CL X,CL Y,CL Z,Left X,Left Y,Left Z,Right X,Right Y,Right Z");
                     }
                     // The section number is written with no decimals and all other values with
-                    // three. The format follows the current culture, so the decimal separator can
-                    // vary between machines.
-                    sw.WriteLine("{0:F0},{1:F3},{2:F3},{3:F3},{4:F3},{5:F3},{6:F3},{7:F3},{8:F3},{9:F3},{10:F3}",
-                        item[0], item[1], item[2], item[3], item[4], item[5], item[6], item[7], item[8], item[9], item[10]);
+                    // three. The format uses the invariant culture, so the decimal separator is
+                    // always a point.
+                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:F0},{1:F3},{2:F3},{3:F3},{4:F3},{5:F3},{6:F3},{7:F3},{8:F3},{9:F3},{10:F3}",
+                        item[0], item[1], item[2], item[3], item[4], item[5], item[6], item[7], item[8], item[9], item[10]));
                 }
                 else
                 {
@@ -338,8 +340,8 @@ namespace LorraLix
                     {
                         sw.WriteLine("Section,Station,CL X,CL Y,CL Z,Left out X,Left out Y,Left out Z,Left in X,Left in Y,Left in Z,Right in X,Right in Y,Right in Z,Right X,Right Y,Right Z");
                     }
-                    sw.WriteLine("{0:F0},{1:F3},{2:F3},{3:F3},{4:F3},{5:F3},{6:F3},{7:F3},{8:F3},{9:F3},{10:F3},{11:F3},{12:F3},{13:F3},{14:F3},{15:F3},{16:F3}", 
-                        item[0], item[1], item[2], item[3], item[4], item[5], item[6], item[7], item[8], item[9], item[10],item[11],item[12],item[13],item[14],item[15],item[16]);
+                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:F0},{1:F3},{2:F3},{3:F3},{4:F3},{5:F3},{6:F3},{7:F3},{8:F3},{9:F3},{10:F3},{11:F3},{12:F3},{13:F3},{14:F3},{15:F3},{16:F3}", 
+                        item[0], item[1], item[2], item[3], item[4], item[5], item[6], item[7], item[8], item[9], item[10],item[11],item[12],item[13],item[14],item[15],item[16]));
                 }
             }
             sw.Close();
