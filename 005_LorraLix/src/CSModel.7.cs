@@ -249,6 +249,12 @@ namespace LorraLix
                     plVertex.Close();
                 }
                 featLinePoints = featLinePoints.Distinct().ToList();
+                if (featLinePoints.Count < 2)
+                {
+                    tr.Abort();
+                    docLock.Dispose();
+                    return;
+                }
                 // Mirroring reverses the travel direction. Because the section's local X follows
                 // the tangent, this flips the section to the other side.
                 if (opt == "Yes") featLinePoints.Reverse();
@@ -256,10 +262,10 @@ namespace LorraLix
                 int k = 0;
                 List<Line> secLines2 = new List<Line>(secLines);
                 List<List<Point3d>> newSecLines = new List<List<Point3d>>(sectionPoints.Count);
-                // On a closed polyline the first point is appended again so the sweep wraps back
-                // to the start. The first and last stations then use the bisector across the
-                // closing joint.
-                if (featLine.Closed) featLinePoints.Add(featLinePoints.First());
+                // On a closed polyline swept in full, the first point is appended again so the
+                // sweep wraps back to the start. The first and last stations then use the
+                // bisector across the closing joint.
+                if (featLine.Closed && !pointsDefined) featLinePoints.Add(featLinePoints.First());
                 Point3d perpOld = featLinePoints.Last();
                 foreach (Point3d p in featLinePoints)
                 {
@@ -283,7 +289,7 @@ namespace LorraLix
                         perpOld = featLinePoints[k - 1];
                         perp = perpOld.GetVectorTo(p);
                         perp = perp.GetNormal();
-                        if (!featLine.Closed)
+                        if (!featLine.Closed || pointsDefined)
                         {
                             perp = new Vector3d(perp.X, perp.Y, 0);
                             perp = perp.GetNormal();
@@ -292,6 +298,7 @@ namespace LorraLix
                         {
                             Vector3d vec1 = p.GetVectorTo(featLinePoints[1]).GetNormal();
                             Vector3d vec2 = perp;
+                            ang = 1 / Math.Cos(0.5 * vec1.GetAngleTo(vec2));
                             perp = new Vector3d(vec1.X + vec2.X, vec1.Y + vec2.Y, 0);
                             perp = perp.GetNormal();
                         }
@@ -302,7 +309,7 @@ namespace LorraLix
                         {
                             perp = p.GetVectorTo(featLinePoints[k + 1]);
                             perp = perp.GetNormal();
-                            if (!featLine.Closed)
+                            if (!featLine.Closed || pointsDefined)
                             {
                                 perp = new Vector3d(perp.X, perp.Y, 0);
                                 perp = perp.GetNormal();
@@ -315,6 +322,7 @@ namespace LorraLix
                                 perp = perp.GetNormal();
                                 Vector3d vec1 = perp.Negate();
                                 Vector3d vec2 = p.GetVectorTo(featLinePoints[k + 1]).GetNormal();
+                                ang = 1 / Math.Cos(0.5 * vec1.GetAngleTo(vec2));
                                 perp = new Vector3d(vec1.X + vec2.X, vec1.Y + vec2.Y, 0);
                                 perp = perp.GetNormal();
                             }
