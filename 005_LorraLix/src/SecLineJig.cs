@@ -32,6 +32,8 @@ namespace LorraLix
             Point3d? middle = BellaVan.BellaVan.GetStationOffsetHcl(_hcl, templn.StartPoint, out sta, out os);
             // Construction fails when the start point has no station on the alignment.
             if (!middle.HasValue) throw new System.Exception("Station not found on alignment!");
+            var startPt = BellaVan.BellaVan.FindPtByStationOffset(_hcl, sta, 0, ref _rotation);
+            _position = startPt.HasValue ? startPt.Value : middle.Value;
             // Start widths come from the existing line, measured in plan from its centreline point
             // to each end.
             _lsw = middle.Value.Distance2d(templn.StartPoint);
