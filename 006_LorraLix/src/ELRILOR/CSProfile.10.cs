@@ -60,8 +60,7 @@ namespace ELRILOR
                 if (razmer >= epicent) razmer = epicent / 5.0;
 
                 // Each row is a string array: handle in hex at [0], start chainage at [1], end
-                // chainage at [2], and the "F" flag at [3]. Rows are expected in chainage order,
-                // because later code compares against the last row's start.
+                // chainage at [2], and the "F" flag at [3]. Rows are expected in chainage order.
                 horizontala = RalveTro.PlanCommand.GetHclFromXrecord(osovina);
                 if (horizontala == null)
                 {
@@ -146,18 +145,19 @@ namespace ELRILOR
                             bbbb++;
                             continue;
                         }
-                        // If the whole alignment starts after the drawn range ends, nothing is
-                        // drawn. Note that this continue does not advance bbbb.
-                        if (Double.Parse(horizontala.Last()[1]) > krajx)
+                        // Elements that start after the drawn range ends are skipped, and bbbb
+                        // is advanced.
+                        if (Double.Parse(horizontala[bbbb][1]) > krajx)
                         {
+                            bbbb++;
                             continue;
                         }
                         Lpocetok = 0.0;
                         Lkraj = 0.0;
                         // Lpocetok and Lkraj are the lengths to trim off an element that crosses
                         // the range start or end. For example, an element from 90 to 130 with the
-                        // range starting at 100 gives Lpocetok = 30.
-                        if (Double.Parse(horizontala[bbbb][1]) < pocetokx && Double.Parse(horizontala[bbbb][2]) > pocetokx) Lpocetok = Double.Parse(horizontala[bbbb][2]) - pocetokx;
+                        // range starting at 100 gives Lpocetok = 10.
+                        if (Double.Parse(horizontala[bbbb][1]) < pocetokx && Double.Parse(horizontala[bbbb][2]) > pocetokx) Lpocetok = pocetokx - Double.Parse(horizontala[bbbb][1]);
                         if (Double.Parse(horizontala[bbbb][1]) < krajx && Double.Parse(horizontala[bbbb][2]) > krajx) Lkraj = Double.Parse(horizontala[bbbb][2]) - krajx;
 
                         Entity entt = (Entity)tr.GetObject(oid, OpenMode.ForRead, false);
@@ -221,11 +221,12 @@ namespace ELRILOR
                             }
 
                             // Spiral parameters come from DUCKPLAN xdata. A polyline without it is
-                            // skipped without advancing bbbb, which shifts the row index for every
-                            // later element.
+                            // skipped, and bbbb is advanced so later rows stay paired with their
+                            // elements.
                             ResultBuffer retBuf = entt.GetXDataForApplication("DUCKPLAN");
                             if(retBuf == null)
                             {
+                                bbbb++;
                                 continue;
                             }
                             TypedValue[] aArr = retBuf.AsArray();
@@ -317,7 +318,7 @@ namespace ELRILOR
                             objectCollection.Add(labelLLen.ObjectId);
 
                             // The chainage marker sits on the baseline at the element end.
-                            Point3d pointKraj = pocetokt + Vector3d.XAxis.MultiplyBy(Double.Parse(horizontala[bbbb][2]) + Lkraj - pocetokx);
+                            Point3d pointKraj = pocetokt + Vector3d.XAxis.MultiplyBy(Double.Parse(horizontala[bbbb][2]) - Lkraj - pocetokx);
                             labelLLen = new DBText();
                             labelLLen.ColorIndex = 7;
                             labelLLen.TextStyleId = stilid;
