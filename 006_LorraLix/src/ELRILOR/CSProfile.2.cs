@@ -39,6 +39,7 @@ namespace ELRILOR
             Entity ent2;
             Line tang1;
             Line tang2;
+            ObjectId id1, id2;
             Transaction tr;
             Point3d? ins_p;
             Point3d parni;
@@ -72,10 +73,12 @@ namespace ELRILOR
                 if (ent_res.Status != PromptStatus.OK) return;
                 ent2 = (Entity)trans.GetObject(ent_res.ObjectId, OpenMode.ForRead);
                 ins2 = ent_res.PickedPoint;
+                tang1 = (Line)ent1.Clone();
+                tang2 = (Line)ent2.Clone();
+                id1 = ent1.ObjectId;
+                id2 = ent2.ObjectId;
                 trans.Dispose();
             }
-            tang1 = (Line)ent1;
-            tang2 = (Line)ent2;
             // A null intersection means parallel tangents; the origin is then used as the grade
             // break.
             ins_p = BellaVan.CsUtil.inters2d(tang1.StartPoint, tang1.EndPoint, tang2.StartPoint, tang2.EndPoint, false);
@@ -126,13 +129,13 @@ namespace ELRILOR
             using (Transaction trans = doc.TransactionManager.StartTransaction())
             {
                 BlockTableRecord btr = (BlockTableRecord)trans.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForWrite);
-                Line ln1 = (Line)trans.GetObject(ent1.ObjectId, OpenMode.ForWrite);
+                Line ln1 = (Line)trans.GetObject(id1, OpenMode.ForWrite);
                 // The left tangent's right end and the right tangent's left end are moved onto the
                 // curve ends. This assumes the first pick is left of the grade break and the
                 // second is right of it.
                 if (ln1.StartPoint.X < ln1.EndPoint.X) ln1.EndPoint = pline.StartPoint;
                 else ln1.StartPoint = pline.StartPoint;
-                Line ln2 = (Line)trans.GetObject(ent2.ObjectId, OpenMode.ForWrite);
+                Line ln2 = (Line)trans.GetObject(id2, OpenMode.ForWrite);
                 if (ln2.StartPoint.X < ln2.EndPoint.X) ln2.StartPoint = pline.EndPoint;
                 else ln2.EndPoint = pline.EndPoint;
                 btr.AppendEntity(pline);
@@ -309,7 +312,7 @@ namespace ELRILOR
                 using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
                 {
                     view = (Entity)tr.GetObject(per.ObjectId, OpenMode.ForRead);
-                    tr.Commit();
+                    return GetProfileView(out alignment, out stastart, out staend, out ymin, out ymax, out vegzag, out origin, view);
                 }
             }
             ResultBuffer rb = view.GetXDataForApplication("CECS_ProfileView");
