@@ -36,13 +36,13 @@ namespace ELRILOR
                     prof2.Add(z);
                     oIdColltcl.Add(L.ObjectId);
                 }
-                else if ((z[0] >= stastart && z[0] <= staend || z[2] >= stastart && z[2] <= staend) && (Math.Min(z[1], z[3]) >= ymin && Math.Min(z[1], z[3]) <= ymax || Math.Max(z[1], z[3]) >= ymin && Math.Max(z[1], z[3]) <= ymax))
+                else if (Math.Min(z[0], z[2]) <= staend && Math.Max(z[0], z[2]) >= stastart && Math.Min(z[1], z[3]) <= ymax && Math.Max(z[1], z[3]) >= ymin)
                 {
                     //adatok param kivétele
                     double z0 = z[0];
-                    // Partial overlap means at least one end station and at least one of the
-                    // min/max heights lie in the window. The coordinates are copied so the
-                    // clipping does not modify prof.
+                    // Partial overlap means the segment's station range and height range both
+                    // overlap the window. The coordinates are copied so the clipping does not
+                    // modify prof.
                     double z1 = z[1];
                     double z2 = z[2];
                     double z3 = z[3];
@@ -319,6 +319,7 @@ namespace ELRILOR
                 for (int i = 0; i < strLine.NumberOfVertices; i++)
                 {
                     double x = strLine.GetPoint2dAt(i).X;
+                    bool found = false;
                     foreach (ObjectId objId in ids)
                     {
                         Curve entItem = (Curve)tr.GetObject(objId, OpenMode.ForRead);
@@ -332,12 +333,13 @@ namespace ELRILOR
                             // intersection, and with several hits the first returned one is taken.
                             entItem.IntersectWith(new Line(strLine.GetPoint3dAt(i), strLine.GetPoint3dAt(i).Add(new Vector3d(0, 100, 0))), Intersect.ExtendArgument, p3dc, IntPtr.Zero, IntPtr.Zero);
                             pLand = p3dc[0];
+                            found = true;
                             break;
                         }
                     }
                     // The vertex takes both X and Y from the intersection point. Since the probe
                     // line is vertical, X normally stays the same.
-                    strLine.SetPointAt(i, new Point2d(pLand.X, pLand.Y));
+                    if (found) strLine.SetPointAt(i, new Point2d(pLand.X, pLand.Y));
                 }
 
                 tr.Commit();
