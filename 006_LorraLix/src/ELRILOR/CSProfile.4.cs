@@ -40,6 +40,7 @@ namespace ELRILOR
             Editor ed = doc.Editor;
 
             ObjectId obId = ObjectId.Null;
+            DocumentLock l = null;
             if (!selected)
             {
                 var opts = new PromptEntityOptions("\nSelect profile view:");
@@ -53,7 +54,7 @@ namespace ELRILOR
             {
                 // The document lock is taken before the implied selection is read; only the first
                 // selected object is used.
-                var l = doc.LockDocument();
+                l = doc.LockDocument();
                 var selSet = ed.SelectImplied();
                 obId = selSet.Value.GetObjectIds()[0];
             }
@@ -67,6 +68,7 @@ namespace ELRILOR
             Polyline3d fline;
             List<Curve> curveList = new List<Curve>();
 
+            using (l)
             using (var tr = doc.Database.TransactionManager.StartTransaction())
             {
                 pline = (Polyline)tr.GetObject(obId, OpenMode.ForRead);
@@ -162,7 +164,7 @@ namespace ELRILOR
                                 }
                                 // Profile heights are paired with featureline vertices by index,
                                 // in the same order as the vertices were collected above.
-                                for (int i = 0; i < plsZlist.Count; i++)
+                                for (int i = 0; i < plsZlist.Count && i < upperVertices.Count; i++)
                                 {
                                     var profHeight = plsZlist[i];
                                     var position = upperVertices[i].Position;
@@ -181,7 +183,7 @@ namespace ELRILOR
                                     // gives vj = 3 / 2 = 1.5, so the vertex also moves 1.5 times
                                     // as far out in plan, keeping the slope to the grade line.
                                     double vj = (profHeight - vendor.Z) / (position.Z - vendor.Z);
-                                    if (i < upperVertices.Count)
+                                    if (i < upperVertices.Count && position.Z != vendor.Z)
                                     {
                                         upperVertices[i].Position = vendor.Add(vectorVendor.MultiplyBy(vj));
                                     }
@@ -215,7 +217,7 @@ namespace ELRILOR
                                     lowerVertices.Add(vtx);
                                     vtx.Close();
                                 }
-                                for (int i = 0; i < plsZlist.Count; i++)
+                                for (int i = 0; i < plsZlist.Count && i < upperVertices.Count; i++)
                                 {
                                     var profHeight = plsZlist[i];
                                     var position = upperVertices[i].Position;
