@@ -258,6 +258,7 @@ namespace ELRILOR
             if (!nivGroup.Description.StartsWith("CS__ProfileViewAlignment;Name="))
             {
                 doc.Editor.WriteMessage("\nNo valid profile alignment group selected!");
+                docLock.Dispose();
                 return null;
             }
             profixName = nivGroup.Description.Substring("CS__ProfileViewAlignment;Name=".Length);
@@ -289,6 +290,7 @@ namespace ELRILOR
                 else
                 {
                     // Any entity other than a Line or a Polyline aborts the whole join.
+                    docLock.Dispose();
                     return null;
                 }
                 tuples.Add(new Tuple<Point3d, Entity>(point, ent));
@@ -345,6 +347,7 @@ namespace ELRILOR
             if (parentProfile == null)
             {
                 doc.Editor.WriteMessage("\nNo parent profile view found!!!\n");
+                docLock.Dispose();
                 return null;
             }
             ResultBuffer xdataBuffer = parentProfile.GetXDataForApplication("CECS_ProfileView");
@@ -352,6 +355,7 @@ namespace ELRILOR
             if (xdataBuffer == null)
             {
                 doc.Editor.WriteMessage("\nNo parent profile view found!!!\n");
+                docLock.Dispose();
                 return null;
             }
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
@@ -382,6 +386,7 @@ namespace ELRILOR
                 profilPoly.XData = rb;
                 ObjectId id = acBlkTblRec.AppendEntity(profilPoly);
                 tr.AddNewlyCreatedDBObject(profilPoly, true);
+                result = profilPoly;
                 tr.Commit();
             }
             docLock.Dispose();
