@@ -79,7 +79,9 @@ namespace ELRILOR
                     for (var i = 1; i < po.NumberOfVertices; i++)
                     {
                         var pt2 = po.GetPoint2dAt(i);
-                        polyProfilePoints.Add(new double[4] { pt1.X - oPt.X + oX, (pt1.Y - oPt.Y) / vScale + oY, pt2.X - oPt.X + oX, (pt2.Y - oPt.Y) / vScale + oY });
+                        var lo = pt1.X <= pt2.X ? pt1 : pt2;
+                        var hi = pt1.X <= pt2.X ? pt2 : pt1;
+                        polyProfilePoints.Add(new double[4] { lo.X - oPt.X + oX, (lo.Y - oPt.Y) / vScale + oY, hi.X - oPt.X + oX, (hi.Y - oPt.Y) / vScale + oY });
                         pt1 = pt2;
                     }
                 }
