@@ -67,9 +67,9 @@ namespace ELRILOR
                         return;
                     Entity entity2 = trans1.GetObject(promptEntResult.ObjectId, OpenMode.ForRead) as Entity;
                     Point3d bp2 = promptEntResult.PickedPoint;
+                    Line v1 = entity1.Clone() as Line;
+                    Line v2 = entity2.Clone() as Line;
                     trans1.Dispose();
-                    Line v1 = entity1 as Line;
-                    Line v2 = entity2 as Line;
 
                     PromptDoubleOptions rv = new PromptDoubleOptions("\nVertical curve radii Rv:");
                     // Negative radii are accepted, so the sign of the radius also changes which
@@ -307,6 +307,8 @@ namespace ELRILOR
             Point3d bp2;
             Entity entity1;
             Entity entity2;
+            Line v1;
+            Line v2;
             using (Transaction trans1 = doc.TransactionManager.StartTransaction())
             {
                 entity1 = trans1.GetObject(promptEntResult.ObjectId, OpenMode.ForRead) as Entity;
@@ -317,9 +319,9 @@ namespace ELRILOR
                     return;
                 entity2 = trans1.GetObject(promptEntResult.ObjectId, OpenMode.ForRead) as Entity;
                 bp2 = promptEntResult.PickedPoint;
+                v1 = entity1.Clone() as Line;
+                v2 = entity2.Clone() as Line;
             }
-            Line v1 = entity1 as Line;
-            Line v2 = entity2 as Line;
 
             PromptPointOptions passPoint = new PromptPointOptions("\nPick through point");
             // The rubber band starts from the tangent intersection so the pick can be judged
