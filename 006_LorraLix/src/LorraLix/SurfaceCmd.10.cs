@@ -290,7 +290,7 @@ namespace LorraLix
             // This is the same band test on Y, run after both lists are re-sorted with
             // sortlist_FminY. Faces of fl1 lying wholly outside fl2's extents never reach the pair
             // loop.
-            fl1 = fl1.AsParallel().Where(f => f.Center.Y + f.Radius > fl2.First().Center.Y - fl2.First().Radius
+            fl1 = fl1.AsParallel().AsOrdered().Where(f => f.Center.Y + f.Radius > fl2.First().Center.Y - fl2.First().Radius
             && f.Center.Y - f.Radius < fl2.Last().Center.Y + fl2.Last().Radius).ToList();
 
 
