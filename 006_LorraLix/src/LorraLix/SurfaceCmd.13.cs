@@ -295,8 +295,8 @@ namespace LorraLix
                     else
                     {
                         // When there is no sign change, or a level case other than grt == 10, the
-                        // whole of tri1 is emitted once per fan step rather than the fan piece.
-                        cutpts.Add(tri1);
+                        // fan piece is emitted on tri1's plane.
+                        cutpts.Add(new facecrlist(pt1c1.Value, pt2c1.Value, pt3c1.Value));
                     }
                 }
             };
@@ -461,9 +461,9 @@ namespace LorraLix
                     }
                     else
                     {
-                        // As in the tri1 pass, tri1 itself is emitted when this fan piece needs no
-                        // split.
-                        cutpts.Add(tri1);
+                        // As in the tri1 pass, the fan piece is emitted on tri1's plane when it
+                        // needs no split.
+                        cutpts.Add(new facecrlist(pt1c1.Value, pt2c1.Value, pt3c1.Value));
                     }
                 };
             };
@@ -590,13 +590,13 @@ namespace LorraLix
                         }
                         else
                         {
-                            cutpts.Add(tri1);
+                            cutpts.Add(new facecrlist(pt1c1.Value, pt2c1.Value, pt3c1.Value));
                         };
                     }
                 }
             };
-            // The result may hold tri1 several times, along with pieces from both outlines. The
-            // cut edges gathered in edgecut are not returned.
+            // The result holds pieces from both outlines. The cut edges gathered in edgecut are
+            // not returned.
             return cutpts;
         }
     }
