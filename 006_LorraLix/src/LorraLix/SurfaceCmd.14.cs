@@ -626,7 +626,7 @@ namespace LorraLix
                     }
                     else
                     {
-                        faces.Add(tri1);
+                        faces.Add(new facecrlist(i01.Value, i11.Value, i21.Value));
                     }
                     i++;
                 }
