@@ -34,11 +34,11 @@ namespace LorraLix {
 
             Face tri1;
             Face tri2;
-            // The faces are read and the transaction is disposed without a commit. Their vertices
-            // are used later, after it has ended.
+            // The faces are copied and the transaction is disposed without a commit. The copies'
+            // vertices are used later, after it has ended.
             using (Transaction tr = acDoc.Database.TransactionManager.StartTransaction()) {
-                tri1 = (Face)tr.GetObject(id1, OpenMode.ForRead);
-                tri2 = (Face)tr.GetObject(id2, OpenMode.ForRead);
+                tri1 = (Face)tr.GetObject(id1, OpenMode.ForRead).Clone();
+                tri2 = (Face)tr.GetObject(id2, OpenMode.ForRead).Clone();
             }
 
             // For each edge of a face, this is the plan distance from the picked point to that
