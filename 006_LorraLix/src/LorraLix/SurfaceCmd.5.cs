@@ -71,7 +71,7 @@ namespace LorraLix
                 pdo.DefaultValue = textheight;
                 pdo.UseDefaultValue = true;
                 PromptDoubleResult pdres = doc.Editor.GetDouble(pdo);
-                if (pdres.Status != PromptStatus.OK) return;
+                if (pdres.Status != PromptStatus.OK) { doclock.Dispose(); return; }
                 textheight = pdres.Value;
                 ACad.SetSystemVariable("USERR1", textheight);
                 PromptIntegerOptions iop = new PromptIntegerOptions("\nPrecision");
@@ -79,7 +79,7 @@ namespace LorraLix
                 iop.UseDefaultValue = true;
                 iop.AllowNegative = false;
                 PromptIntegerResult ipres = doc.Editor.GetInteger(iop);
-                if (ipres.Status != PromptStatus.OK) return;
+                if (ipres.Status != PromptStatus.OK) { doclock.Dispose(); return; }
                 decimalPrecision = ipres.Value;
                 ACad.SetSystemVariable("USERI4", decimalPrecision);
                 ed.WriteMessage("\nText height: {0:F2}\tDecimal precision: {1}\n", textheight, decimalPrecision);
@@ -99,7 +99,7 @@ namespace LorraLix
                 {
                     PromptPointOptions ppo1 = new PromptPointOptions("\nPick upward orientation");
                     PromptPointResult pres1 = doc.Editor.GetPoint(ppo1);
-                    if (pres1.Status != PromptStatus.OK) return;
+                    if (pres1.Status != PromptStatus.OK) { doclock.Dispose(); return; }
                     poriginal = pres1.Value;
                 }
                 using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
