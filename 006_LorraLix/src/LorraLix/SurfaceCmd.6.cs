@@ -618,7 +618,7 @@ namespace LorraLix
                     {
                         double stxw = vcl[i+2][0];
                         double styw = vcl[i+2][1];
-                        double d2w = (styr - styw) / (stxr - stxw);
+                        double d2w = (styv - styw) / (stxv - stxw);
                         valami3 = d1 - d2w;
                         vly2 = (0.5) * (valami3) * (grdv);
                     }
