@@ -539,6 +539,7 @@ namespace LorraLix
             _directionPt = ptDirection;
             // Ask for cell size
             PromptDoubleOptions pDblOptsCellSize = new PromptDoubleOptions("\nCell size");
+            pDblOptsCellSize.AllowZero = false;
             PromptDoubleResult pDblResCellSize = doc.Editor.GetDouble(pDblOptsCellSize);
             // Check the status is OK - the user may have cancelled
             if (pDblResCellSize.Status != PromptStatus.OK)
