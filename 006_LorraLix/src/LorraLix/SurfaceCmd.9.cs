@@ -407,7 +407,7 @@ namespace LorraLix
             SelectionSet ss = SelectionSet.FromObjectIds(new ObjectId[] { });
             // A cancelled selection leaves an empty set, so the next step gets no faces instead of
             // stopping.
-            if (res.Status != PromptStatus.Cancel)
+            if (res.Status == PromptStatus.OK)
             {
                 ss = res.Value;
             }
@@ -427,7 +427,7 @@ namespace LorraLix
             // Put the breaklines in a selection set
             SelectionSet breaklines = SelectionSet.FromObjectIds(new ObjectId[] { });
             // Likewise, cancelling here means no breaklines are fitted.
-            if (res.Status != PromptStatus.Cancel)
+            if (res.Status == PromptStatus.OK)
             {
                 breaklines = res.Value;
             }
