@@ -353,7 +353,7 @@ namespace LorraLix
                             // DxfCode.XCoordinate, +1, +2), so i advances twice inside the loop
                             // and once in the header, stepping three entries per face. A buffer
                             // whose length is not a multiple of three throws on the last partial
-                            // triple, and the empty catch below ends the command silently after
+                            // triple, and the catch below ends the command silently after
                             // the transaction is abandoned.
                             Point3d p1 = (Point3d) tva[i].Value;
                             i++;
@@ -365,7 +365,7 @@ namespace LorraLix
 
                             pm.MeterProgress();
 
-                            btr.AppendEntity(aa);
+                            idSet.Add(btr.AppendEntity(aa));
                             tr.AddNewlyCreatedDBObject(aa, true);
                         }
                         tr.Commit();
@@ -376,6 +376,7 @@ namespace LorraLix
             }
             catch(System.Exception)
             {
+                idSet.Clear();
             }
             
             doclock.Dispose();
@@ -441,8 +442,8 @@ namespace LorraLix
             {
                 Point3d pp = ppr.Value;
 
-                // When the point falls outside every triangle, the loop ends with a return and
-                // skips dlock.Dispose, which leaves the document lock undisposed.
+                // When the point falls outside every triangle, the loop ends and the document
+                // lock is released below.
                 Point3d? ps = ponsrf(pp, fl, true);
                 if (ps != null)
                 {
@@ -451,7 +452,7 @@ namespace LorraLix
                 else
                 {
                     ed.WriteMessage("\nNo projection!");
-                    return;
+                    break;
                 }
                 using(Transaction tr = doc.Database.TransactionManager.StartTransaction())
                 {
@@ -485,9 +486,8 @@ namespace LorraLix
             Face fc;
             using(Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
-                // The face is used after its transaction has ended, and it is only read from after
-                // that point.
-                fc = (Face) tr.GetObject(entid, OpenMode.ForRead);
+                // A copy of the face is kept, so it can be read after its transaction has ended.
+                fc = (Face) ((Face) tr.GetObject(entid, OpenMode.ForRead)).Clone();
             }
 
 
@@ -519,6 +519,7 @@ namespace LorraLix
                 }
                 ppr = doc.Editor.GetPoint(ppo);
             }
+            fc.Dispose();
         }
     }
 }
