@@ -24,6 +24,8 @@ namespace LorraLix
         {
             var doc = Application.DocumentManager.MdiActiveDocument;
             var docLock = doc.LockDocument();
+            try
+            {
             var surfaceName = listBox1.SelectedItem.ToString();
             List<SurfaceCmd.facecrlist> surface = SurfaceCmd.GetSurfaceFromXRecord(surfaceName);
 
@@ -127,15 +129,19 @@ namespace LorraLix
 
                     break;
             }
-
-            docLock.Dispose();
+            }
+            finally
+            {
+                docLock.Dispose();
+            }
         }
 
         private void fitBreaklinesToolStripMenuItem_Click(object sender, EventArgs e)
         {
             var doc = Application.DocumentManager.MdiActiveDocument;
             var docLock = doc.LockDocument();
-
+            try
+            {
             var surfaceName = listBox1.SelectedItem.ToString();
             List<SurfaceCmd.facecrlist> surface = SurfaceCmd.GetSurfaceFromXRecord(surfaceName);
 
@@ -175,8 +181,11 @@ namespace LorraLix
             srb.Dispose();
 
             UpdateSurfaceInDrawing(surfaceName, surface);
-
-            docLock.Dispose();
+            }
+            finally
+            {
+                docLock.Dispose();
+            }
         }
 
         /// <summary>
