@@ -285,12 +285,11 @@ namespace LorraLix
                     {
                         rem.Add(vert);
                         // Finds the face on the other side of the crossed edge by comparing edge
-                        // midpoints within 0.0001. With focus.ToList() the face found may be vert
-                        // itself.
-                        SurfaceCmd.facecrlist? bdpt = FindFaceWithMidpoint(CsUtil.mid(vert.Vertex1, vert.Vertex2), focus.ToList());
-                        // The Select produces one bool per existing entry, so Count() is zero only
-                        // while intersections is empty.
-                        if (bdpt != null && intersections.Select(x => BellaVan.CsUtil.Distance2d(x.Item1, (Point3d)int23) < 0.001).Count() == 0)
+                        // midpoints within 0.0001. vert itself is left out of the search.
+                        SurfaceCmd.facecrlist? bdpt = FindFaceWithMidpoint(CsUtil.mid(vert.Vertex1, vert.Vertex2), focus.Where(x => !x.Equals(vert)).ToList());
+                        // The crossing is added only when no existing entry lies within 0.001 of
+                        // it.
+                        if (bdpt != null && !intersections.Any(x => BellaVan.CsUtil.Distance2d(x.Item1, (Point3d)int23) < 0.001))
                             intersections.Add(new Tuple<Point3d, SurfaceCmd.facecrlist, SurfaceCmd.facecrlist>((Point3d)int23, vert, (SurfaceCmd.facecrlist)bdpt));
 
                         tt23 = -2;
@@ -302,8 +301,8 @@ namespace LorraLix
                         if (!rem.Contains(vert))
                             rem.Add(vert);
 
-                        SurfaceCmd.facecrlist? bdpt = FindFaceWithMidpoint(CsUtil.mid(vert.Vertex3, vert.Vertex2), focus.ToList());
-                        if (bdpt != null && intersections.Select(x => BellaVan.CsUtil.Distance2d(x.Item1, (Point3d)int13) < 0.001).Count() == 0)
+                        SurfaceCmd.facecrlist? bdpt = FindFaceWithMidpoint(CsUtil.mid(vert.Vertex3, vert.Vertex2), focus.Where(x => !x.Equals(vert)).ToList());
+                        if (bdpt != null && !intersections.Any(x => BellaVan.CsUtil.Distance2d(x.Item1, (Point3d)int13) < 0.001))
                             intersections.Add(new Tuple<Point3d, SurfaceCmd.facecrlist, SurfaceCmd.facecrlist>((Point3d)int13, vert, (SurfaceCmd.facecrlist)bdpt));
 
                         tt23++;
@@ -315,8 +314,8 @@ namespace LorraLix
                         if (!rem.Contains(vert))
                             rem.Add(vert);
 
-                        SurfaceCmd.facecrlist? bdpt = FindFaceWithMidpoint(CsUtil.mid(vert.Vertex1, vert.Vertex3), focus.ToList());
-                        if (bdpt != null && intersections.Select(x => BellaVan.CsUtil.Distance2d(x.Item1, (Point3d)int12) < 0.001).Count() == 0)
+                        SurfaceCmd.facecrlist? bdpt = FindFaceWithMidpoint(CsUtil.mid(vert.Vertex1, vert.Vertex3), focus.Where(x => !x.Equals(vert)).ToList());
+                        if (bdpt != null && !intersections.Any(x => BellaVan.CsUtil.Distance2d(x.Item1, (Point3d)int12) < 0.001))
                             intersections.Add(new Tuple<Point3d, SurfaceCmd.facecrlist, SurfaceCmd.facecrlist>((Point3d)int12, vert, (SurfaceCmd.facecrlist)bdpt));
 
                         tt23++;
@@ -341,7 +340,7 @@ namespace LorraLix
                 SurfaceCmd.facecrlist g1 = intersections[0].Item3;
                 int countres = 0;
                 // Tries the pairs in order until one swap changes the combined area. The swapped
-                // faces replace that entry, while surface itself is not modified here.
+                // faces replace that entry and the original pair in surface.
                 while (!res && countres < intersections.Count)
                 {
                     res = SurfaceManager.SwitchDiagonales(intersections[countres].Item2, intersections[countres].Item3, out f1, out g1);
@@ -349,6 +348,10 @@ namespace LorraLix
                 }
                 if (res)
                 {
+                    int fi = surface.IndexOf(intersections[countres - 1].Item2);
+                    int gi = surface.IndexOf(intersections[countres - 1].Item3);
+                    surface[fi] = f1;
+                    surface[gi] = g1;
                     intersections[countres - 1] = new Tuple<Point3d, SurfaceCmd.facecrlist, SurfaceCmd.facecrlist>(intersections[countres - 1].Item1, f1, g1);
                 }
             } while (intersections.Count > 1);
