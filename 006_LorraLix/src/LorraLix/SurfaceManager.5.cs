@@ -187,9 +187,9 @@ namespace LorraLix
                     Point3d pt33Cl = PLine.GetClosestPointTo(pt11, false);
                     double s = PLine.GetDistAtPoint(pt33Cl);
 
-                    // At either end of the outline no step of 0.01 is taken, and the triangle is
-                    // given the outline's own side.
-                    short sideTr = (s == 0 || s == PLine.Length) ? side :
+                    // At the start of the outline or within 0.01 of its end no step of 0.01 is
+                    // taken, and the triangle is given the outline's own side.
+                    short sideTr = (s == 0 || PLine.Length - s < 0.01) ? side :
                         CsUtil.LevoDesno(pt33Cl, PLine.GetPointAtDist(s + 0.01), pt11);
                     if (sideTr == side)
                         faces.Add(new Face(f.Vertex1, f.Vertex2, f.Vertex3, f.Vertex3, true, true, true, true));
@@ -199,7 +199,7 @@ namespace LorraLix
                     Point3d pt33Cl = PLine.GetClosestPointTo(pt22, false);
                     double s = PLine.GetDistAtPoint(pt33Cl);
 
-                    short sideTr = (s == 0 || s == PLine.Length) ? side :
+                    short sideTr = (s == 0 || PLine.Length - s < 0.01) ? side :
                         CsUtil.LevoDesno(pt33Cl, PLine.GetPointAtDist(s + 0.01), pt22);
                     if (sideTr == side)
                         faces.Add(new Face(f.Vertex1, f.Vertex2, f.Vertex3, f.Vertex3, true, true, true, true));
@@ -209,7 +209,7 @@ namespace LorraLix
                     Point3d pt33Cl = PLine.GetClosestPointTo(pt33, false);
                     double s = PLine.GetDistAtPoint(pt33Cl);
 
-                    short sideTr = (s == 0 || s == PLine.Length) ? side :
+                    short sideTr = (s == 0 || PLine.Length - s < 0.01) ? side :
                         CsUtil.LevoDesno(pt33Cl, PLine.GetPointAtDist(s + 0.01), pt33);
                     if (sideTr == side)
                         faces.Add(new Face(f.Vertex1, f.Vertex2, f.Vertex3, f.Vertex3, true, true, true, true));
@@ -243,7 +243,7 @@ namespace LorraLix
         public static bool IntersWithPoly3d(Point3d p1, Point3d p2, Polyline3d pline3d)
         {
             Point3d pointA = pline3d.GetPointAtParameter(0);
-            for (double i = 1; i < pline3d.EndParam; i++)
+            for (double i = 1; i <= pline3d.EndParam; i++)
             {
                 Point3d pointB = pline3d.GetPointAtParameter(i);
                 Point3d? ptOut = CsUtil.inters2d(p1, p2, pointA, pointB, true);
@@ -558,17 +558,23 @@ namespace LorraLix
         {
             Document AcDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             DocumentLock DocLog = AcDoc.LockDocument();
-            // A surface must be selected in listBox1 before this menu item is used.
-            string surfaceName = listBox1.SelectedItem.ToString();
-            // Loads the triangles of the named surface from the drawing's stored record.
-            List<SurfaceCmd.facecrlist> flista = SurfaceCmd.GetSurfaceFromXRecord(surfaceName);
-            AcDoc.Editor.WriteMessage("\nSelected surface: " + surfaceName + "\n");
-            int nPointTotal = 120;
-            int period = 1000;
-            int rainfall = 4;
+            try
+            {
+                // A surface must be selected in listBox1 before this menu item is used.
+                string surfaceName = listBox1.SelectedItem.ToString();
+                // Loads the triangles of the named surface from the drawing's stored record.
+                List<SurfaceCmd.facecrlist> flista = SurfaceCmd.GetSurfaceFromXRecord(surfaceName);
+                AcDoc.Editor.WriteMessage("\nSelected surface: " + surfaceName + "\n");
+                int nPointTotal = 120;
+                int period = 1000;
+                int rainfall = 4;
 
-            Rainfall(flista, period, nPointTotal, rainfall);
-            DocLog.Dispose();
+                Rainfall(flista, period, nPointTotal, rainfall);
+            }
+            finally
+            {
+                DocLog.Dispose();
+            }
         }
     }
 }
