@@ -65,10 +65,10 @@ namespace LorraLix
                 //---  testing speed increase for larger analysis (250k polys)
                 if (refreshProgress == 100)
                 {
-                    // Every 100 drops, faces whose lowest vertex is not below the current drop are
+                    // Every 100 drops, faces whose lowest vertex is above the current drop are
                     // discarded. Later drops are never higher, so those faces stay above every
                     // remaining start point. This shrinks the search list on large surfaces.
-                    fcrList = fcrList.Where(x => Math.Min(Math.Min(x.Vertex1.Z, x.Vertex2.Z), x.Vertex3.Z) < p.Key.Z).ToList();
+                    fcrList = fcrList.Where(x => Math.Min(Math.Min(x.Vertex1.Z, x.Vertex2.Z), x.Vertex3.Z) <= p.Key.Z).ToList();
                     refreshProgress = 0;
                 }
                 panels.Add(SurfaceWaterdrop(p.Key, fcrList, false));
