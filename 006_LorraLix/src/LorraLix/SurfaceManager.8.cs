@@ -15,6 +15,7 @@ using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.Windows;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using System.Xml;
+using System.Globalization;
 using BellaVan;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 
@@ -30,6 +31,7 @@ namespace LorraLix
         {
             if (listBox1.SelectedItem == null) return;
             string sourcesurfacename = listBox1.SelectedItem.ToString();
+            if (toolStripComboBoxOverlap.SelectedItem == null) return;
             string overlapsurfacename = toolStripComboBoxOverlap.SelectedItem.ToString();
             List<SurfaceCmd.facecrlist> FirstSurface = SurfaceCmd.GetSurfaceFromXRecord(sourcesurfacename);
             List<SurfaceCmd.facecrlist> SecondSurface = SurfaceCmd.GetSurfaceFromXRecord(overlapsurfacename);
@@ -115,6 +117,8 @@ namespace LorraLix
                 return;
             }
 
+            try
+            {
             List<Face> surface = new List<Face>();
             // PICKSTYLE is saved here and put back once the faces are built.
             var ss = Application.GetSystemVariable("PICKSTYLE");
@@ -264,8 +268,11 @@ namespace LorraLix
                 tr.AddNewlyCreatedDBObject(group, true);
                 tr.Commit();
             }
-
-            acLckDoc.Dispose();
+            }
+            finally
+            {
+                acLckDoc.Dispose();
+            }
         }
 
         private void surfaceReportToolStripMenuItem_Click(object sender, EventArgs e)
@@ -334,6 +341,7 @@ namespace LorraLix
         /// </summary>
         private void exportToLandXMLToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (listBox1.SelectedItem == null) return;
             var name = listBox1.SelectedItem.ToString();
             var input = "Surface:" + name + ":" + name;
             PromptSaveFileOptions op = new PromptSaveFileOptions("Save LandXML data");
@@ -470,7 +478,7 @@ namespace LorraLix
                 Attribute.Value = i.ToString();
                 pNode.Attributes.Append(Attribute);
                 // LandXML points are written northing, easting, elevation, so Y comes before X.
-                pNode.InnerText = string.Format("{0:F8} {1:F8} {2:F8}", pt.Y, pt.X, pt.Z);
+                pNode.InnerText = string.Format(CultureInfo.InvariantCulture, "{0:F8} {1:F8} {2:F8}", pt.Y, pt.X, pt.Z);
                 points.Add(pt, i);
                 i++;
             }
