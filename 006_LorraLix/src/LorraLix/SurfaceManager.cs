@@ -180,7 +180,7 @@ namespace LorraLix
 
             PromptResult pr = doc.Editor.GetKeywords(pko);
 
-            if (pr.Status != PromptStatus.OK) return;
+            if (pr.Status != PromptStatus.OK) { allowband.Dispose(); return; }
             // The chosen keyword selects both the sample-face prompts and the filter built below.
             string field = pr.StringResult;
 
@@ -195,7 +195,7 @@ namespace LorraLix
                 prEntOpts.SetRejectMessage("\nEntity has to be 3DFACE! Try again.\n");
                 prEntOpts.AddAllowedClass(typeof(Face), true);
                 PromptEntityResult prEntRes = doc.Editor.GetEntity(prEntOpts);
-                if (prEntRes.Status != PromptStatus.OK) return;
+                if (prEntRes.Status != PromptStatus.OK) { allowband.Dispose(); return; }
                 using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
                 {
                     Entity ent = tr.GetObject(prEntRes.ObjectId, OpenMode.ForRead) as Entity;
@@ -272,14 +272,14 @@ namespace LorraLix
             PromptSelectionResult result = doc.Editor.GetSelection(pOpts, filter);
             // Cancelling the selection or selecting nothing ends the command before a name is
             // asked for.
-            if (result.Status != PromptStatus.OK) return;
+            if (result.Status != PromptStatus.OK) { allowband.Dispose(); return; }
 
             // The name dialog is tied to the surfaces dictionary.
             BellaVan.SelectDesignItem inputForm = new BellaVan.SelectDesignItem("ELRILOR_Surfaces", true);
 
             inputForm.Text = "Surface name:";
             var dr = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(null, inputForm, true);
-            if (dr != DialogResult.OK) return;
+            if (dr != DialogResult.OK) { allowband.Dispose(); return; }
             String kljuc = inputForm.strResult;
 
             // The lock is released before the surface is saved to the dictionary.
@@ -301,7 +301,7 @@ namespace LorraLix
             DocumentLock allowband = Application.DocumentManager.MdiActiveDocument.LockDocument();
             // Nothing is removed unless the user confirms with OK.
             DialogResult dr = MessageBox.Show("Remove selected surface?", "Warning", MessageBoxButtons.OKCancel);
-            if (dr != DialogResult.OK) return;
+            if (dr != DialogResult.OK) { allowband.Dispose(); return; }
             var kljuc = listBox1.SelectedItem.ToString();
             // The group for a surface is found by this description text built from the surface
             // name.
@@ -311,8 +311,10 @@ namespace LorraLix
             {
                 // The group is opened for write so it can be erased. The surface's dictionary
                 // record is then removed separately.
-                Group grpToDelete = myGroup.ObjectId.Open(OpenMode.ForWrite) as Group;
-                grpToDelete.Erase();
+                using (Group grpToDelete = myGroup.ObjectId.Open(OpenMode.ForWrite) as Group)
+                {
+                    grpToDelete.Erase();
+                }
             }
             BellaVan.NOD.removeXRecord("ELRILOR_Surfaces", kljuc);
             allowband.Dispose();
