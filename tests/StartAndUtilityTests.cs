@@ -361,6 +361,22 @@ namespace ELRILOR.Tests
         }
 
         [Fact]
+        public void CecsDataCopiesTheAlignmentOfADrawingWhoseArcWasErased()
+        {
+            Run(ImportDemo());
+            InTransaction((tr, db) => { ((Entity)tr.GetObject(Entities<Arc>().Single().ObjectId, OpenMode.ForWrite)).Erase(); return 0; });
+            Run("SAVEAS src.dwg");
+            Host.NewDrawing();
+            var output = Run("(__ELRILORLicenseON)", "CECSDATA", "@toolStripButton1", "src.dwg", "@?treeView1", "@toolStripButton2");
+            Assert.DoesNotContain("Unhandled exception", output);
+            var copies = Members(Groups("CS__Alignment;Name=A1").Single());
+            Assert.Equal(2, copies.Length);
+            var ali = Record("ELRILOR_Alignments", "A1");
+            Assert.Equal(10, ali.Length);
+            Assert.Equal(copies.Select(id => id.Handle.ToString()), new[] { ali[2], ali[6] }.Select(t => t.Value.ToString()));
+        }
+
+        [Fact]
         public void InquireEntityAndAuthorLispFunctions()
         {
             var output = Run("PLINE", "0,0", "10,0", "10,10", "", "(inquireentity)", "5,0", "(cecs3author)");
