@@ -315,6 +315,24 @@ namespace ELRILOR.Tests
         }
 
         [Fact]
+        public void LandXmlImportChainsAnAlignmentWithoutLinesFromItsFirstSpiral()
+        {
+            // the demo's clothoid and arc alone, moved by (-250,-30) so that the arc's end lies nearest to the origin
+            Run(LandXmlImport("noline.xml", @"<?xml version=""1.0"" encoding=""UTF-8""?>
+<LandXML xmlns=""http://www.landxml.org/schema/LandXML-1.2"" version=""1.2""><Project name=""P1""/>
+  <Alignments><Alignment name=""A2"" length=""110"" staStart=""0""><CoordGeom>
+    <Spiral length=""50"" radiusStart=""INF"" radiusEnd=""200"" rot=""ccw"" spiType=""clothoid"">
+      <Start>-30 -150</Start><PI>-30 -116.639344</PI><End>-27.918991 -100.078069</End></Spiral>
+    <Curve rot=""ccw"" radius=""200""><Start>-27.918991 -100.078069</Start><Center>170.520543 -125.013015</Center>
+      <End>-11.687204 -42.548859</End></Curve>
+  </CoordGeom></Alignment></Alignments></LandXML>"));
+            var ali = Record("ELRILOR_Alignments", "A2");
+            Assert.Equal(10, ali.Length);                                                   // spiral and arc both kept
+            Assert.Equal(Entities<Polyline>().Single().Handle.ToString(), ali[2].Value.ToString()); // chained from the spiral
+            Assert.Equal(110, Math.Round(Convert.ToDouble(ali[8].Value), 4));
+        }
+
+        [Fact]
         public void LandXmlExportWritesTheChosenRecordsBackToLandXml()
         {
             File.Delete("out.xml");
