@@ -286,6 +286,18 @@ namespace ELRILOR.Tests
             Assert.Equal(18.3128, Math.Round(right.EndPoint.Y, 4));
         }
 
+        [Fact]
+        public void PaveUpdateCancelledAtTheModelChoiceLeavesTheModel()
+        {
+            Run(Lines(ImportDemo(), PavementModel));
+            var model = Groups("CS__PavementModel;Name=A1.ASPHALT").Single();
+            var faces = Members(model);
+            var output = Run("paveUPDATE", "5,3", "@Cancel");
+            Assert.DoesNotContain("Unhandled exception", output);
+            Assert.DoesNotContain("Updating pavement model", output);
+            Assert.Equal(faces, Members(model));
+        }
+
         static Polyline3d[] SlopeLines() => Entities<Polyline3d>().Where(p =>
             XData(p, "ELRILOR_FeatureLine") is TypedValue[] x && x.Length > 2 && x[2].Value.ToString().StartsWith("Slope")).ToArray();
 
