@@ -459,6 +459,10 @@ namespace ELRILOR.Tests
             Assert.Equal("X:100.500\nY:200.250\nZ:7.000", labels[1].MText.Contents);
             Assert.Equal(2, labels[1].MText.TextHeight);
             Assert.All(labels, l => Assert.Equal(3, Convert.ToInt32(XData(l, "ELRILOR_Coordinates")[1].Value)));
+            // Settings is offered only before the first point: a later "S" is no point and places no label
+            Run("XY", "10,20", "30,40", "S", "5,5", "*Cancel*", "*Cancel*");
+            Assert.Equal(new[] { "X:100.500\nY:200.250", "X:100.500\nY:200.250\nZ:7.000", "X:10.000\nY:20.000" },
+                Entities<MLeader>().Select(l => l.MText.Contents));
         }
 
         [Fact]
