@@ -502,6 +502,12 @@ namespace ELRILOR.Tests
             Assert.Contains("[dialog] Edge lines select (EdgeLines)", output);
             Assert.Contains("[comboBoxLO] Pick in drawing...", output);
             Assert.NotNull(Record("ELRILOR_Alignments", "A1"));
+            // two edge lines at the same offset: changing a box still shows its offset; a cancelled pick shows the dialog again
+            output = Run("HCLOFFSET", "@OK", "@Cancel", "-7", "7", "7", "", "GOOGLEMAPSVIEW", "@Show on Map", "@comboBoxLO=#1", "@?labelLO",
+                "@comboBoxRO=#2", "*Cancel*", "@?comboBoxRO", "@Cancel", "@Cancel");
+            Assert.DoesNotContain("Unhandled exception in dialog", output);
+            Assert.Contains("@?labelLO\n[labelLO] 7.00", output);
+            Assert.Contains("Select edgeline: *Cancel*\n@?comboBoxRO\n[comboBoxRO] <", output);
         }
 
         // ---------------- the licence check ----------------
