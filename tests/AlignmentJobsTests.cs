@@ -116,6 +116,10 @@ namespace ELRILOR.Tests
             Assert.Equal(new[] { new Point2d(0, 0), new Point2d(200, 0), new Point2d(200, 200) },
                 Enumerable.Range(0, 3).Select(pol.GetPoint2dAt));
             Assert.Equal(new Point3d(0, 100, 0), pol.GetXDataForApplication("CECS_DynamicHcl").AsArray()[2].Value);
+            // Escape at ludaclo's drag prompt leaves the polygon where it was
+            Run("ludaclo", "200,50", "*Cancel*");
+            Assert.Equal(new[] { new Point2d(0, 0), new Point2d(200, 0), new Point2d(200, 200) },
+                Enumerable.Range(0, 3).Select(Entities<Polyline>().Single(p => p.GetXDataForApplication("CECS_DynamicHcl") != null).GetPoint2dAt));
             // ludaclo moves the polygon's start to (10,0) and turns it by 0.05 there; at the command's end the alignment is rebuilt
             var output = Run("ludaclo", "200,50", "A", "@OK", "10,0");
             Assert.Contains("Alignment geometry modified...", output);
