@@ -62,6 +62,12 @@ namespace ELRILOR.Tests
             var touch = Touch(arc, clo);
             Near(12.5, clo.GetDistAtPoint(clo.GetClosestPointTo(touch, false)), 0.05);
             Near(0, clo.GetClosestPointTo(touch, false).DistanceTo(touch), 0.01);
+            // on a spiral turned 90°, touch point and side pick lie either side of angle zero: the arc takes the short way
+            Run(Licence, "LINE", "0,0", "0,100", "", "LINE", "0,100", "-100,200", "", "SCS", "0,50", "-50,150", "100", "50", "50", "Yes",
+                "TANG", "-0.5,62.5", "-0.5,62.5", "Arc", "200", "-10,40");
+            arc = ExactEntities<Arc>().Last();
+            Assert.Equal(200, arc.Radius);
+            Assert.True(arc.Length < Math.PI * arc.Radius);
         }
 
         // ---------------- ATTACHCLOTHOID ----------------
@@ -265,6 +271,11 @@ namespace ELRILOR.Tests
             var arcs = ExactEntities<Arc>();
             Near(Last(clo[0]), arcs[0].StartPoint);
             Near(Last(clo[1]), arcs[1].StartPoint);
+            // Length, then Escape at the L1 prompt, ends STS: no spiral, the arcs untrimmed
+            AcadHost.Host.NewDrawing();
+            RunAfter(ArcAtOrigin.Concat(ArcBelow(400)).ToArray(), Licence, "STS", S45 + "," + S45, "329.28932188134524,-" + S45, "Length", "*Cancel*", "40");
+            Assert.Empty(ExactEntities<Polyline>());
+            Near(0, ExactEntities<Arc>()[0].StartAngle);
         }
 
         // ---------------- TSC, FREETSC, CLOPARAM? ----------------
