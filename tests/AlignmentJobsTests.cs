@@ -258,6 +258,14 @@ namespace ELRILOR.Tests
             Assert.Equal(new[] { "Culvert", "0+050.00", "KM 0", "0+050.00", "0+100.00", "0+170.00", "0+200.00", "0+257.08", "0+300.00", "0+357.08" }, AttributeTexts());
             Near(new Point3d(200, 200, 0), Entities<BlockReference>().Last().Position);
             Assert.Equal("CS__AlignmentStations;Major=0;Minor=0", Groups("CS__AlignmentStations").Single().Description);
+            // Settings "on Alignment": a label picked 5 left of the alignment sits on it, its leader 5 long
+            AcadHost.Host.NewDrawing();
+            RunAfter(StraightAlignment, "LAYOUTLABEL", "@OK", "Settings", "A", "2", "2", "50,5", "Culvert", "");
+            var br = Entities<BlockReference>().Single();
+            Assert.Equal(new Point3d(50, 0, 0), br.Position);
+            var pc = br.DynamicBlockReferencePropertyCollection;
+            Assert.Equal((short)1, pc[0].Value);
+            Assert.Equal(5, (double)pc[1].Value, 6);
         }
 
         [Fact]
@@ -321,6 +329,12 @@ namespace ELRILOR.Tests
             Assert.Contains("CellValue: 1 t Tg1=108.05", listing);
             Assert.Contains("CellValue: 1 t Tg2=108.05", listing);
             Assert.Equal(0, table.Position.Y, 6);
+            // a half circle has parallel tangents: no PI, no table, no crash
+            AcadHost.Host.NewDrawing();
+            var output = Run("(__ELRILORLicenseON)", "ARC", "-100,0", "0,100", "100,0", "LABELCURVEDATA", "@OK", "0,100", "");
+            Assert.Contains("Tangent lines do not intersect!", output);
+            Assert.DoesNotContain("Unhandled", output);
+            Assert.Empty(Entities<Table>());
         }
 
         [Fact]
