@@ -116,6 +116,13 @@ namespace ELRILOR.Tests
             AssertPoint(250, 140, border.GetPoint3dAt(2));
             Assert.Equal(new Point3d(295, 357.07963267949, 0), P(XData(border, "ELRILOR_LayoutViewports")[2]));
             Assert.Equal(1, Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("LAYOUTCREATEVIEWPORT")));
+            // a cancelled template dialog ends the command: no sheets, LAYOUTCREATEVIEWPORT restored
+            AcadHost.Host.NewDrawing();
+            Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("LAYOUTCREATEVIEWPORT", 1);
+            output = RunAfter(Frames, "planLAYOUTS", "@Cancel", "P", "500", "10", "20", "240", "ALL", "");
+            Assert.DoesNotContain("Unhandled", output);
+            Assert.DoesNotContain(LayoutNames(), n => n.StartsWith("P_"));
+            Assert.Equal(1, Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("LAYOUTCREATEVIEWPORT")));
         }
 
         [Fact]
