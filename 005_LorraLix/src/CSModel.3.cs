@@ -263,6 +263,8 @@ namespace LorraLix
 				allStations = allStations.Where(
 					x=>x>=startSta && x<=endSta
 				).OrderBy(x=>x).ToList();
+				if (allStations.Count == 0)
+					return;
 
 				// Stations closer than 0.25 to the last kept station are removed. The final
 				// station is always kept, so the model still reaches endSta.
