@@ -196,6 +196,13 @@ namespace ELRILOR.Tests
             var edge = Lines3d("ELRILOR_FeatureLine").Single();
             Assert.Equal(model.group.Handle.ToString(), XDataValues(edge, "ELRILOR_FeatureLine")[1]);
             Near(new[] { P(0, -3.5, 9.93), RightAtBend, P(42.474873734152915, 17.525126265847085, 11.93) }, Vertices(edge));
+            // a closed square swept whole keeps the full width at its closing corner; on a picked range it does not wrap
+            Run("3DPOLY", "0,50,10", "20,50,10", "20,70,10", "0,70,10", "C", "FTLINEMODEL", "10,50", "No", "No", "W 95,98 105,101", "", "100,100", "103.5,99.93", "",
+                "3DPOLY", "0,100,10", "20,100,10", "20,120,10", "0,120,10", "C", "FTLINEMODEL", "10,100", "Yes", "5,100", "10,120", "No", "W 95,98 105,101", "", "100,100", "103.5,99.93", "");
+            var edges = Lines3d("ELRILOR_FeatureLine");
+            Near(new[] { P(-3.5, 46.5, 9.93), P(23.5, 46.5, 9.93), P(23.5, 73.5, 9.93), P(-3.5, 73.5, 9.93), P(-3.5, 46.5, 9.93) }, Vertices(edges[1]));
+            Near(new[] { P(23.5, 100, 9.93), P(23.5, 120, 9.93) }, Vertices(edges[2]));
+            Assert.Equal(4, GroupsWithMembers("CS__FeaturelineModel;").Last().members.Length);
         }
 
         [Fact]
@@ -235,6 +242,11 @@ namespace ELRILOR.Tests
             Near(new[] { P(0, 3, 9.94), P(17, 3, 9.91), P(17, 20, 9.88) }, Vertices(edges[0]));
             Near(new[] { P(0, -4, 10.08), P(24, -4, 10 + 0.03 * 4 * Math.Sqrt(2)), P(24, 20, 10.16) }, Vertices(edges[1]));
             Assert.Equal(4, GroupsWithMembers("CS__FeaturelineModel;").Single().members.Length);
+            // an edge line that misses the section at the first station
+            Run("3DPOLY", "0,50,10", "20,50,10", "40,60,10", "60,60,10", "", "LINE", "10,46", "70,46", "",
+                "FTLINETWIST", "30,55", "No", "3", "to", "40,46", "2", "2");
+            Assert.Equal(4, GroupsWithMembers("CS__FeaturelineModel;").Last().members.Length);
+            Near(new[] { P(60, 63, 9.94), P(60, 46, 10.28) }, Lines3d("ELRILOR_FeatureLine").Skip(2).Select(e => Vertices(e).Last()));
         }
 
         [Fact]
@@ -245,6 +257,12 @@ namespace ELRILOR.Tests
             var faces = GroupsWithMembers("CS__FeaturelineModel;").Single().members.Cast<Face>().ToArray();
             Near(new[] { P(0, 0, 10), P(0, 5, 11), P(20, 5, 12), P(20, 5, 12) }, Corners(faces[0]));
             Near(new[] { P(20, 0, 10), P(20, 5, 12), P(0, 0, 10), P(0, 0, 10) }, Corners(faces[1]));
+            // picked points on a second line that runs the other way
+            Run("3DPOLY", "0,20,10", "10,20,10", "20,20,10", "30,20,10", "", "3DPOLY", "30,25,11", "20,25,11", "10,25,11", "0,25,11", "",
+                "FTLINECONNECT", "10,20", "Yes", "5,20", "25,20", "15,25");
+            faces = GroupsWithMembers("CS__FeaturelineModel;").Last().members.Cast<Face>().ToArray();
+            Near(new[] { P(10, 20, 10), P(10, 25, 11), P(20, 25, 11), P(20, 25, 11) }, Corners(faces[0]));
+            Near(new[] { P(20, 20, 10), P(20, 25, 11), P(10, 20, 10), P(10, 20, 10) }, Corners(faces[1]));
         }
 
         static readonly string[] FtlinesLine = { "(__ELRILORLicenseON)", "3DPOLY", "0,0,10", "20,0,10", "40,10,12", "" };
@@ -354,6 +372,10 @@ namespace ELRILOR.Tests
                 Assert.Equal(0.01, (v[i].Z - v[i - 1].Z) / P(v[i].X, v[i].Y).DistanceTo(P(v[i - 1].X, v[i - 1].Y)), 4);
             // reversed, on the mirror side: the end stays and each vertex climbs 1 % from the next, the mirror image of the first
             Near(Enumerable.Reverse(v).Select(p => P(30 - p.X, -p.Y, p.Z)), Vertices(toes[1]));
+            // a level line graded from a level reference: the vertices stay where they are
+            Run("3DPOLY", "0,40,10", "10,40,10", "20,40,10", "30,40,10", "", "3DPOLY", "0,35,10", "10,35,10", "20,35,10", "30,35,10", "",
+                "GRADESLOPEDFTLINE", "15,35", "15,40", "No", "No", "1");
+            Near(new[] { 0, 10, 20, 30 }.Select(x => P(x, 35, 10)), Vertices(Lines3d("ELRILOR_Featureline", "GradedSlope").Last()));
         }
 
         [Fact]
