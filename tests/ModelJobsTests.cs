@@ -118,6 +118,10 @@ namespace ELRILOR.Tests
             Assert.Equal(new object[] { "CECS_ModelSurface", "A1", "A1.VCL", "A1.SupPattern", "asphalt" }, XDataValues(model.group, "CECS_ModelSurface"));
             Assert.Equal(24, model.members.Length);
             Assert.All(model.members, f => Assert.Equal("MATERIAL:asphalt", XDataValues(f, "CECS_ModelSurface")[1]));
+            // an ending station below the starting one builds nothing
+            var output = Run("modelMANAGER", "@comboBoxPattern=A1.SupPattern", "@checkBoxFix=true", "@textBoxFixW=3.5", "@textBoxStep=10", "@OK", "60", "0");
+            Assert.DoesNotContain("Exception", output);
+            Assert.Equal(24, ExactEntities<Face>().Length);
         }
 
         [Fact]
@@ -126,6 +130,10 @@ namespace ELRILOR.Tests
             Run(Lines(ImportA1(), new[] { "modelMANAGER", "@textBoxStep=10", "@OK", "0", "60" }));
             Assert.Empty(ExactEntities<Face>());
             Near(Enumerable.Range(0, 7).Select(i => P(10 * i, 0, 10 + 0.2 * i)), Vertices(ExactEntities<Polyline3d>().Single()));
+            // an ending station below the starting one draws nothing
+            var output = Run("modelMANAGER", "@textBoxStep=10", "@OK", "60", "0");
+            Assert.DoesNotContain("Exception", output);
+            Assert.Single(ExactEntities<Polyline3d>());
         }
 
         [Fact]
