@@ -355,7 +355,8 @@ namespace ELRILOR.Tests
             Run("(__ELRILORLicenseON)", "3DPOLY", "0,0,10", "10,0,10", "20,0,10", "30,0,10", "",
                 "FTLINES", "15,0", "Offset", "No", "3", "0", "15,0", "eXit",
                 "FTLINEELEV", "15,0", "5,0", "2", "Following",
-                "FTLINEELEV", "15,0", "15,0", "Elevation", "12", "Adjust");
+                "FTLINEELEV", "15,0", "15,0", "Elevation", "12", "Adjust",
+                "FTLINEELEV", "15,0", "5,0", "2", "*Cancel*");
             var line = ExactEntities<Polyline3d>().Last();
             // 2 % from 10 onwards, then 12 at the vertex after 15 and the same lift (+1.6) adjusted onto the next
             Near(new[] { P(0, 0, 10), P(10, 0, 10.2), P(20, 0, 12), P(30, 0, 12.2) }, Vertices(line));
@@ -467,6 +468,10 @@ namespace ELRILOR.Tests
             Assert.Equal(new[] { "0+010.00/-2.00", "0+030.00/3.00" }, labels.Select(l => l.MText.Contents));
             Assert.All(labels, l => Assert.Equal(1.5, l.MText.TextHeight));
             Assert.Equal(new object[] { "CECS_StationOffset", "A1" }, XDataValues(labels[0], "CECS_StationOffset"));
+            // Escape at the label prompt or Cancel in the alignment dialog labels nothing
+            output = Run("STATOFSFTLINE", "@OK", "20,-0.5", "*Cancel*", "STATOFSFTLINE", "@Cancel");
+            Assert.DoesNotContain("Unhandled", output);
+            Assert.Equal(2, ExactEntities<MLeader>().Length);
         }
 
         [Fact]
