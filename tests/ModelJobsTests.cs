@@ -508,6 +508,12 @@ namespace ELRILOR.Tests
             Near(new[] { P(10, -7.5, 5), P(30, -7.5, 5), P(50, -7.5, 5) }, Vertices(toe));
             Assert.Equal(12, Record("ELRILOR_Surfaces", "SlopeToGR").Length);
             Assert.Equal(slopes.group.Handle.ToString(), XDataValues(GroupsWithMembers("CS__SlopeTicks").Single().group, "ELRILOR_SlopeTickLines")[1]);
+            // a line at elevation 0, its range picked from end to start: cut 1:2 up to the ground 10 to the left
+            Run("3DPOLY", "10,-30,0", "30,-30,0", "50,-30,0", "", "SLOPES2SURFACE", "30,-30", "Yes", "50,-30", "10,-30", "@OK", "Left", "0",
+                "@textBoxFill=" + Path.GetFullPath("fill.txt"), "@textBoxCut=" + Path.GetFullPath("cut.txt"), "@checkBox4=true", "@OK");
+            var line0 = ExactEntities<Polyline3d>().Single(p => p.StartPoint == P(10, -30, 0)).Handle.ToString();
+            var toe0 = Lines3d("ELRILOR_FeatureLine", line0).Single(p => (string)XDataValues(p, "ELRILOR_FeatureLine")[2] == "SlopeToeLine");
+            Near(new[] { P(10, -20, 5), P(30, -20, 5), P(50, -20, 5) }, Vertices(toe0));
         }
 
         [Fact]
@@ -518,6 +524,12 @@ namespace ELRILOR.Tests
             Assert.Equal(6, ExactEntities<Face>().Length);
             Near(Enumerable.Range(0, 7).Select(i => P(50 + 25 * Math.Cos(i * Math.PI / 12), 25 * Math.Sin(i * Math.PI / 12), 5)),
                 Vertices(Lines3d("ELRILOR_FeatureLine", "SlopeLine").Single()));
+            var cone = Lines3d("ELRILOR_FeatureLine", "SlopeLine").Single();
+            Assert.Equal(cone.Handle.ToString(), XDataValues(cone, "ELRILOR_FeatureLine")[2]);
+            // a sweep under 15 degrees (12.7) still gives one face between its two rays
+            Run("CONESLOPES2SURFACE", "@OK", "50,0,10", "60,0,8", "90,9,1.8", "3dFaces");
+            Assert.Equal(7, ExactEntities<Face>().Length);
+            Near(new[] { P(75, 0, 5), P(50 + 25 * 40 / 41.0, 25 * 9 / 41.0, 5) }, Vertices(Lines3d("ELRILOR_FeatureLine", "SlopeLine").Last()));
         }
 
         [Fact]
@@ -534,6 +546,9 @@ namespace ELRILOR.Tests
             Assert.Equal(faces.Select(f => f.Handle), GroupsWithMembers("CS__Surface;Name=SlopeToGRtw").Single().members.Select(f => f.Handle));
             Assert.Equal(12, Record("ELRILOR_Surfaces", "SlopeToGRtw").Length);
             Assert.NotEmpty(GroupsWithMembers("CS__SlopeTicks").Single().members);
+            // a range inside one segment holds no two vertices: the command says so and stops
+            var output = Run("TWISTSLOPES2SURFACE", "(handent \"" + ExactEntities<Polyline3d>()[0].Handle + "\")", "Yes", "12,0", "18,0", "@OK", "10,0,10", "10,-5,6", "50,0,10", "50,-5,7", "@OK");
+            Assert.Contains("At least two featureline points are needed in the chosen range.", output);
         }
 
         // ---------------- rail ----------------
