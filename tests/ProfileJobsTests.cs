@@ -103,6 +103,12 @@ namespace ELRILOR.Tests
             var texts = ExactEntities<DBText>().Where(t => t.GetXDataForApplication("CECS_ProfileLabel") != null).ToArray();
             Assert.Equal(new[] { "2.50", "5.00" }, texts.Select(t => t.TextString));
             Assert.Equal(new[] { P(20, 215), P(50, 240) }, texts.Select(t => t.AlignmentPoint));
+            // a steep surface (90 at the sides, 150 on the ridge): its rows 100 -> 120 at stations 0-20 and back at 80-100
+            // cross the whole view height 101-111 and are drawn clipped to it
+            File.WriteAllLines("Steep.dat", new[] { "-10,-20,90", "50,-20,150", "110,-20,90", "-10,20,90", "50,20,150", "110,20,90" }.Select((r, i) => (i + 1) + "," + r + ",P"));
+            Run("BUILDTIN", "@radioButtonFile", "@OK", Path.GetFullPath("Steep.dat"), "@comboBox1=Steep", "@OK", "No", "ADDPROFILE", "100,250", "@comboBox1=Steep", "@OK");
+            var steep = GroupsWithMembers("CS__ProfileViewSurfaceLine;Name=A1@Steep_2.5").Single().members.Cast<Line>().ToArray();
+            Near(new[] { P(1, 200), P(11, 300), P(89, 300), P(99, 200) }, steep.SelectMany(l => new[] { l.StartPoint, l.EndPoint }));
         }
 
         [Fact]
@@ -271,12 +277,27 @@ namespace ELRILOR.Tests
         }
 
         [Fact]
+        public void GradedFeaturelineTakesTheHeightsOfItsSelfProfileWithAnAddedVertex()
+        {
+            // a graded featureline (four vertices) whose self-profile line gets a fifth vertex at its end
+            Run("(__ELRILORLicenseON)", "3DPOLY", "0,0,10", "10,0,10", "20,0,10", "30,0,10", "", "3DPOLY", "0,-5,8", "10,-5,8", "20,-5,8", "30,-5,8", "",
+                "GRADEFTLINE", "15,-5", "15,0", "No", "-2", "FTLINE2PROFILE", "15,-5", "", "0,100");
+            var profile = ExactEntities<Polyline>().Single(p => !p.Closed);
+            InTransaction((tr, db) => { var p = (Polyline)tr.GetObject(profile.ObjectId, OpenMode.ForWrite); p.AddVertexAt(p.NumberOfVertices, p.GetPoint2dAt(p.NumberOfVertices - 1) + new Vector2d(10, 0), 0, 0, 0); return 0; });
+            var output = Run("PROFILE2FTLINE", "5," + profile.GetPoint2dAt(0).Y);
+            var fline = ExactEntities<Polyline3d>()[1];
+            Assert.Contains("Featureline " + fline.Handle + " updated!", output);
+            var pts = InTransaction((tr, db) => fline.Cast<ObjectId>().Select(id => ((PolylineVertex3d)tr.GetObject(id, OpenMode.ForRead)).Position).ToArray());
+            Assert.All(new[] { 0, 1, 2, 3 }, i => Near(P(10 * i, -5, 9.9), pts[i]));
+        }
+
+        [Fact]
         public void ApplyElevationsMovesThePolylineVerticesOntoThePickedLines()
         {
             Run(Tangents);
-            Run("PLINE", "10,230", "40,230", "90,230", "", "APPLYELEVS2FTLINE", "25,230", "15,257.5", "45,257.5", "80,260", "");
+            Run("PLINE", "10,230", "40,230", "90,230", "120,230", "", "APPLYELEVS2FTLINE", "25,230", "15,257.5", "45,257.5", "80,260", "");
             var pl = ExactEntities<Polyline>().Single();
-            Assert.Equal(new[] { new Point2d(10, 255), new Point2d(40, 260), new Point2d(90, 265) }, Enumerable.Range(0, 3).Select(pl.GetPoint2dAt));
+            Assert.Equal(new[] { new Point2d(10, 255), new Point2d(40, 260), new Point2d(90, 265), new Point2d(120, 230) }, Enumerable.Range(0, 4).Select(pl.GetPoint2dAt));
         }
 
         // ---------------- profile alignments ----------------
