@@ -336,6 +336,10 @@ namespace ELRILOR.Tests
             Run("@Rainfall", "@Quit");
             // 21 triangles, 1+2+3+4 drops each
             Assert.Equal(1 + 21 * 10, Entities<Polyline3d>().Length);
+            // a flat surface: 18 triangles whose 180 drops all lie at its height, also after the hundredth
+            RunAll(TinFromFile("Flat", (from y in new[] { 0, 10, 20, 30 } from x in new[] { 0, 10, 20, 30 } select x + "," + y + ",10").ToArray()),
+                new[] { "SURFMAN", "@listBox1=Flat", "@Rainfall", "@Quit" });
+            Assert.Equal(1 + 21 * 10 + 18 * 10, Entities<Polyline3d>().Length);
         }
 
         [Fact]
@@ -436,6 +440,12 @@ namespace ELRILOR.Tests
             Assert.Equal(4, pnts.Length);
             Assert.Contains("0.00000000 10.00000000 15.00000000", pnts); // northing, easting, elevation of (10,0,15)
             Assert.Equal(2, xml.Descendants(ns + "F").Count());
+            // a culture with a decimal comma still writes LandXML numbers with a point
+            var culture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { Run("SURFMAN", "@listBox1=Tilt", "@Export to LandXML", Path.GetFullPath("tilt-de.xml"), "@Quit"); }
+            finally { System.Globalization.CultureInfo.DefaultThreadCurrentCulture = culture; }
+            Assert.Contains("0.00000000 10.00000000 15.00000000", System.Xml.Linq.XDocument.Load("tilt-de.xml").Descendants(ns + "P").Select(p => p.Value));
         }
 
         [Fact]
