@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 namespace BellaVan
 {
 
-    public static class Extensions
+    public static class WebView2Extensions
     {
         /// <summary>
         /// Each argument goes through JsonConvert, so strings arrive quoted and escaped and arrays

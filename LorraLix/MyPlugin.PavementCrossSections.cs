@@ -333,7 +333,7 @@ namespace LorraLix
             LicenseManager.Instance.CheckMeOut();
         }
 
-        private void onELRILORGrouPManager(object sender, EventArgs e)
+        private void onELRILORGroupManager(object sender, EventArgs e)
         {
             var dlg = new GroupManager();
             

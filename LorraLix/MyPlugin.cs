@@ -177,7 +177,7 @@ namespace LorraLix
                 combo.Items.Add("-");
 
                 item = combo.Items.Add("Design groups manager", ELRILOR.Properties.Resources.selectRed);
-                item.Click += onELRILORGrouPManager;
+                item.Click += onELRILORGroupManager;
                 item = combo.Items.Add("CECS design explorer", ELRILOR.Properties.Resources._3_LAYERS);
 
                 item.Click += onELRILORDesignManager;

@@ -27,7 +27,7 @@ namespace LorraLix
         //===============================================================================
 
         [CommandMethod("TestTG")]
-        public void TestMethod()
+        public void MarkRayPolylineCrossings()
         {
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;

@@ -290,7 +290,7 @@ namespace LorraLix
             if (show) PopulateList("");
         }
 
-        private void toolStripButton1_Click(object sender, EventArgs e)
+        private void toolStripButtonNew_Click(object sender, EventArgs e)
         {
             NewSurface(true);
         }

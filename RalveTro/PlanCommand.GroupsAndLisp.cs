@@ -667,7 +667,7 @@ namespace RalveTro
 			return rB;
 		}
 		[CommandMethod("OBJMODIFY")]
-		public void FuncCommand_1()
+		public void AttachObjectModifiedHandler()
 		{
 			Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
 
