@@ -15,7 +15,6 @@ using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.Windows;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using System.Xml;
-using System.Globalization;
 using BellaVan;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 
@@ -478,7 +477,7 @@ namespace LorraLix
                 Attribute.Value = i.ToString();
                 pNode.Attributes.Append(Attribute);
                 // LandXML points are written northing, easting, elevation, so Y comes before X.
-                pNode.InnerText = string.Format(CultureInfo.InvariantCulture, "{0:F8} {1:F8} {2:F8}", pt.Y, pt.X, pt.Z);
+                pNode.InnerText = FendaDex.Point3dExtension.ToStr3d(pt);
                 points.Add(pt, i);
                 i++;
             }
