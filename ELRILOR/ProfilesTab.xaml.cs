@@ -116,6 +116,7 @@ namespace ELRILOR
             SurfaceCmd sc = new SurfaceCmd();
             var surfline = sc.DrawSurfaceFromDictionary(SurfacesList.SelectedItem.ToString());
             string grpName = "CS__Surface;Name=" + SurfacesList.SelectedItem?.ToString();
+            using (var docLock = doc.LockDocument())
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
                 // Open the Group dictionary for write
