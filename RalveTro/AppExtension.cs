@@ -583,6 +583,7 @@ namespace RalveTro
 
                     foreach (ObjectId id in objIds4Change)
                     {
+                        if (id.IsErased) continue; // an erased label has nothing to update
                         var ent = (Entity)trans.GetObject(id, OpenMode.ForWrite);
                         var ent_type = ent.GetType();
                         if (ent_type == typeof(MLeader))
