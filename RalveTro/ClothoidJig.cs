@@ -18,6 +18,7 @@ namespace RalveTro
         Point3d _origin = new Point3d();
         Point3d _tangent = new Point3d();
         double _A = 0;
+        double _angle = 0;
         static Database _db;
         static Transaction _tr;
         public static Polyline _pl;
@@ -93,9 +94,10 @@ namespace RalveTro
             if (kword) return false;
             // First the polyline is moved so its start is at the cursor.
             _pl.TransformBy(Matrix3d.Displacement(_pl.StartPoint.GetVectorTo(_pt0)));
-            // Then it is turned 0.05 rad about the cursor on every update, so the rotation builds
-            // up while the user drags.
-            _pl.TransformBy(Matrix3d.Rotation(0.05, new Vector3d(0, 0, 1), _pt0));
+            // Then it is turned about the cursor by what is left of 0.05 rad, so it ends 0.05 rad
+            // from where the drag began however often the update runs.
+            _pl.TransformBy(Matrix3d.Rotation(0.05 - _angle, new Vector3d(0, 0, 1), _pt0));
+            _angle = 0.05;
             return true;
         }
     }
