@@ -389,6 +389,10 @@ namespace RalveTro
         }
 
         [CommandMethod("STATIONS")]
+        public static void SpecialStations()
+        {
+            SpecialStations("");
+        }
 
         public static void SpecialStations(string osovina = "")
         {
