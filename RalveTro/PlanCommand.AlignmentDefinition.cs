@@ -28,7 +28,7 @@ namespace RalveTro
 			out Point3d pt4, out Point3d c1,  out Point3d c3, out Point3d pt2, out Point3d pt3, out Point3d c2 )
 		{
 			// Every output starts at the origin and stays there unless the inner overload sets it.
-			// The result is true even in that case.
+			// The result is false when the inner overload cannot place the curve.
 			pt1=pt2=pt3=pt4=c1=c2=c3=Point3d.Origin;
 			var ee = CSAlignment.GetGroupEntities(g1);
 			var ei = CSAlignment.GetGroupEntities(g2);
@@ -68,7 +68,7 @@ namespace RalveTro
 			p2 = ctan.GetClosestPointTo(intPt, true);
 			p2 = ctan.GetClosestPointTo(p2.RotateBy(Math.PI,Vector3d.ZAxis,ipt), true);
 
-			ThreeArcCurveCalcParams(c, ctan, p1, p2, r2, out pt1, out pt4, out c1, out c3, out pt2, out pt3, out c2, out short status);
+			if (!ThreeArcCurveCalcParams(c, ctan, p1, p2, r2, out pt1, out pt4, out c1, out c3, out pt2, out pt3, out c2, out short status)) return false;
 			
 			return true;
 		}
