@@ -51,10 +51,6 @@ namespace RalveTro
 
                 pln2_InterPt = tangent2.GetClosestPointTo(plnres1.PickedPoint, false);
 
-                // The tangents are only read here. They are reopened for write in
-                // ConstructThreeArcCurve, inside their own transaction.
-                tr.Dispose();
-            }
             PromptDoubleOptions pdo = new PromptDoubleOptions("\nMiddle arc radius (R2)");
             pdo.DefaultValue = 10;
             pdo.UseDefaultValue = true;
@@ -83,6 +79,10 @@ namespace RalveTro
             ConstructThreeArcCurve(acDoc, db, c1, radius, pt2, pt1, c2, pt3, c3, pt4, tangent1, tangent2, side);
             docLock.Dispose();
 
+                // The tangents are only read in this transaction. ConstructThreeArcCurve reopens
+                // them for write in a nested one, whose changes this Commit keeps.
+                tr.Commit();
+            }
         }
 
         private static void ConstructThreeArcCurve(Document doc, Database db, Point3d c1, double r2, Point3d pt2, Point3d pt1, Point3d c2, Point3d pt3, Point3d c3, Point3d pt4, Curve tang1, Curve tang2, short side)
