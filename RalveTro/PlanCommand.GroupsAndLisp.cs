@@ -203,12 +203,16 @@ namespace RalveTro
 			if (per.Status != PromptStatus.OK)
 				return;
 
+			using (var trans = db.TransactionManager.StartTransaction())
+			{
 			Group objGrp = GetGroupForObjectId(per.ObjectId);
 
 			if (objGrp != null)
 				ed.WriteMessage("Entity is part of " + objGrp.Name + " group\n");
 			else
 				ed.WriteMessage("Entity is Not part of any group\n");
+				trans.Commit();
+			}
 		}
 
 		// Returns the reference to the group if the given object is a part of any group. 
@@ -250,8 +254,8 @@ namespace RalveTro
 				trans.Commit();
 			}
 
-			// The returned Group was opened in a transaction that has already ended. Callers
-			// should only use values read from it, such as Name, and not modify it.
+			// The returned Group was opened in the transaction above. It stays open only while a
+			// transaction of the caller, around this call, is still open; callers read it inside one.
 			return objGrp;
 		}
 
