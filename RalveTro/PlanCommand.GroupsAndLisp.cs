@@ -273,6 +273,8 @@ namespace RalveTro
 
 			string alignmentName = sei.strResult;
 
+			using (var trans = db.TransactionManager.StartTransaction())
+			{
 			// Passing "*" as the type lists every group whose description mentions the alignment,
 			// with no pave edge filter.
 			List<Group> grpList = GetGroupsForAlignment(alignmentName,"*");
@@ -294,6 +296,8 @@ namespace RalveTro
 					}
 				}
 				
+			}
+				trans.Commit();
 			}
 			
 		}
@@ -352,8 +356,8 @@ namespace RalveTro
 					}
 				}
 
-				// The returned groups were opened in this transaction. After Commit they hold only
-				// the values already read, so callers should not write through them.
+				// The returned groups were opened in this transaction. They stay open only while a
+				// transaction of the caller, around this call, is still open; callers read them inside one.
 				grpDic.Dispose();
 				
 				trans.Commit();
