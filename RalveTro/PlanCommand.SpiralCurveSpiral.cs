@@ -19,8 +19,8 @@ namespace RalveTro
             Document doc = ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Editor ed = ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             Database acCurDb = HostApplicationServices.WorkingDatabase;
-            // Lock is taken for the transient work; it is not disposed in this method.
-            DocumentLock loc = doc.LockDocument();
+            // Lock is taken for the transient work and released when the handler returns.
+            using DocumentLock loc = doc.LockDocument();
             Point3d pkdown = e.Context.ComputedPoint;
 
             // Previous preview must be removed first; otherwise every pointer move would leave its
