@@ -191,7 +191,6 @@ namespace RalveTro
 
                 entl2 = (Autodesk.AutoCAD.DatabaseServices.Entity)tr.GetObject(per.ObjectId, OpenMode.ForRead);
                 pkup = per.PickedPoint;
-            }
             Line l1 = (Line)entl1;
             Line l2 = (Line)entl2;
             // Picked points are projected onto the infinite lines so both lie exactly on the
@@ -267,6 +266,10 @@ namespace RalveTro
             else
             {
                 Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowAlertDialog("No intersection point for selected tangents!\nExiting...!");
+            }
+                // The tangents stay open for ConstructARA, which trims them in nested
+                // transactions whose changes this Commit keeps.
+                tr.Commit();
             }
         }
 
