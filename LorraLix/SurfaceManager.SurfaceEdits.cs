@@ -176,8 +176,8 @@ namespace LorraLix
             string surfacename = listBox1.SelectedItem.ToString();
             List<SurfaceCmd.facecrlist> surfacelist = SurfaceCmd.GetSurfaceFromXRecord(surfacename);
             doc.Editor.WriteMessage("\nSelected surface: " + surfacename + "\n");
-            // DXF type POLYLINE also matches 2D heavy polylines. Each selected entity is cast to
-            // Polyline3d below, so anything else throws.
+            // DXF type POLYLINE also matches 2D heavy polylines. Their vertices are not added below;
+            // they are only fitted as break lines.
             SelectionFilter filter = new SelectionFilter(new TypedValue[] { new TypedValue(0, "POLYLINE") });
             PromptSelectionOptions pso = new PromptSelectionOptions();
             pso.MessageForAdding = "\nSelect 3d polylines to add to surface";
@@ -191,7 +191,8 @@ namespace LorraLix
 
                 foreach (ObjectId plineobjid in plinesobjids)
                 {
-                    Polyline3d pline = (Polyline3d)tr.GetObject(plineobjid, OpenMode.ForRead);
+                    Polyline3d pline = tr.GetObject(plineobjid, OpenMode.ForRead) as Polyline3d;
+                    if (pline == null) continue;
                     List<Point3d> plinepts = new List<Point3d>();
                     foreach (ObjectId vtxid in pline)
                     {

@@ -395,6 +395,10 @@ namespace ELRILOR.Tests
             Run("@Update surface", "20,0.1", "@OK", "@Quit");
             Assert.Equal(fitted.Length, Surface("Bowl").Length);
             Assert.Equal(2, GroupsWithMembers("CS__Surface;Name=Bowl").Length);
+
+            // a spline-fit contour is a 2D polyline: its vertices are skipped, it is fitted as a break line and saved
+            Assert.Contains("Update surface on drawing", Run("SURFMAN", "@listBox1=Bowl", "@Create contours (isolines)", "@checkBoxSplined", "@OK",
+                "@Add 3D polyline to surface", "L", "", "@OK", "No", "@Quit"));
         }
 
         [Fact]
