@@ -275,13 +275,12 @@ namespace LorraLix
       Database db = Autodesk.AutoCAD.DatabaseServices.HostApplicationServices.WorkingDatabase;
       Editor ed = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor;
 
-      DocumentLock docLock = doc.LockDocument();
+      using DocumentLock docLock = doc.LockDocument();
       ContoursDlg dlg = new ContoursDlg();
       dlg.groupBox1.Visible = false;
       System.Windows.Forms.DialogResult res = dlg.ShowDialog();
       if (res == System.Windows.Forms.DialogResult.Cancel)
       {
-        docLock.Dispose();
         return;
       }
 
@@ -446,8 +445,6 @@ namespace LorraLix
         transaction.AddNewlyCreatedDBObject(acGroup, true);
         transaction.Commit();
       }
-
-      docLock.Dispose();
     }
   }
 }
