@@ -442,10 +442,9 @@ namespace RalveTro
                     pt3ds = new Point3d[] { p1, p1 };
                 }
 
-                // This reads _objIdCollection[0] right after the clear, so it relies on
-                // ConstructARA having added its entities. It is overwritten below if a leading
-                // tangent line is created.
-                if (counter == 1) newOid = PlanCommand._objIdCollection[0];
+                // The first entity ConstructARA added, if any (none when the vertex has no
+                // curve). It is overwritten below if a leading tangent line is created.
+                if (counter == 1 && PlanCommand._objIdCollection.Count > 0) newOid = PlanCommand._objIdCollection[0];
 
                 // A straight is added only when the gap from the previous curve end exceeds
                 // 0.0001. This avoids zero-length lines between back-to-back curves.

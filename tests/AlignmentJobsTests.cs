@@ -143,6 +143,12 @@ namespace ELRILOR.Tests
             // the point labels come back as point labels: the arc's start, end and middle on the new arc
             Assert.Equal(new[] { "SC", "CS", "MC" }, AttributeTexts("eleptcode"));
             Near(new Point3d(100, 0, 0).TransformBy(move), Entities<BlockReference>()[0].Position);
+            // a first vertex without a curve (two lines at a kink): the lines are rebuilt from the moved polygon
+            AcadHost.Host.NewDrawing();
+            Run("(__ELRILORLicenseON)", "LINE", "0,0", "100,0", "", "LINE", "100,0", "200,100", "", "DEFINEALIGNMENT", "1,0", "0", "ALL", "",
+                "@textBox1=K", "@OK", "DYNAMICALIGNMENT", "@OK", "ludaclo", "L", "A", "@OK", "10,0");
+            Assert.Equal(new Point3d(10, 0, 0), Entities<Line>().First().StartPoint);
+            Assert.Equal(2, Entities<Line>().Length);
         }
 
         // ---------------- offsets and edge lines ----------------
