@@ -320,8 +320,8 @@ namespace RalveTro
         /// <summary>
         /// Rebuilds the alignment from the edited tangent polyline. It erases the old elements,
         /// builds new lines and curves at each vertex, writes the alignment back to the dictionary,
-        /// then refreshes stations, offset edges and labels. Returns -1, after the old elements are
-        /// already erased, when tanPol has no CECS_DynamicHcl xdata.
+        /// then refreshes stations, offset edges and labels. Returns -1, before the old elements are
+        /// erased, when tanPol has no CECS_DynamicHcl xdata.
         /// </summary>
         public static int RecalculateAlignment(string osovina, Polyline tanPol)
         {
@@ -372,6 +372,8 @@ namespace RalveTro
             List<Point3d> Centers = new List<Point3d>();
             string astrLayer = "0";
             int astrColor = 1;
+            ResultBuffer fillet = tanPol.GetXDataForApplication("CECS_DynamicHcl");
+            if (fillet == null) return -1;
             using (Transaction tr = (Transaction)doc.TransactionManager.StartTransaction())
             {
                 BlockTableRecord btr = (BlockTableRecord)tr.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForWrite);
@@ -407,8 +409,6 @@ namespace RalveTro
             {
                 cpts.Add(tanPol.GetPoint3dAt(cp));
             }
-            ResultBuffer fillet = tanPol.GetXDataForApplication("CECS_DynamicHcl");
-            if (fillet == null) return -1;
             List<TypedValue> pt3dList = fillet.AsArray().ToList();
             // The first two xdata items are skipped. Each remaining item is one interior vertex's
             // curve parameters, matched in order to cpts[1], cpts[2] and so on.
