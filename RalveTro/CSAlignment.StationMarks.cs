@@ -127,8 +127,9 @@ namespace RalveTro
                 idCol.Add(blockRefSH.ObjectId);
 
                 BlockTableRecord btrH = (BlockTableRecord)tr.GetObject(colIDHorizontal, OpenMode.ForRead);
-                // Attribute references are made from the definitions in btrH, which is the block
-                // definition opened here for the start mark.
+                // Attribute references are made from the definitions in btrH, the definition of
+                // the mark's block. It is opened again for each later mark, because the block type
+                // can change from one station to the next.
                 if (btrH.HasAttributeDefinitions)
                 {
                     foreach (ObjectId id in btrH)
@@ -196,6 +197,7 @@ namespace RalveTro
                     tr.AddNewlyCreatedDBObject(blockRefSH, true);
                     idCol.Add(blockRefSH.ObjectId);
 
+                    btrH = (BlockTableRecord)tr.GetObject(colIDHorizontal, OpenMode.ForRead);
                     if (btrH.HasAttributeDefinitions)
                     {
                         foreach (ObjectId id in btrH)
@@ -259,6 +261,7 @@ namespace RalveTro
                     tr.AddNewlyCreatedDBObject(blockRefSH, true);
                     idCol.Add(blockRefSH.ObjectId);
 
+                    btrH = (BlockTableRecord)tr.GetObject(colIDHorizontal, OpenMode.ForRead);
                     if (btrH.HasAttributeDefinitions)
                     {
                         foreach (ObjectId id in btrH)

@@ -149,6 +149,13 @@ namespace ELRILOR.Tests
                 "@textBox1=K", "@OK", "DYNAMICALIGNMENT", "@OK", "ludaclo", "L", "A", "@OK", "10,0");
             Assert.Equal(new Point3d(10, 0, 0), Entities<Line>().First().StartPoint);
             Assert.Equal(2, Entities<Line>().Length);
+            // station blocks come back with the attribute of their own block: 0+100.00 an s-stac after the KM 0 mark
+            AcadHost.Host.NewDrawing();
+            RunAfter(DrawAndDefine("A1"), "STATIONS", "@OK", "@buttonAlignment", "@button4", "Label", "@closeToolStripMenuItem1",
+                "DYNAMICALIGNMENT", "@OK", "ludaclo", "L", "A", "@OK", "10,0");
+            var mark = Entities<BlockReference>()[1];
+            Near(new Point3d(1.5, -0.5, 0).TransformBy(mark.BlockTransform),
+                InTransaction((tr, db) => ((AttributeReference)tr.GetObject(mark.AttributeCollection.Cast<ObjectId>().Single(), OpenMode.ForRead)).Position));
         }
 
         // ---------------- offsets and edge lines ----------------
