@@ -497,7 +497,9 @@ namespace RalveTro
                 }
                 tr.Commit();
             }
-            // Unlike the fixed-width overloads, the result is returned without sorting by station.
+            // Sorted by station, as in the fixed-width overloads: reversed spirals and run-in points
+            // can be added behind points already in the list.
+            points = points.OrderBy(x => x[0]).ToList();
             return points;
         }
     }

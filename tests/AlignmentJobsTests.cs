@@ -404,6 +404,12 @@ namespace ELRILOR.Tests
             var edges = Entities<Polyline>().Where(p => XData(p, "ELRILOR_SuperelevationDiagram")?.Length == 4).ToArray();
             Assert.Equal(new[] { 357.0796, 357.0796, 357.0796 },
                 new[] { baseLine.EndPoint.X }.Concat(edges.Select(p => p.GetPoint2dAt(p.NumberOfVertices - 1).X)).Select(x => Math.Round(x, 4)));
+            // the arc, 20 of line, then a spiral turning the same way: the edge groups' rows come in station order
+            AcadHost.Host.NewDrawing();
+            Run("(__ELRILORLicenseON)", "LINE", "0,0", "100,0", "", "ARC", "100,0", "170.71067811865476,29.28932188134524", "200,100",
+                "LINE", "200,100", "200,228", "0,428", "", "SCS", "200,180", "100,328", "200", "100", "100", "", "DEFINEALIGNMENT", "1,0", "0", "ALL", "",
+                "@textBox1=A1", "@OK", "HCLOFFSET", "@OK", "@OK", "-3.5", "3.5", "", "SUPERELEVATION", "@OK", "@button1", "@OK", "@buttonSave", "@textBox1=P5", "@OK", "@button2");
+            Assert.Equal(new[] { 257.0796, 277.0343, 308.5343 }, right("P5").Skip(3).Take(3).Select(p => Math.Round(p.X, 4)));
         }
 
         [Fact]
