@@ -17,7 +17,7 @@ namespace RalveTro
             Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             // The document stays locked until the end of the method so the database can be
-            // changed. It is released even when an exception is swallowed below.
+            // changed. It is released even when an exception is caught and reported below.
             DocumentLock acLckDoc = doc.LockDocument();
             
             string rdStartNameD = "", rdEndNameD = "", rdStartNameK = "", rdEndNameK="", rdMiddleNameK="";
@@ -286,8 +286,9 @@ namespace RalveTro
                     acTrans.Commit();
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                doc.Editor.WriteMessage("\n{0}", ex.Message);
             }
 
             acLckDoc.Dispose();
