@@ -447,8 +447,9 @@ namespace RalveTro
                     acTrans.Commit();
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                doc.Editor.WriteMessage("\n{0}", ex.Message);
             }
 
             acLckDoc.Dispose();
