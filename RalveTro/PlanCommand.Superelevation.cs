@@ -131,7 +131,15 @@ namespace RalveTro
                     // it moves with the text size. With hr 2.5 that is 43.75 drawing units further
                     // out.
                     Point3d? labelPt = BellaVan.BellaVan.FindPtByStationOffset(hcls, stat, 0 - 1*dzag+hr*-17.5, ref xdir);
-                    if (!hclPt.HasValue) continue;
+                    // A break point off the alignment gets no mark, but it still starts the next
+                    // segment, so the next break point's grades and lengths stay its own.
+                    if (!hclPt.HasValue)
+                    {
+                        ++idx;
+                        startStation = stat;
+                        pStation0 = vpi;
+                        continue;
+                    }
                     // Grades are in units of ms per unit length, so with ms 100 a rise of 1.5 over
                     // 60 gives 2.5 (%). The first break point has no incoming grade and gets NaN;
                     // the outgoing grade uses the next break point held at idx.

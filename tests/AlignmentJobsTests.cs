@@ -460,6 +460,11 @@ namespace ELRILOR.Tests
             Assert.Equal(new Point3d(0, 10, 0), new Point3d(Math.Round(marks[0].X, 9), marks[0].Y, 0));
             Assert.Equal(90, marks[1].DistanceTo(new Point3d(100, 100, 0)), 9);
             Assert.Equal(190, marks[2].X, 9);
+            // a break point before the alignment's start gets no mark; the grades and lengths after it are still its own
+            AcadHost.Host.NewDrawing();
+            RunAfter(LandXmlImport("b1.xml", A1LandXml(@"<ProfAlign name=""VCL""><PVI>-50 98</PVI><PVI>150 106</PVI><PVI>350 102</PVI></ProfAlign>")),
+                "VPIALIGNMENT", "@OK", "@OK", "Settings", "2", "1", "Label", "10");
+            Assert.Equal(new[] { "Rv=0.0", "0+150.0", "In=4.0%", "L=200.0", "In=-2.0%", "L=200.0", "Rv=0.0", "0+350.0", "In=-2.0%", "L=200.0" }, AttributeTexts());
         }
     }
 }
