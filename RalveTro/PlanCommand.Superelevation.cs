@@ -358,6 +358,11 @@ namespace RalveTro
         }
 
         [CommandMethod("SUPERELEVATION")]
+        public static void HclSuperelevationPattern()
+        {
+            HclSuperelevationPattern("");
+        }
+
         public static void HclSuperelevationPattern(string Osovina = "")
         {
             // Without a valid license the command ends silently.
