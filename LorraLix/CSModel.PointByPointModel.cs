@@ -194,9 +194,11 @@ namespace LorraLix
             do
             {
                 // A non-OK result from the Next point prompt ends input. One final pass then runs
-                // at the last picked point, using the direction of the last segment.
+                // at the last picked point, using the direction of the last segment. With the
+                // starting point alone there is no segment, so nothing is built.
                 if (point.Status != PromptStatus.OK)
                 {
+                    if (pts.Count < 2) return;
                     pt = last;
                     lastround = true;
                 }

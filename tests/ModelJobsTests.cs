@@ -221,6 +221,8 @@ namespace ELRILOR.Tests
             // the line follows the faces' outer edge: no extra vertex square to the first leg at the second pick
             Near(new[] { P(0, -3.5, 9.93), RightAtBend, P(42.474873734152915, 17.525126265847085, 11.93) },
                 Vertices(ExactEntities<Polyline3d>().Last()));
+            // Enter at the first Next point ends the command, with nothing built
+            Assert.DoesNotContain("Unhandled", Run("MODELER", "W 95,98 105,101", "", "100,100", "103.5,99.93", "", "0,50,10", ""));
         }
 
         [Fact]
