@@ -137,7 +137,9 @@ namespace LorraLix
                 lp = lp.Skip(1).ToList();
                 List<Point3d> lpnew = new List<Point3d>();
                 lpnew.Add(featureline.StartPoint);
-                for (double d = dblval; d <= dblend; d += dblval)
+                // Rounding can leave the pass pulled back onto the end (below) a little past it;
+                // that pass still runs.
+                for (double d = dblval; d <= dblend + 0.0001; d += dblval)
                 {
                     featureline = (Polyline3d)tx.GetObject(featurelineid, OpenMode.ForWrite);
                     // Clamping just short of the end keeps the lookup on the curve when d equals
@@ -150,9 +152,9 @@ namespace LorraLix
                     {
                         if (featureline.GetDistAtPoint(pn) <= d)
                         {
-                            // A vertex lying exactly at d is dropped, since the spaced point added
-                            // next takes its place.
-                            if (featureline.GetDistAtPoint(pn) != d && kwd == "Yes")
+                            // A vertex lying exactly at d (at most the end) is dropped, since the
+                            // spaced point added next takes its place.
+                            if (featureline.GetDistAtPoint(pn) != Math.Min(d, dblend) && kwd == "Yes")
                                 lpnew.Add(pn);
                             lp.Remove(pn);
                         }
@@ -161,7 +163,9 @@ namespace LorraLix
                     // If original vertices remain and the next step would pass the end, d is
                     // pulled back so the next pass lands exactly on the end. In the 12-unit
                     // example, d becomes 7, then steps to 12, giving a last point at 11.9999.
-                    if (lp.Count != 0 && (d + dblval) > dblend)
+                    // A pass that already reached the end point (within the 0.0001 above) is
+                    // the last, even if rounding left d a little short of it.
+                    if (lp.Count != 0 && (d + dblval) > dblend && d < dblend - 0.0001)
                         d = dblend - dblval;
                 }
                 featureline.Erase();

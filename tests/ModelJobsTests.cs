@@ -190,6 +190,11 @@ namespace ELRILOR.Tests
             // every vertex up to each spaced point is kept, in order; the end stays 0.0001 short
             Run("3DPOLY", "0,0,0", "1,0,0", "2,0,0", "12,0,0", "", "FTLINEEDIT", "5,0", "5", "Yes");
             Near(new[] { P(0, 0), P(1, 0), P(2, 0), P(5, 0), P(10, 0), P(11.9999, 0) }, Vertices(ExactEntities<Polyline3d>().Single()));
+            // lengths that the added-up spacing misses by rounding still end once at the end
+            Run("3DPOLY", "0,5,0", "11.1,5,0", "", "FTLINEEDIT", "5,5", "2.2", "Yes");
+            Near(new[] { P(0, 5), P(2.2, 5), P(4.4, 5), P(6.6, 5), P(8.8, 5), P(11, 5), P(11.0999, 5) }, Vertices(ExactEntities<Polyline3d>().Last()));
+            Run("3DPOLY", "0,9,0", "1.7,9,0", "", "FTLINEEDIT", "1,9", "0.6", "Yes");
+            Near(new[] { P(0, 9), P(0.6, 9), P(1.2, 9), P(1.6999, 9) }, Vertices(ExactEntities<Polyline3d>().Last()));
         }
 
         [Fact]
