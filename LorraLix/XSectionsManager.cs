@@ -132,10 +132,10 @@ namespace LorraLix
                         string labelText = labels[labelPointer].Value.ToString();
                         ObjectId labelId = BellaVan.BellaVan.GetIdFromHandleString(labels[labelPointer + 1].Value.ToString());
                         acdb.Polyline labelPoly = (acdb.Polyline)acTr.GetObject(labelId, OpenMode.ForRead);
-                        // Only the Y of the lowest label is taken over into the lower bound. The
-                        // whole point is assigned, so secMin.X also becomes that label's X.
+                        // Only the Y of the lowest label is taken over into the lower bound;
+                        // secMin.X stays the section's left edge.
                         if (secMin.Y > labelPoly.GeometricExtents.MinPoint.Y)
-                            secMin = labelPoly.GeometricExtents.MinPoint;
+                            secMin = new Point3d(secMin.X, labelPoly.GeometricExtents.MinPoint.Y, secMin.Z);
                     }
                     // The extents are padded to take in nearby annotation: 3 units to the left,
                     // 1.5 to the right and 1 above and below. The label polylines were already

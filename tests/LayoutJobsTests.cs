@@ -219,6 +219,17 @@ namespace ELRILOR.Tests
             Assert.Equal(new Point3d(50, 50, 0), P(XData(frames[1], "ELRILOR_CrossSectionsLayout")[1]));
             AssertPoint(120, -40, frames[1].GetPoint3dAt(0));
             AssertPoint(220, -100, frames[1].GetPoint3dAt(2));
+            // a label below the view, inset from its left edge, lowers the bound but keeps its left side
+            Run("PLINE", "0,500", "40,500", "40,520", "0,520", "C");
+            var view = Last();
+            Run("PLINE", "10,495", "30,495", "30,498", "10,498", "C");
+            var label = Last();
+            Run("PLINE", "100,600", "200,600", "200,540", "100,540", "C");
+            SetXData(view, "CECS_SectionView", new TypedValue(1000, ""), new TypedValue(1040, 60.0), new TypedValue(1040, 0.0), new TypedValue(1040, 60.0),
+                new TypedValue(1040, 0.0), new TypedValue(1040, 0.0), new TypedValue(1040, 0.0), new TypedValue(1040, 0.0));
+            SetXData(view, "ELRILOR_SectionViewLabel", new TypedValue(1000, "60"), new TypedValue(1000, label.ToString()));
+            Run("xsecGROUPVIEWS", "150,540", "W -5,490 50,530", "");
+            AssertPoint(103, 579, ModelSpace().OfType<Polyline>().Single(p => p.Handle == view).GetPoint3dAt(0));
         }
 
         [Fact]
