@@ -61,9 +61,9 @@ namespace LorraLix
 
             
 
-            // Finds the group again by the chosen name, comparing the value after '=' in the
-            // second description field.
-            var group = acGroups.ToList().Find(x => x.Description.Split(new char[] { ';' })[1].Split(new char[] { '=' })[1] == _name);
+            // Finds the pavement-model group again by the chosen name, comparing the value after
+            // '=' in the second description field.
+            var group = acGroups.ToList().Find(x => x.Description.Split(new char[] { ';' })[0] == "CS__PavementModel" && x.Description.Split(new char[] { ';' })[1].Split(new char[] { '=' })[1] == _name);
             // Field 0 of the xdata is the registered application name, so the model data starts at
             // index 1: surface, profile, profile file, hcl.
             var xd = group.GetXDataForApplication("CECS_ModelSurface").AsArray();
