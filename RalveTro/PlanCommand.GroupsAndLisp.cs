@@ -205,12 +205,12 @@ namespace RalveTro
 
 			using (var trans = db.TransactionManager.StartTransaction())
 			{
-			Group objGrp = GetGroupForObjectId(per.ObjectId);
+				Group objGrp = GetGroupForObjectId(per.ObjectId);
 
-			if (objGrp != null)
-				ed.WriteMessage("Entity is part of " + objGrp.Name + " group\n");
-			else
-				ed.WriteMessage("Entity is Not part of any group\n");
+				if (objGrp != null)
+					ed.WriteMessage("Entity is part of " + objGrp.Name + " group\n");
+				else
+					ed.WriteMessage("Entity is Not part of any group\n");
 				trans.Commit();
 			}
 		}
@@ -275,28 +275,28 @@ namespace RalveTro
 
 			using (var trans = db.TransactionManager.StartTransaction())
 			{
-			// Passing "*" as the type lists every group whose description mentions the alignment,
-			// with no pave edge filter.
-			List<Group> grpList = GetGroupsForAlignment(alignmentName,"*");
+				// Passing "*" as the type lists every group whose description mentions the alignment,
+				// with no pave edge filter.
+				List<Group> grpList = GetGroupsForAlignment(alignmentName,"*");
 
-			foreach (Group actGroup in grpList)
-			{
-				ed.WriteMessage("\nName: " + actGroup.Name + " Desc: " + actGroup.Description );
-				// Only the ELRILOR_FeatureLine xdata is printed here. Groups without that xdata still
-				// get their name and description listed.
-				ResultBuffer rb = actGroup.GetXDataForApplication("ELRILOR_FeatureLine");
-
-				if (rb != null)
+				foreach (Group actGroup in grpList)
 				{
-					TypedValue[] args = rb.AsArray();
-					foreach (TypedValue arg in args)
-					{
-						ed.WriteMessage("\n\tKey: " + arg.TypeCode.ToString() + " Value: " + arg.Value?.ToString() );
+					ed.WriteMessage("\nName: " + actGroup.Name + " Desc: " + actGroup.Description );
+					// Only the ELRILOR_FeatureLine xdata is printed here. Groups without that xdata still
+					// get their name and description listed.
+					ResultBuffer rb = actGroup.GetXDataForApplication("ELRILOR_FeatureLine");
 
+					if (rb != null)
+					{
+						TypedValue[] args = rb.AsArray();
+						foreach (TypedValue arg in args)
+						{
+							ed.WriteMessage("\n\tKey: " + arg.TypeCode.ToString() + " Value: " + arg.Value?.ToString() );
+
+						}
 					}
-				}
 				
-			}
+				}
 				trans.Commit();
 			}
 			

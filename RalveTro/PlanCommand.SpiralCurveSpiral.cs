@@ -191,82 +191,82 @@ namespace RalveTro
 
                 entl2 = (Autodesk.AutoCAD.DatabaseServices.Entity)tr.GetObject(per.ObjectId, OpenMode.ForRead);
                 pkup = per.PickedPoint;
-            Line l1 = (Line)entl1;
-            Line l2 = (Line)entl2;
-            // Picked points are projected onto the infinite lines so both lie exactly on the
-            // tangents.
-            pkdown = l1.GetClosestPointTo(pkdown, true);
-            pkup = l2.GetClosestPointTo(pkup, true);
-            LinearEntity3d le3 = new Line3d(l1.StartPoint, l1.EndPoint);
-            Point3d pi;
-            // Only the first intersection is used; parallel tangents yield null and end the
-            // command with an alert.
-            Point3d[] pis = le3.IntersectWith(new Line3d(l2.StartPoint, l2.EndPoint));
-            if (pis != null)
-            {
-                pi = pis[0];
-                Vector3d tang = pi.GetVectorTo(pkup);
-                // Deflection angle between the incoming and outgoing directions at the
-                // intersection, in radians from 0 to pi.
-                double delta = pkdown.GetVectorTo(pi).GetAngleTo(tang);
-                PromptDoubleOptions pdo;
-                pdo = new PromptDoubleOptions("\nRadius");
-                pdo.AllowNegative = false;
-                pdo.AllowNone = false;
-                pdo.AllowZero = false;
-                PromptDoubleResult pdr = ed.GetDouble(pdo);
-                // Status is not checked; on cancel Value is used as returned.
-                double R = pdr.Value;
-                ed.WriteMessage("\nRadius={0:f3}\nRecommended A value: {1:f3}-{2:f3}",
-                    R, R / 3, R);
-                double p1, p2;
-                // Keyword lets the user give a length instead; zero is allowed from here on so a
-                // clothoid can be omitted.
-                pdo.Keywords.Add("Length");
-                pdo.AllowZero = true;
-                pdo.Message = "\nClothoid parameter A1";
-                PromptDoubleResult pdr1 = ed.GetDouble(pdo);
-                if (pdr1.Status == PromptStatus.Keyword)
+                Line l1 = (Line)entl1;
+                Line l2 = (Line)entl2;
+                // Picked points are projected onto the infinite lines so both lie exactly on the
+                // tangents.
+                pkdown = l1.GetClosestPointTo(pkdown, true);
+                pkup = l2.GetClosestPointTo(pkup, true);
+                LinearEntity3d le3 = new Line3d(l1.StartPoint, l1.EndPoint);
+                Point3d pi;
+                // Only the first intersection is used; parallel tangents yield null and end the
+                // command with an alert.
+                Point3d[] pis = le3.IntersectWith(new Line3d(l2.StartPoint, l2.EndPoint));
+                if (pis != null)
                 {
-                    PromptDoubleResult pdro = ed.GetDouble(new PromptDoubleOptions("\nClothoid length L1"));
-                    // Converts length to parameter with A = sqrt(L·R). Example: L=50, R=200 gives
-                    // A=100.
-                    p1 = Math.Sqrt(pdro.Value * R);
+                    pi = pis[0];
+                    Vector3d tang = pi.GetVectorTo(pkup);
+                    // Deflection angle between the incoming and outgoing directions at the
+                    // intersection, in radians from 0 to pi.
+                    double delta = pkdown.GetVectorTo(pi).GetAngleTo(tang);
+                    PromptDoubleOptions pdo;
+                    pdo = new PromptDoubleOptions("\nRadius");
+                    pdo.AllowNegative = false;
+                    pdo.AllowNone = false;
+                    pdo.AllowZero = false;
+                    PromptDoubleResult pdr = ed.GetDouble(pdo);
+                    // Status is not checked; on cancel Value is used as returned.
+                    double R = pdr.Value;
+                    ed.WriteMessage("\nRadius={0:f3}\nRecommended A value: {1:f3}-{2:f3}",
+                        R, R / 3, R);
+                    double p1, p2;
+                    // Keyword lets the user give a length instead; zero is allowed from here on so a
+                    // clothoid can be omitted.
+                    pdo.Keywords.Add("Length");
+                    pdo.AllowZero = true;
+                    pdo.Message = "\nClothoid parameter A1";
+                    PromptDoubleResult pdr1 = ed.GetDouble(pdo);
+                    if (pdr1.Status == PromptStatus.Keyword)
+                    {
+                        PromptDoubleResult pdro = ed.GetDouble(new PromptDoubleOptions("\nClothoid length L1"));
+                        // Converts length to parameter with A = sqrt(L·R). Example: L=50, R=200 gives
+                        // A=100.
+                        p1 = Math.Sqrt(pdro.Value * R);
+                    }
+                    else
+                    {
+                        p1 = pdr1.Value;
+                    }
+                    // A2 defaults to A1 so pressing Enter gives a symmetric curve.
+                    pdo.DefaultValue = p1;
+                    pdo.Message = "\nClothoid parameter A2";
+                    pdo.AllowNegative = true;
+                    PromptDoubleResult pdr2 = ed.GetDouble(pdo);
+                    if (pdr2.Status == PromptStatus.Keyword)
+                    {
+                        PromptDoubleResult pdro = ed.GetDouble(new PromptDoubleOptions("\nClothoid length L2"));
+                        p2 = Math.Sqrt(pdro.Value * R);
+                    }
+                    else if (pdr2.Value < 0)
+                    {
+                        // A negative A2 sets both parameters to -1, which is passed on to ConstructARA
+                        // as a flag.
+                        p2 = p1 = -1;
+                    }
+                    else
+                    {
+                        p2 = pdr2.Value;
+                    }
+                    // Document must be locked while ConstructARA modifies it; the lock is released
+                    // right after.
+                    DocumentLock loc = doc.LockDocument();
+                    ConstructARA(p1, R, p2, delta, pi, pkdown, pkup, l1, l2, true);
+                    loc.Dispose();
                 }
                 else
                 {
-                    p1 = pdr1.Value;
+                    Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowAlertDialog("No intersection point for selected tangents!\nExiting...!");
                 }
-                // A2 defaults to A1 so pressing Enter gives a symmetric curve.
-                pdo.DefaultValue = p1;
-                pdo.Message = "\nClothoid parameter A2";
-                pdo.AllowNegative = true;
-                PromptDoubleResult pdr2 = ed.GetDouble(pdo);
-                if (pdr2.Status == PromptStatus.Keyword)
-                {
-                    PromptDoubleResult pdro = ed.GetDouble(new PromptDoubleOptions("\nClothoid length L2"));
-                    p2 = Math.Sqrt(pdro.Value * R);
-                }
-                else if (pdr2.Value < 0)
-                {
-                    // A negative A2 sets both parameters to -1, which is passed on to ConstructARA
-                    // as a flag.
-                    p2 = p1 = -1;
-                }
-                else
-                {
-                    p2 = pdr2.Value;
-                }
-                // Document must be locked while ConstructARA modifies it; the lock is released
-                // right after.
-                DocumentLock loc = doc.LockDocument();
-                ConstructARA(p1, R, p2, delta, pi, pkdown, pkup, l1, l2, true);
-                loc.Dispose();
-            }
-            else
-            {
-                Autodesk.AutoCAD.ApplicationServices.Core.Application.ShowAlertDialog("No intersection point for selected tangents!\nExiting...!");
-            }
                 // The tangents stay open for ConstructARA, which trims them in nested
                 // transactions whose changes this Commit keeps.
                 tr.Commit();

@@ -51,33 +51,33 @@ namespace RalveTro
 
                 pln2_InterPt = tangent2.GetClosestPointTo(plnres1.PickedPoint, false);
 
-            PromptDoubleOptions pdo = new PromptDoubleOptions("\nMiddle arc radius (R2)");
-            pdo.DefaultValue = 10;
-            pdo.UseDefaultValue = true;
-            pdo.AllowNegative = false;
-            pdo.AllowZero = false;
-            pdo.AllowNone = false;
-            PromptDoubleResult pdr = ed.GetDouble(pdo);
-            if (pdr.Status != PromptStatus.OK)
-                return;
-            double radius = pdr.Value;
-            ed.WriteMessage("\n3 center curve R1:R2:R3={0:F2}:{1:F2}:{2:F2}=(2:1:3)\n", 2*radius, radius, 3*radius);
+                PromptDoubleOptions pdo = new PromptDoubleOptions("\nMiddle arc radius (R2)");
+                pdo.DefaultValue = 10;
+                pdo.UseDefaultValue = true;
+                pdo.AllowNegative = false;
+                pdo.AllowZero = false;
+                pdo.AllowNone = false;
+                PromptDoubleResult pdr = ed.GetDouble(pdo);
+                if (pdr.Status != PromptStatus.OK)
+                    return;
+                double radius = pdr.Value;
+                ed.WriteMessage("\n3 center curve R1:R2:R3={0:F2}:{1:F2}:{2:F2}=(2:1:3)\n", 2*radius, radius, 3*radius);
 
             
 
-            Point3d pt1 = Point3d.Origin, pt2 = Point3d.Origin,
-                pt3 = Point3d.Origin, pt4 = Point3d.Origin, c1 = Point3d.Origin, c2 = Point3d.Origin, c3 = Point3d.Origin;
+                Point3d pt1 = Point3d.Origin, pt2 = Point3d.Origin,
+                    pt3 = Point3d.Origin, pt4 = Point3d.Origin, c1 = Point3d.Origin, c2 = Point3d.Origin, c3 = Point3d.Origin;
 
-            short side;
-            if (ThreeArcCurveCalcParams(tangent1, tangent2, pln1_InterPt, pln2_InterPt, radius, out pt1, out pt4, out c1, out c3, out pt2, out pt3, out c2, out side) == false)
-                return;
+                short side;
+                if (ThreeArcCurveCalcParams(tangent1, tangent2, pln1_InterPt, pln2_InterPt, radius, out pt1, out pt4, out c1, out c3, out pt2, out pt3, out c2, out side) == false)
+                    return;
 
 
-            // The curve is drawn under a document lock, and the lock is released only after the
-            // construction transaction ends.
-            DocumentLock docLock = acDoc.LockDocument();
-            ConstructThreeArcCurve(acDoc, db, c1, radius, pt2, pt1, c2, pt3, c3, pt4, tangent1, tangent2, side);
-            docLock.Dispose();
+                // The curve is drawn under a document lock, and the lock is released only after the
+                // construction transaction ends.
+                DocumentLock docLock = acDoc.LockDocument();
+                ConstructThreeArcCurve(acDoc, db, c1, radius, pt2, pt1, c2, pt3, c3, pt4, tangent1, tangent2, side);
+                docLock.Dispose();
 
                 // The tangents are only read in this transaction. ConstructThreeArcCurve reopens
                 // them for write in a nested one, whose changes this Commit keeps.
