@@ -47,7 +47,7 @@ namespace LorraLix
         // The two-sided remainder test allows for floating-point drift from repeatedly adding
         // step. With step 1 and highstep 5, elevation 10 leaves remainder 0 (below 0.5), and a
         // drifted 14.9999 leaves 4.9999 (above 4.5). Both count as highlighted.
-        if (Math.Abs(elevation % highstep) < (0.5 * step) || Math.Abs(elevation % highstep) > (0.9 * highstep))
+        if (Math.Abs(elevation % highstep) < (0.5 * step) || Math.Abs(elevation % highstep) > (highstep - 0.5 * step))
         {
           ishighlight = true;
         }

@@ -180,6 +180,12 @@ namespace ELRILOR.Tests
             output = Run("3DFACE", "20,0,-7.3", "30,0,3", "25,5,3", "", "ISO", "@textBoxStep=2", "@OK", "W 19,-1 31,6", "");
             Assert.Contains("First contour elevation = -6.000\tLast contour elevation = 2.000", output);
             Assert.Equal(new double[] { -6, -4, -2, 0, 2 }, Entities<Polyline>().Skip(contours.Length).Select(p => p.Elevation).OrderBy(e => e));
+
+            // with every 20th highlighted at step 1 none of the contours 11 to 19 is, not even 19
+            Run("ISO", "@textBoxStep=1", "@numericUpDownHighlight=20", "@numericUpDownColor=1", "@OK", "W -1,-1 11,11", "");
+            var plain = GroupsWithMembers("CS__Isolines;Step=1;Highlight=20").Single().members.Cast<Polyline>().ToArray();
+            Assert.Equal(Enumerable.Range(11, 9).Select(e => (double)e), plain.Select(p => p.Elevation).OrderBy(e => e));
+            Assert.All(plain, p => Assert.Equal(256, p.ColorIndex));
         }
 
         [Fact]
