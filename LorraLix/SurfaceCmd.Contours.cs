@@ -63,8 +63,13 @@ namespace LorraLix
                             layerpickfilter.Add(new TypedValue((int)DxfCode.LayerName, f.Layer));
                         }
                     }
-                    // When the pick at line 54 is cancelled, the buffer stays empty and the filter
-                    // carries no conditions.
+                    else
+                    {
+                        // A cancelled pick ends the command with PICKSTYLE written back: the empty
+                        // buffer would give a filter with no conditions, taking entities of any type.
+                        Application.SetSystemVariable("PICKSTYLE", var);
+                        return;
+                    }
                     SelectionFilter layerpickcriteria = new SelectionFilter(layerpickfilter.AsArray());
 
                     layerpickfilter.Dispose();
@@ -102,6 +107,11 @@ namespace LorraLix
                             layerpickfilter1.Add(new TypedValue((int)DxfCode.Start, "3DFACE"));
                             layerpickfilter1.Add(new TypedValue((int)DxfCode.LayerName, f.Layer));
                         }
+                    }
+                    else
+                    {
+                        Application.SetSystemVariable("PICKSTYLE", var);
+                        return;
                     }
                     SelectionFilter layerpickcriteria1 = new SelectionFilter(layerpickfilter1.AsArray());
 
@@ -143,6 +153,11 @@ namespace LorraLix
                             colorpickfilter.Add(new TypedValue((int)DxfCode.Color, f.ColorIndex));
                         }
                     }
+                    else
+                    {
+                        Application.SetSystemVariable("PICKSTYLE", var);
+                        return;
+                    }
                     SelectionFilter colorpickCriteria = new SelectionFilter(colorpickfilter.AsArray());
 
                     colorpickfilter.Dispose();
@@ -180,6 +195,11 @@ namespace LorraLix
                             colorpickfilter1.Add(new TypedValue((int)DxfCode.Start, "3DFACE"));
                             colorpickfilter1.Add(new TypedValue((int)DxfCode.Color, f.ColorIndex));
                         }
+                    }
+                    else
+                    {
+                        Application.SetSystemVariable("PICKSTYLE", var);
+                        return;
                     }
                     SelectionFilter colorpickCriteria1 = new SelectionFilter(colorpickfilter1.AsArray());
 

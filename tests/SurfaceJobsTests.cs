@@ -189,6 +189,19 @@ namespace ELRILOR.Tests
         }
 
         [Fact]
+        public void ContoursEndWhenTheFacePickIsCancelled()
+        {
+            var pickstyle = Autodesk.AutoCAD.ApplicationServices.Application.GetSystemVariable("PICKSTYLE");
+            // the line is no face: a cancelled pick must not leave the selection open to it
+            var output = Run(TwoFaces.Concat(new[] { "LINE", "20,20", "30,30", "", "(__ELRILORLicenseON)", "ISO", "@radioButton1", "@OK", "*Cancel*",
+                "ISO", "@radioButton2", "@OK", "*Cancel*", "ISO", "@radioButton3", "@OK", "*Cancel*", "ISO", "@radioButton4", "@OK", "*Cancel*" }).ToArray());
+            Assert.DoesNotContain("Exception", output);
+            Assert.DoesNotContain("Select objects", output);
+            Assert.Empty(Entities<Polyline>());
+            Assert.Equal(pickstyle, Autodesk.AutoCAD.ApplicationServices.Application.GetSystemVariable("PICKSTYLE"));
+        }
+
+        [Fact]
         public void ContoursOfStoredSurfaceCanBeSplineFit()
         {
             RunAll(new[] { "(__ELRILORLicenseON)" }, Pit(), new[] { "ISO", "@radioButton5", "@textBoxStep=2", "@checkBoxSplined", "@OK", "@OK" });
