@@ -353,8 +353,8 @@ namespace LorraLix
                             // DxfCode.XCoordinate, +1, +2), so i advances twice inside the loop
                             // and once in the header, stepping three entries per face. A buffer
                             // whose length is not a multiple of three throws on the last partial
-                            // triple, and the catch below ends the command silently after
-                            // the transaction is abandoned.
+                            // triple, and the catch below reports the error after the
+                            // transaction is abandoned.
                             Point3d p1 = (Point3d) tva[i].Value;
                             i++;
                             Point3d p2 = (Point3d) tva[i].Value;
@@ -374,8 +374,9 @@ namespace LorraLix
                 }
                 rbb.Dispose();
             }
-            catch(System.Exception)
+            catch(System.Exception ex)
             {
+                doc.Editor.WriteMessage("\nSurface " + srfName + " could not be drawn: " + ex.Message);
                 idSet.Clear();
             }
             
