@@ -339,7 +339,7 @@ namespace LorraLix
                 SurfaceCmd.facecrlist f1 = intersections[0].Item2;
                 SurfaceCmd.facecrlist g1 = intersections[0].Item3;
                 int countres = 0;
-                // Tries the pairs in order until one swap changes the combined area. The swapped
+                // Tries the pairs in order until one swap keeps the combined area. The swapped
                 // faces replace that entry and the original pair in surface.
                 while (!res && countres < intersections.Count)
                 {
@@ -440,9 +440,9 @@ namespace LorraLix
             }
             double result = SurfaceCmd.TriArea(f1.Vertex1, f1.Vertex2, f1.Vertex3, true) + SurfaceCmd.TriArea(g1.Vertex1, g1.Vertex2, g1.Vertex3, true);
 
-            // The swap counts as valid only if the summed area changes by 0.0001 or more.
-            // Returning false means the new diagonal gives the same total area.
-            if (Math.Abs(originalarea - result) < 0.0001)
+            // The swap counts as valid only if the summed plan area stays within 0.0001: the two
+            // faces form a convex quadrilateral. Returning false means the new faces overlap.
+            if (Math.Abs(originalarea - result) >= 0.0001)
                return false;
 
             else
