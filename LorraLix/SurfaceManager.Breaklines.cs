@@ -26,6 +26,7 @@ namespace LorraLix
             var docLock = doc.LockDocument();
             try
             {
+            if (listBox1.SelectedItem == null) return;
             var surfaceName = listBox1.SelectedItem.ToString();
             List<SurfaceCmd.facecrlist> surface = SurfaceCmd.GetSurfaceFromXRecord(surfaceName);
 
@@ -142,6 +143,7 @@ namespace LorraLix
             var docLock = doc.LockDocument();
             try
             {
+            if (listBox1.SelectedItem == null) return;
             var surfaceName = listBox1.SelectedItem.ToString();
             List<SurfaceCmd.facecrlist> surface = SurfaceCmd.GetSurfaceFromXRecord(surfaceName);
 

@@ -385,5 +385,14 @@ namespace ELRILOR.Tests
             var rot = Matrix3d.Rotation(0.05, Vector3d.ZAxis, new Point3d(50, 50, 0));
             Near(new Point3d(60, 60, 0).TransformBy(rot), Last(pl));
         }
+
+        // ---------------- SURFMAN ----------------
+        [Fact]
+        public void SurfaceManagerEditorMenusWithNoSurfaceInTheListDoNothing()
+        {
+            var output = Run(Licence, "SURFMAN", "@Surface editor", "@Fit breaklines", "@Quit");
+            Assert.DoesNotContain("Exception", output);
+            Assert.DoesNotContain("Selected surface", output);
+        }
     }
 }
