@@ -113,6 +113,7 @@ namespace ELRILOR
         private void buttonCreate_Click(object sender, RoutedEventArgs e)
         {
             var doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+            if (SurfacesList.SelectedItem == null) return;
             SurfaceCmd sc = new SurfaceCmd();
             var surfline = sc.DrawSurfaceFromDictionary(SurfacesList.SelectedItem.ToString());
             string grpName = "CS__Surface;Name=" + SurfacesList.SelectedItem?.ToString();
