@@ -379,10 +379,12 @@ namespace RalveTro
             {
                 staList.Add(CU.stattoreal(sta.Text));
             }
+            // An empty list has nothing to filter.
+            if (staList.Count == 0) return;
             // clear listview:
             listViewStations.Items.Clear();
-            // Expects at least one station. Gaps are taken in list order, so the list should be
-            // sorted first. A station below the current one gives a negative gap and is dropped.
+            // Gaps are taken in list order, so the list should be sorted first. A station below the
+            // current one gives a negative gap and is dropped.
             double currentSta = staList[0];
             ListViewItem item1;
             item1 = new ListViewItem(CU.realtostat(currentSta));

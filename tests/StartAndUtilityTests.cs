@@ -510,6 +510,14 @@ namespace ELRILOR.Tests
             Assert.Contains("Select edgeline: *Cancel*\n@?comboBoxRO\n[comboBoxRO] <", output);
         }
 
+        [Fact]
+        public void StationsFormFiltersAnEmptyListWithoutError()
+        {
+            var output = RunAfter(StraightAlignment, "STATIONS", "@OK", "@button1", "30", "@buttonAlignment", "@?listViewStations", "@closeToolStripMenuItem1");
+            Assert.DoesNotContain("Unhandled exception", output);
+            Assert.Contains("[listViewStations] 0+000.00 | 0+100.00", output);
+        }
+
         // ---------------- the licence check ----------------
         [Fact]
         public void LicensedCommandAsksTheSerialNumberIsRefusedAndStops()
