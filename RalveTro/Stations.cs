@@ -471,7 +471,7 @@ namespace RalveTro
             Autodesk.AutoCAD.Internal.Utils.SetFocusToDwgView();
             // Lock the document
 
-            DocumentLock acLckDoc = acDoc.LockDocument();
+            using DocumentLock acLckDoc = acDoc.LockDocument();
 
             acDoc.Editor.WriteMessage("\nSelect stations/offsets...");
 
@@ -509,7 +509,6 @@ namespace RalveTro
                 }
                 tr.Commit();
             }
-            acLckDoc.Dispose();
 
 
 
