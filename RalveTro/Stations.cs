@@ -577,7 +577,7 @@ namespace RalveTro
             Autodesk.AutoCAD.Internal.Utils.SetFocusToDwgView();
             // Lock the document
 
-            DocumentLock acLckDoc = acDoc.LockDocument();
+            using DocumentLock acLckDoc = acDoc.LockDocument();
 
             acDoc.Editor.WriteMessage("\nSelect layout labels...");
 
@@ -619,7 +619,6 @@ namespace RalveTro
                 }
                 tr.Commit();
             }
-            acLckDoc.Dispose();
         }
     }
 }
