@@ -906,11 +906,17 @@ namespace RalveTro
 
                                         // ObjectModified is detached while the profile is
                                         // recalculated. Otherwise the geometry the recalculation
-                                        // writes would be queued again.
+                                        // writes would be queued again. It is attached again even
+                                        // when the recalculation throws.
                                         doc.Database.ObjectModified -= db_ObjectModified;
-                                        var profs = ELRILOR.CSProfile.RecalculateProfileAlignment(tva[1].Value.ToString(), pl, false);
-                                        
-                                        doc.Database.ObjectModified += db_ObjectModified;
+                                        try
+                                        {
+                                            var profs = ELRILOR.CSProfile.RecalculateProfileAlignment(tva[1].Value.ToString(), pl, false);
+                                        }
+                                        finally
+                                        {
+                                            doc.Database.ObjectModified += db_ObjectModified;
+                                        }
                                         doc.Editor.UpdateScreen();
                                         Autodesk.AutoCAD.Internal.Utils.FlushGraphics(); 
 

@@ -333,6 +333,20 @@ namespace ELRILOR.Tests
         }
 
         [Fact]
+        public void DynamicProfileStillFollowsItsPolygonAfterAnEditItCannotRebuild()
+        {
+            View();
+            Run(Lines(Tangents, VertCurve("200", ""), DefProfAli, new[] { "DYNAMICPROFILE", "15,257.5" }));
+            var polygon = ExactEntities<Polyline>().Single(p => p.GetXDataForApplication("CECS_DynamicVcl") != null);
+            // the break with Rv 200 dragged onto the straight through its neighbours: no curve fits there
+            InTransaction((tr, db) => { ((Polyline)tr.GetObject(polygon.ObjectId, OpenMode.ForWrite)).SetPointAt(1, new Point2d(30, 253)); return 0; });
+            Assert.DoesNotContain("Profile alignment geometry modified...", Run("LINE", "500,500", "510,500", ""));
+            InTransaction((tr, db) => { ((Polyline)tr.GetObject(polygon.ObjectId, OpenMode.ForWrite)).SetPointAt(1, new Point2d(30, 260)); return 0; });
+            Assert.Contains("Profile alignment geometry modified...", Run("LINE", "500,510", "510,510", ""));
+            Assert.Equal(new[] { P(10, 106.5), P(30, 107, 200), P(60, 106), P(100, 108) }, ProfileAlignment("P1"));
+        }
+
+        [Fact]
         public void AddProfileAlignmentDrawsAnImportedOneThatDynamicProfileTakes()
         {
             // A1 (0,0)-(100,0) with profile alignment VCL: 105 at 0, a 20 m curve at 108 at 50, 104 at 100 (+6 %, -8 %)
