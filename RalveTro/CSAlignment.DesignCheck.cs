@@ -339,8 +339,8 @@ namespace RalveTro
                 foreach (string[] item in PlanCommand._activehcl)
                 {
                     data.Add(new TypedValue((int)DxfCode.Handle, item[0])); //handle
-                    data.Add(new TypedValue((int)DxfCode.Real, item[1]));   //Station
-                    data.Add(new TypedValue((int)DxfCode.Real, item[2]));   //Length
+                    data.Add(new TypedValue((int)DxfCode.Real, double.Parse(item[1])));   //Station
+                    data.Add(new TypedValue((int)DxfCode.Real, double.Parse(item[2])));   //Length
                     // Direction is stored as 1 for "F" (forward) and as 0 otherwise.
                     short temp1 = item[3] == "F" ? (short)1 : (short)0;
                     data.Add(new TypedValue((int)DxfCode.Int8, temp1));    //Direction
