@@ -397,6 +397,7 @@ namespace RalveTro
                             spojka2.ScaleFactors = new Scale3d(scaleFactor);
                             // Add block reference to the database
                             btr.AppendEntity(spojka2);
+                            opcLabelsToGroup.Add(spojka2.ObjectId);
                             tr.AddNewlyCreatedDBObject(spojka2, true);
                             BlockTableRecord blockRecord = (BlockTableRecord)tr.GetObject(btrId, OpenMode.ForRead);
                             if (blockRecord.HasAttributeDefinitions)//nadi
