@@ -116,6 +116,10 @@ namespace LorraLix
             pko.Keywords.Default = "Yes";
             pko.AppendKeywordsToMessage = true;
             PromptResult pr = doc.Editor.GetKeywords(pko);
+            if (pr.Status != PromptStatus.OK)
+            {
+                return;
+            }
             string kwd = pr.StringResult;
 
             using (Transaction tx = doc.Database.TransactionManager.StartTransaction())

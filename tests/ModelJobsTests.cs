@@ -195,6 +195,9 @@ namespace ELRILOR.Tests
             Near(new[] { P(0, 5), P(2.2, 5), P(4.4, 5), P(6.6, 5), P(8.8, 5), P(11, 5), P(11.0999, 5) }, Vertices(ExactEntities<Polyline3d>().Last()));
             Run("3DPOLY", "0,9,0", "1.7,9,0", "", "FTLINEEDIT", "1,9", "0.6", "Yes");
             Near(new[] { P(0, 9), P(0.6, 9), P(1.2, 9), P(1.6999, 9) }, Vertices(ExactEntities<Polyline3d>().Last()));
+            // cancelling the Yes/No prompt leaves the line as it was
+            Run("3DPOLY", "0,14,0", "1,14,0", "3,14,0", "", "FTLINEEDIT", "2,14", "5", "*Cancel*");
+            Near(new[] { P(0, 14), P(1, 14), P(3, 14) }, Vertices(ExactEntities<Polyline3d>().Last()));
         }
 
         [Fact]
