@@ -134,6 +134,7 @@ namespace LorraLix
             }
             ftList = new List<Point3d>();
             ppo = new PromptPointOptions("\nPick featureline point(s), press Enter when done");
+            ppo.AllowNone = true;
             ppr = acDoc.Editor.GetPoint(ppo);
 
             // Enter at the first prompt gives None, which is accepted and means no feature points.

@@ -231,6 +231,10 @@ namespace ELRILOR.Tests
                 Vertices(ExactEntities<Polyline3d>().Last()));
             // Enter at the first Next point ends the command, with nothing built
             Assert.DoesNotContain("Unhandled", Run("MODELER", "W 95,98 105,101", "", "100,100", "103.5,99.93", "", "0,50,10", ""));
+            // Enter at the first featureline point skips them: the picks that follow are the path, swept into faces only
+            Run("MODELER", "W 95,98 105,101", "", "100,100", "", "0,50,10", "20,50,10", "40,70,12", "");
+            Assert.All(GroupsWithMembers("CS__FeaturelineModel;").Last().members, f => Assert.IsType<Face>(f));
+            Assert.Equal(2, GroupsWithMembers("CS__FeaturelineModel;").Length);
         }
 
         [Fact]
