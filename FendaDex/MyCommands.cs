@@ -1360,9 +1360,10 @@ namespace FendaDex
                 i++;
             }
 
-            // Normal slope is fixed at 2.5 here, whatever value was entered on import, so it only
-            // compares correctly for patterns built with that default.
-            double normSlope = 2.5;
+            // The normal slope is the right-side slope of the first row, at the alignment start: the
+            // import seeds it with the value entered there (unless full superelevation begins at the
+            // start) and never negates right-side slopes.
+            double normSlope = pattern[0][2];
             double sta_ = pattern[0][0];
             double slope_ = pattern[0][1];
             double slopePair = pattern[0][2];

@@ -22,8 +22,8 @@ namespace ELRILOR.Tests
             .Concat(new[] { "BUILDTIN", "@OK", "ALL", "", "@comboBox1=G", "@OK", "No" }).ToArray();
 
         /// <summary>LANDXML import of A1 (line 0,0-100,0, then an arc of radius 300 turning left to station 160), its profile
-        /// alignment A1.VCL (10 at 0, 13.2 at 160) and superelevation pattern A1.SupPattern (2.5 % to 80, 4 % from 100).</summary>
-        static string[] ImportA1() => LandXmlImport("a1.xml", @"<?xml version=""1.0"" encoding=""UTF-8""?>
+        /// alignment A1.VCL (10 at 0, 13.2 at 160) and superelevation pattern A1.SupPattern (normal % to 80, 4 % from 100).</summary>
+        static string[] ImportA1(string normal = "2.5") => LandXmlImport("a1.xml", @"<?xml version=""1.0"" encoding=""UTF-8""?>
 <LandXML xmlns=""http://www.landxml.org/schema/LandXML-1.2"" version=""1.2"">
   <Project name=""Model""/>
   <Alignments><Alignment name=""A1"" length=""160"" staStart=""0"">
@@ -33,7 +33,7 @@ namespace ELRILOR.Tests
     <Superelevation><BeginRunoffSta>80</BeginRunoffSta><FullSuperSta>100</FullSuperSta><FullSuperelev>4</FullSuperelev>
       <RunoffSta>160</RunoffSta></Superelevation>
   </Alignment></Alignments>
-</LandXML>", "2.5");
+</LandXML>", normal);
 
         /// <summary>After ImportA1: the fixed-width (3.5 each side) pavement model A1.asphalt from station 0 to 60, step 10.</summary>
         static readonly string[] PavementModel =
@@ -134,6 +134,15 @@ namespace ELRILOR.Tests
             var output = Run("modelMANAGER", "@textBoxStep=10", "@OK", "60", "0");
             Assert.DoesNotContain("Exception", output);
             Assert.Single(ExactEntities<Polyline3d>());
+        }
+
+        [Fact]
+        public void SuperelevationImportedWithAnotherNormalSlopeExportsAsTheRunItWasReadFrom()
+        {
+            File.Delete("out.xml");
+            Run(Lines(ImportA1("3"), new[] { "LANDXML", "E", "@toolStripButton2", "out.xml" }));
+            Assert.Equal(new[] { "BeginRunoffSta 80", "FullSuperSta 100", "FullSuperelev 4", "RunoffSta 160" }, System.Xml.Linq.XDocument.Load("out.xml")
+                .Descendants().Single(e => e.Name.LocalName == "Superelevation").Elements().Select(e => e.Name.LocalName + " " + e.Value));
         }
 
         [Fact]
