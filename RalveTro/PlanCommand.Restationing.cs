@@ -463,8 +463,8 @@ namespace RalveTro
                     // alignment name, and two zero values under codes 1040 and 1041.
                     ResultBuffer PaveEdge_rb = new ResultBuffer(new TypedValue(1001, strHost), new TypedValue(1000,strValue),
                               new TypedValue(1000, osovina),
-                              new TypedValue(1040, 0),
-                              new TypedValue(1041, 0));
+                              new TypedValue(1040, 0.0),
+                              new TypedValue(1041, 0.0));
                     PaveEdgeGr.XData = PaveEdge_rb;
                     PaveEdge_rb.Dispose();
 
