@@ -39,7 +39,6 @@ namespace RalveTro
             using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
             {
                 linFromBasePoly = (Autodesk.AutoCAD.DatabaseServices.Polyline)tr.GetObject(viewID, OpenMode.ForRead);
-            }
             
             // The profile-view XData holds the profile name at index 1. Indices 3 and 4 hold the
             // minimum station and elevation at the view's base point, and index 5 holds the
@@ -350,6 +349,10 @@ namespace RalveTro
                 // A single commit covers all layouts, so an exception on any sheet leaves every
                 // sheet unchanged.
                 Tx.Commit();
+            }
+                // The view polyline stays open for the sheets, read in the nested transaction
+                // whose changes this Commit keeps.
+                tr.Commit();
             }
         }
 
