@@ -58,7 +58,7 @@ namespace RalveTro
 
 			// LAYOUTCREATEVIEWPORT is set to 0 so that making each layout current later does not
 			// add a default viewport to a layout that has none. The previous value is put back at the
-			// end; a cancelled dialog leaves it at 0.
+			// end, and when the dialog is cancelled.
 			object sysvar_state = Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("LAYOUTCREATEVIEWPORT");
 			Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("LAYOUTCREATEVIEWPORT", 0);
 
@@ -104,7 +104,11 @@ namespace RalveTro
 			DialogResult dr = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(null, fl, true);
 			// Any result other than OK ends the command before the second transaction, so nothing
 			// is frozen.
-			if (dr != DialogResult.OK) return;
+			if (dr != DialogResult.OK)
+			{
+				Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("LAYOUTCREATEVIEWPORT", sysvar_state);
+				return;
+			}
 		
 
 			using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())

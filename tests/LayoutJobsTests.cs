@@ -179,7 +179,9 @@ namespace ELRILOR.Tests
             var layer0 = InTransaction((tr, db) => ((LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForRead))["0"].Handle);
             Assert.Equal(new[] { false, true, true, false },
                 new[] { "P_1", "P_2", "P_3", "P_4" }.Select(n => Chunk(InLayout<Viewport>(n).Single().Handle).Contains("FrozenLayer: " + layer0)));
-            // the user's LAYOUTCREATEVIEWPORT is given back
+            // the user's LAYOUTCREATEVIEWPORT is given back, also when the dialog is cancelled
+            Assert.Equal(1, Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("LAYOUTCREATEVIEWPORT")));
+            Run("VPLAYFREEZE", "@Cancel");
             Assert.Equal(1, Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("LAYOUTCREATEVIEWPORT")));
         }
 
