@@ -215,7 +215,8 @@ namespace RalveTro
                     pdo.AllowNone = false;
                     pdo.AllowZero = false;
                     PromptDoubleResult pdr = ed.GetDouble(pdo);
-                    // Status is not checked; on cancel Value is used as returned.
+                    if (pdr.Status != PromptStatus.OK)
+                        return;
                     double R = pdr.Value;
                     ed.WriteMessage("\nRadius={0:f3}\nRecommended A value: {1:f3}-{2:f3}",
                         R, R / 3, R);

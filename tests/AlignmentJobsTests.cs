@@ -106,6 +106,15 @@ namespace ELRILOR.Tests
         }
 
         [Fact]
+        public void ScsEndsWhenItsRadiusPromptIsCancelled()
+        {
+            var output = Run("(__ELRILORLicenseON)", "LINE", "0,0", "300,0", "", "LINE", "300,0", "500,200", "", "SCS", "150,0", "400,100", "*Cancel*");
+            Assert.DoesNotContain("Clothoid parameter A1", output);
+            Assert.Empty(ExactEntities<Polyline>());
+            Assert.Equal(300, ExactEntities<Line>()[0].Length, 6);
+        }
+
+        [Fact]
         public void DynamicAlignmentIsRecalculatedWhenItsTangentPolygonIsEdited()
         {
             // with an edge, a -5 edge line in two pieces, station text marks and point labels
