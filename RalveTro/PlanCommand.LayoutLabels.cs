@@ -411,11 +411,11 @@ namespace RalveTro
                                     AttributeReference ar = new AttributeReference();
                                     ar.SetAttributeFromBlock(attDef as AttributeDefinition, lbl.BlockTransform);
 
-                                    // The text is split on line breaks, and the last line is used
-                                    // to trim the upper attribute text.
+                                    // The text is split on line breaks, and the upper attribute
+                                    // takes the lines before the last one; a single line is kept.
                                     string[] tokens = mTxt.Text.Split('\n');
 
-                                    string txt = mTxt.Text.TrimEnd(tokens.Last().ToCharArray());
+                                    string txt = string.Join("\n", tokens, 0, Math.Max(1, tokens.Length - 1)).TrimEnd('\r');
                                     ar.TextString = txt;
                                     ObjectId attribId = lbl.AttributeCollection.AppendAttribute(ar);
                                     trans.AddNewlyCreatedDBObject(ar, true);

@@ -291,6 +291,25 @@ namespace ELRILOR.Tests
         }
 
         [Fact]
+        public void MTextToLayoutLabelsPutsTheTextAboveTheLastLineOnTop()
+        {
+            // a drawing with A1, a leader line from station 50 and, opened with it, two MTexts at the leader's end
+            Run(StraightAlignment.Concat(new[] { "LINE", "50,-2", "60,-10", "", "SAVEAS mt.dwg" }).ToArray());
+            var ms = InTransaction((tr, db) => SymbolUtilityServices.GetBlockModelSpaceId(db).Handle);
+            File.WriteAllText("mt.dwg", File.ReadAllText("mt.dwg").Replace("  Name: *Model_Space\n", "  Name: *Model_Space\n  Entity: 7FFE\n  Entity: 7FFF\n") + $@"
+OBJECT 7FFE MText owner={ms}
+  Contents: Culvert
+  Location: 61,-10,0
+OBJECT 7FFF MText owner={ms}
+  Contents: Bridge\\P0+050.00
+  Location: 61,-12,0
+");
+            Run("(__ELRILORLicenseON)", "OPEN mt.dwg", "MTEXT2LAYOUTLABELS", "@OK", "", "ALL", "");
+            // a single line stays whole; of two lines the first
+            Assert.Equal(new[] { "Culvert", "0+050.00", "Bridge", "0+050.00" }, AttributeTexts());
+        }
+
+        [Fact]
         public void StationsFormReadsFilesPatternsPicksAndLeadersAndEditsItsList()
         {
             File.WriteAllLines("special.sta", new[] { "120", "35.5" });
