@@ -256,16 +256,16 @@ namespace RalveTro
                                 initialelev = BellaVan.BellaVan.GetElevationForStation(pVCL, curstart).GetValueOrDefault(ymin);
                                 shifter = shifter.Add(new Vector3d(shift + 0.3 * plotvp.Width, 0, 0));
                                 // Sheet ends once the start has reached the end station, or the
-                                // cursor has passed the sheet width.
+                                // cursor has passed the sheet's right edge.
                                 if (curstart - start >= ycoord - start) finished = true;
-                                if (shifter.X >= xsizeplot) finished = true;
+                                if (shifter.X >= Xoff + xsizeplot) finished = true;
                             }
                             else
                             {
                                 // if it is the last profile viewport, we use flexible width
                                 if (curstart + shift == ycoord)
                                 {
-                                    shift = (xsizeplot - shifter.X) / plotscale;
+                                    shift = (Xoff + xsizeplot - shifter.X) / plotscale;
                                     curstart -= (shift - (ycoord - curstart)) / 2;
                                 }
                                 Viewport vpProf = new Viewport();
@@ -326,7 +326,7 @@ namespace RalveTro
                                 initialelev = BellaVan.BellaVan.GetElevationForStation(pVCL, curstart).GetValueOrDefault(ymin);
                                 shifter = shifter.Add(new Vector3d(shift * plotscale + vpProfLabel1.Width, 0, 0));
                                 if (curstart - start >= ycoord - start) finished = true;
-                                if (shifter.X >= xsizeplot) finished = true;
+                                if (shifter.X >= Xoff + xsizeplot) finished = true;
                             }
                         } while (finished == false);
 

@@ -167,6 +167,14 @@ namespace ELRILOR.Tests
             }
             var frame = InLayout<Polyline>("P_1").Single(p => p.XData == null);
             AssertPoint(240, 180, frame.GetPoint3dAt(2));
+            // again, 20 to the right: the last strip still reaches the frame's right edge, now at 260
+            LayoutManager.Current.CurrentLayout = "Model";
+            Run("profLAYOUTS", "@OK", "357.0796,-296", "180", "500", "-10,-300", "-60,-340", "P", "20", "0");
+            vps = InLayout<Viewport>("P_1").Skip(8).ToArray();
+            Assert.Equal(7, vps.Length);
+            AssertPoint(255, 130, vps[4].CenterPoint);
+            Assert.Equal(10, vps[4].Width, 6);
+            AssertPoint(260, 180, InLayout<Polyline>("P_1").Last().GetPoint3dAt(2));
         }
 
         [Fact]
