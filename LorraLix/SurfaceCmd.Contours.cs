@@ -38,7 +38,7 @@ namespace LorraLix
 
             // dohvacanje povrsina (face-ova)
             List<Autodesk.AutoCAD.DatabaseServices.Face> selFaces = new List<Autodesk.AutoCAD.DatabaseServices.Face>();
-            // The current PICKSTYLE value is kept so it can be written back at line 233; 0 turns
+            // The current PICKSTYLE value is kept so it can be written back at the end and at each return; 0 turns
             // off group selection, so picks and window selections return single 3DFACE entities
             // rather than whole groups.
             object var = Application.GetSystemVariable("PICKSTYLE");
@@ -80,7 +80,7 @@ namespace LorraLix
                     SelectionSet layerpickss = layerpickresult.Value;
 
                     // set empty ?
-                    if (layerpickss == null) return;
+                    if (layerpickss == null) { Application.SetSystemVariable("PICKSTYLE", var); return; }
                     ObjectId[] layerpickids = layerpickss.GetObjectIds();
                     using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
                     {
@@ -122,7 +122,7 @@ namespace LorraLix
                     SelectionSet layerpickss1 = layerpickresult1.Value;
 
                     // set empty ?
-                    if (layerpickss1 == null) return;
+                    if (layerpickss1 == null) { Application.SetSystemVariable("PICKSTYLE", var); return; }
                     ObjectId[] layerpickids1 = layerpickss1.GetObjectIds();
                     using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
                     {
@@ -167,7 +167,7 @@ namespace LorraLix
                     SelectionSet colorpickSS = colorpickResult.Value;
 
                     // set empty ?
-                    if (colorpickSS == null) return;
+                    if (colorpickSS == null) { Application.SetSystemVariable("PICKSTYLE", var); return; }
                     ObjectId[] colorpickids = colorpickSS.GetObjectIds();
                     using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
                     {
@@ -210,7 +210,7 @@ namespace LorraLix
                     SelectionSet colorpickSS1 = colorpickResult1.Value;
 
                     // set empty ?
-                    if (colorpickSS1 == null) return;
+                    if (colorpickSS1 == null) { Application.SetSystemVariable("PICKSTYLE", var); return; }
                     ObjectId[] colorpickids1 = colorpickSS1.GetObjectIds();
                     using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
                     {
@@ -225,13 +225,13 @@ namespace LorraLix
                     List<string> sslist = BellaVan.NOD.ListaOsovina("ELRILOR_Surfaces");
                     // With no surfaces stored under ELRILOR_Surfaces there is nothing to offer,
                     // so the command ends.
-                    if (sslist.Count == 0) return;
+                    if (sslist.Count == 0) { Application.SetSystemVariable("PICKSTYLE", var); return; }
 
                     // selekcija povrsine pomocu dijaloga
                     SelectDesignItem pdlg = new SelectDesignItem("ELRILOR_Surfaces", false);
                     pdlg.Text = "Select surface";
                     DialogResult dres1 = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(null, pdlg, true);
-                    if (dres1 != DialogResult.OK) return;
+                    if (dres1 != DialogResult.OK) { Application.SetSystemVariable("PICKSTYLE", var); return; }
 
                     string ossurface = pdlg.strResult;
 
@@ -258,7 +258,7 @@ namespace LorraLix
                     SelectionSet allpickss = allpickresult.Value;
 
                     // set empty ?
-                    if (allpickss == null) return;
+                    if (allpickss == null) { Application.SetSystemVariable("PICKSTYLE", var); return; }
                     ObjectId[] allpickids = allpickss.GetObjectIds();
                     using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
                     {

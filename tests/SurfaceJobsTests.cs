@@ -199,6 +199,9 @@ namespace ELRILOR.Tests
             Assert.DoesNotContain("Select objects", output);
             Assert.Empty(Entities<Polyline>());
             Assert.Equal(pickstyle, Autodesk.AutoCAD.ApplicationServices.Application.GetSystemVariable("PICKSTYLE"));
+            // nor does a cancelled selection of faces
+            Run("(__ELRILORLicenseON)", "ISO", "@OK", "*Cancel*");
+            Assert.Equal(pickstyle, Autodesk.AutoCAD.ApplicationServices.Application.GetSystemVariable("PICKSTYLE"));
         }
 
         [Fact]
