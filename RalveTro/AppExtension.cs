@@ -1289,8 +1289,8 @@ namespace RalveTro
                     TypedValue[] tva2 = new TypedValue[]{
                             new TypedValue((int)DxfCode.ExtendedDataRegAppName, "CECS_SectionView"),
                             new TypedValue(1000, ""), // reference hcl
-                            new TypedValue(1040, 0), // reference station
-                            new TypedValue(1040, 0),
+                            new TypedValue(1040, 0.0), // reference station
+                            new TypedValue(1040, 0.0),
                             new TypedValue(1040, minynew),
                             new TypedValue(1040, 0.5*Math.Abs(minx-maxx)),
                             new TypedValue(1040, 0.5*Math.Abs(minx-maxx)),
