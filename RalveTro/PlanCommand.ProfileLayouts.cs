@@ -36,9 +36,8 @@ namespace RalveTro
             }
             ObjectId viewID = resView.ObjectId;
             Autodesk.AutoCAD.DatabaseServices.Polyline linFromBasePoly;
-            using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
-            {
-                linFromBasePoly = (Autodesk.AutoCAD.DatabaseServices.Polyline)tr.GetObject(viewID, OpenMode.ForRead);
+            using Transaction tr = doc.Database.TransactionManager.StartTransaction();
+            linFromBasePoly = (Autodesk.AutoCAD.DatabaseServices.Polyline)tr.GetObject(viewID, OpenMode.ForRead);
             
             // The profile-view XData holds the profile name at index 1. Indices 3 and 4 hold the
             // minimum station and elevation at the view's base point, and index 5 holds the
@@ -350,10 +349,9 @@ namespace RalveTro
                 // sheet unchanged.
                 Tx.Commit();
             }
-                // The view polyline stays open for the sheets, read in the nested transaction
-                // whose changes this Commit keeps.
-                tr.Commit();
-            }
+            // The view polyline stays open for the sheets, read in the nested transaction whose
+            // changes this Commit keeps.
+            tr.Commit();
         }
 
         [CommandMethod("planLAYOUTSTAMP")]
