@@ -38,238 +38,240 @@ namespace LorraLix
 
             // dohvacanje povrsina (face-ova)
             List<Autodesk.AutoCAD.DatabaseServices.Face> selFaces = new List<Autodesk.AutoCAD.DatabaseServices.Face>();
-            // The current PICKSTYLE value is kept so it can be written back at the end and at each return; 0 turns
+            // The current PICKSTYLE value is written back however the selection ends; 0 turns
             // off group selection, so picks and window selections return single 3DFACE entities
             // rather than whole groups.
             object var = Application.GetSystemVariable("PICKSTYLE");
             Application.SetSystemVariable("PICKSTYLE", 0);
-            switch (cdlg.selecttype)
+            try
             {
-                case 0: // pomocu picka layer filter
-                    ResultBuffer layerpickfilter = new ResultBuffer();
-                    PromptEntityOptions peo = new PromptEntityOptions("\nPick 3DFACE entity for LAYER filtering:");
-                    peo.SetRejectMessage("\nEntity of type 3DFACE must be picked!!");
-                    peo.AddAllowedClass(typeof(Autodesk.AutoCAD.DatabaseServices.Face), false);
-                    PromptEntityResult per = ed.GetEntity(peo);
-                    if (per.Status == PromptStatus.OK)
-                    {
-                        using (Transaction t = doc.Database.TransactionManager.StartTransaction())
+                switch (cdlg.selecttype)
+                {
+                    case 0: // pomocu picka layer filter
+                        ResultBuffer layerpickfilter = new ResultBuffer();
+                        PromptEntityOptions peo = new PromptEntityOptions("\nPick 3DFACE entity for LAYER filtering:");
+                        peo.SetRejectMessage("\nEntity of type 3DFACE must be picked!!");
+                        peo.AddAllowedClass(typeof(Autodesk.AutoCAD.DatabaseServices.Face), false);
+                        PromptEntityResult per = ed.GetEntity(peo);
+                        if (per.Status == PromptStatus.OK)
                         {
-                            Autodesk.AutoCAD.DatabaseServices.Face f = (Autodesk.AutoCAD.DatabaseServices.Face)t.GetObject(per.ObjectId, OpenMode.ForRead);
+                            using (Transaction t = doc.Database.TransactionManager.StartTransaction())
+                            {
+                                Autodesk.AutoCAD.DatabaseServices.Face f = (Autodesk.AutoCAD.DatabaseServices.Face)t.GetObject(per.ObjectId, OpenMode.ForRead);
 
-                            // pomocu sledeceg filtera odabrati sve povrsine (3DFACE) u modelu
-                            // koje se nalaze na istom layer-u kao i odabrana 3DFACE povrsina
-                            layerpickfilter.Add(new TypedValue((int)DxfCode.Start, "3DFACE"));
-                            layerpickfilter.Add(new TypedValue((int)DxfCode.LayerName, f.Layer));
+                                // pomocu sledeceg filtera odabrati sve povrsine (3DFACE) u modelu
+                                // koje se nalaze na istom layer-u kao i odabrana 3DFACE povrsina
+                                layerpickfilter.Add(new TypedValue((int)DxfCode.Start, "3DFACE"));
+                                layerpickfilter.Add(new TypedValue((int)DxfCode.LayerName, f.Layer));
+                            }
                         }
-                    }
-                    else
-                    {
-                        // A cancelled pick ends the command with PICKSTYLE written back: the empty
-                        // buffer would give a filter with no conditions, taking entities of any type.
-                        Application.SetSystemVariable("PICKSTYLE", var);
-                        return;
-                    }
-                    SelectionFilter layerpickcriteria = new SelectionFilter(layerpickfilter.AsArray());
-
-                    layerpickfilter.Dispose();
-                    // SelectAll takes every matching 3DFACE in the drawing without asking the
-                    // user. Case 1 uses GetSelection with the same filter, so the user picks
-                    // within that layer.
-                    PromptSelectionResult layerpickresult = ed.SelectAll(layerpickcriteria);
-                    SelectionSet layerpickss = layerpickresult.Value;
-
-                    // set empty ?
-                    if (layerpickss == null) { Application.SetSystemVariable("PICKSTYLE", var); return; }
-                    ObjectId[] layerpickids = layerpickss.GetObjectIds();
-                    using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
-                    {
-                        foreach (ObjectId fid in layerpickids)
+                        else
                         {
-                            selFaces.Add((Autodesk.AutoCAD.DatabaseServices.Face)trans.GetObject(fid, OpenMode.ForRead));
+                            // A cancelled pick ends the command: the empty buffer would give a filter
+                            // with no conditions, taking entities of any type.
+                            return;
                         }
-                    }
-                    break;
-                case 1: // pomocu picka layer filter
-                    ResultBuffer layerpickfilter1 = new ResultBuffer();
-                    PromptEntityOptions peo1 = new PromptEntityOptions("\nPick 3DFACE entity for LAYER filtering:");
-                    peo1.SetRejectMessage("\nEntity of type 3DFACE must be picked!!");
-                    peo1.AddAllowedClass(typeof(Autodesk.AutoCAD.DatabaseServices.Face), false);
-                    PromptEntityResult per1 = ed.GetEntity(peo1);
-                    if (per1.Status == PromptStatus.OK)
-                    {
-                        using (Transaction t = doc.Database.TransactionManager.StartTransaction())
+                        SelectionFilter layerpickcriteria = new SelectionFilter(layerpickfilter.AsArray());
+
+                        layerpickfilter.Dispose();
+                        // SelectAll takes every matching 3DFACE in the drawing without asking the
+                        // user. Case 1 uses GetSelection with the same filter, so the user picks
+                        // within that layer.
+                        PromptSelectionResult layerpickresult = ed.SelectAll(layerpickcriteria);
+                        SelectionSet layerpickss = layerpickresult.Value;
+
+                        // set empty ?
+                        if (layerpickss == null) return;
+                        ObjectId[] layerpickids = layerpickss.GetObjectIds();
+                        using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
                         {
-                            Autodesk.AutoCAD.DatabaseServices.Face f = (Autodesk.AutoCAD.DatabaseServices.Face)t.GetObject(per1.ObjectId, OpenMode.ForRead);
-
-                            // pomocu sledeceg filtera odabrati povrsine (3DFACE)
-                            // koje se nalaze na istom layer-u kao i odabrana 3DFACE povrsina
-                            layerpickfilter1.Add(new TypedValue((int)DxfCode.Start, "3DFACE"));
-                            layerpickfilter1.Add(new TypedValue((int)DxfCode.LayerName, f.Layer));
+                            foreach (ObjectId fid in layerpickids)
+                            {
+                                selFaces.Add((Autodesk.AutoCAD.DatabaseServices.Face)trans.GetObject(fid, OpenMode.ForRead));
+                            }
                         }
-                    }
-                    else
-                    {
-                        Application.SetSystemVariable("PICKSTYLE", var);
-                        return;
-                    }
-                    SelectionFilter layerpickcriteria1 = new SelectionFilter(layerpickfilter1.AsArray());
-
-                    layerpickfilter1.Dispose();
-                    // The user selects interactively here, and only 3DFACEs on the picked layer
-                    // pass the filter.
-                    PromptSelectionResult layerpickresult1 = ed.GetSelection(layerpickcriteria1);
-                    SelectionSet layerpickss1 = layerpickresult1.Value;
-
-                    // set empty ?
-                    if (layerpickss1 == null) { Application.SetSystemVariable("PICKSTYLE", var); return; }
-                    ObjectId[] layerpickids1 = layerpickss1.GetObjectIds();
-                    using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
-                    {
-                        foreach (ObjectId fid in layerpickids1)
+                        break;
+                    case 1: // pomocu picka layer filter
+                        ResultBuffer layerpickfilter1 = new ResultBuffer();
+                        PromptEntityOptions peo1 = new PromptEntityOptions("\nPick 3DFACE entity for LAYER filtering:");
+                        peo1.SetRejectMessage("\nEntity of type 3DFACE must be picked!!");
+                        peo1.AddAllowedClass(typeof(Autodesk.AutoCAD.DatabaseServices.Face), false);
+                        PromptEntityResult per1 = ed.GetEntity(peo1);
+                        if (per1.Status == PromptStatus.OK)
                         {
-                            selFaces.Add((Autodesk.AutoCAD.DatabaseServices.Face)trans.GetObject(fid, OpenMode.ForRead));
+                            using (Transaction t = doc.Database.TransactionManager.StartTransaction())
+                            {
+                                Autodesk.AutoCAD.DatabaseServices.Face f = (Autodesk.AutoCAD.DatabaseServices.Face)t.GetObject(per1.ObjectId, OpenMode.ForRead);
+
+                                // pomocu sledeceg filtera odabrati povrsine (3DFACE)
+                                // koje se nalaze na istom layer-u kao i odabrana 3DFACE povrsina
+                                layerpickfilter1.Add(new TypedValue((int)DxfCode.Start, "3DFACE"));
+                                layerpickfilter1.Add(new TypedValue((int)DxfCode.LayerName, f.Layer));
+                            }
                         }
-                    }
-                    break;
-                case 2: // po koloru  - pick
-                    // pomoću pika zgrabiti jednu povrsinu (3DFACE) u modelu
-                    ResultBuffer colorpickfilter = new ResultBuffer();
-                    PromptEntityOptions peo2 = new PromptEntityOptions("\nPick 3DFACE entity for COLOR filtering:");
-                    peo2.SetRejectMessage("\nEntity of type 3DFACE must be picked!!");
-                    peo2.AddAllowedClass(typeof(Autodesk.AutoCAD.DatabaseServices.Face), false);
-                    PromptEntityResult per2 = ed.GetEntity(peo2);
-                    if (per2.Status == PromptStatus.OK)
-                    {
-                        using (Transaction t = doc.Database.TransactionManager.StartTransaction())
+                        else
                         {
-                            Autodesk.AutoCAD.DatabaseServices.Face f = (Autodesk.AutoCAD.DatabaseServices.Face)t.GetObject(per2.ObjectId, OpenMode.ForRead);
-
-                            // pomocu filtera odabrati sve povrsine (3DFACE) u modelu
-                            // koje imaju istu boju kao i odabrana 3DFACE povrsina
-                            colorpickfilter.Add(new TypedValue((int)DxfCode.Start, "3DFACE"));
-                            // The match uses the entity's own colour index, so faces coloured
-                            // ByLayer match other ByLayer faces whatever their layer colour.
-                            colorpickfilter.Add(new TypedValue((int)DxfCode.Color, f.ColorIndex));
+                            return;
                         }
-                    }
-                    else
-                    {
-                        Application.SetSystemVariable("PICKSTYLE", var);
-                        return;
-                    }
-                    SelectionFilter colorpickCriteria = new SelectionFilter(colorpickfilter.AsArray());
+                        SelectionFilter layerpickcriteria1 = new SelectionFilter(layerpickfilter1.AsArray());
 
-                    colorpickfilter.Dispose();
-                    // As in case 0, the whole drawing is searched for faces with the picked
-                    // colour.
-                    PromptSelectionResult colorpickResult = ed.SelectAll(colorpickCriteria);
-                    SelectionSet colorpickSS = colorpickResult.Value;
+                        layerpickfilter1.Dispose();
+                        // The user selects interactively here, and only 3DFACEs on the picked layer
+                        // pass the filter.
+                        PromptSelectionResult layerpickresult1 = ed.GetSelection(layerpickcriteria1);
+                        SelectionSet layerpickss1 = layerpickresult1.Value;
 
-                    // set empty ?
-                    if (colorpickSS == null) { Application.SetSystemVariable("PICKSTYLE", var); return; }
-                    ObjectId[] colorpickids = colorpickSS.GetObjectIds();
-                    using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
-                    {
-                        foreach (ObjectId fid in colorpickids)
+                        // set empty ?
+                        if (layerpickss1 == null) return;
+                        ObjectId[] layerpickids1 = layerpickss1.GetObjectIds();
+                        using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
                         {
-                            selFaces.Add((Autodesk.AutoCAD.DatabaseServices.Face)trans.GetObject(fid, OpenMode.ForRead));
+                            foreach (ObjectId fid in layerpickids1)
+                            {
+                                selFaces.Add((Autodesk.AutoCAD.DatabaseServices.Face)trans.GetObject(fid, OpenMode.ForRead));
+                            }
                         }
-                    }
-                    break;
-                case 3: // po koloru  - single
-                    // pomoću pika zgrabiti jednu povrsinu (3DFACE) u modelu
-                    ResultBuffer colorpickfilter1 = new ResultBuffer();
-                    PromptEntityOptions peo3 = new PromptEntityOptions("\nPick 3DFACE entity for COLOR filtering:");
-                    peo3.SetRejectMessage("\nEntity of type 3DFACE must be picked!!");
-                    peo3.AddAllowedClass(typeof(Autodesk.AutoCAD.DatabaseServices.Face), false);
-                    PromptEntityResult per3 = ed.GetEntity(peo3);
-                    if (per3.Status == PromptStatus.OK)
-                    {
-                        using (Transaction t = doc.Database.TransactionManager.StartTransaction())
+                        break;
+                    case 2: // po koloru  - pick
+                        // pomoću pika zgrabiti jednu povrsinu (3DFACE) u modelu
+                        ResultBuffer colorpickfilter = new ResultBuffer();
+                        PromptEntityOptions peo2 = new PromptEntityOptions("\nPick 3DFACE entity for COLOR filtering:");
+                        peo2.SetRejectMessage("\nEntity of type 3DFACE must be picked!!");
+                        peo2.AddAllowedClass(typeof(Autodesk.AutoCAD.DatabaseServices.Face), false);
+                        PromptEntityResult per2 = ed.GetEntity(peo2);
+                        if (per2.Status == PromptStatus.OK)
                         {
-                            Autodesk.AutoCAD.DatabaseServices.Face f = (Autodesk.AutoCAD.DatabaseServices.Face)t.GetObject(per3.ObjectId, OpenMode.ForRead);
+                            using (Transaction t = doc.Database.TransactionManager.StartTransaction())
+                            {
+                                Autodesk.AutoCAD.DatabaseServices.Face f = (Autodesk.AutoCAD.DatabaseServices.Face)t.GetObject(per2.ObjectId, OpenMode.ForRead);
 
-                            // pomocu filtera odabrati povrsine (3DFACE)
-                            // koje imaju istu boju kao i odabrana 3DFACE povrsina
-                            colorpickfilter1.Add(new TypedValue((int)DxfCode.Start, "3DFACE"));
-                            colorpickfilter1.Add(new TypedValue((int)DxfCode.Color, f.ColorIndex));
+                                // pomocu filtera odabrati sve povrsine (3DFACE) u modelu
+                                // koje imaju istu boju kao i odabrana 3DFACE povrsina
+                                colorpickfilter.Add(new TypedValue((int)DxfCode.Start, "3DFACE"));
+                                // The match uses the entity's own colour index, so faces coloured
+                                // ByLayer match other ByLayer faces whatever their layer colour.
+                                colorpickfilter.Add(new TypedValue((int)DxfCode.Color, f.ColorIndex));
+                            }
                         }
-                    }
-                    else
-                    {
-                        Application.SetSystemVariable("PICKSTYLE", var);
-                        return;
-                    }
-                    SelectionFilter colorpickCriteria1 = new SelectionFilter(colorpickfilter1.AsArray());
-
-                    colorpickfilter1.Dispose();
-                    // The user selects interactively, and only faces with the picked colour are
-                    // accepted.
-                    PromptSelectionResult colorpickResult1 = ed.GetSelection(colorpickCriteria1);
-                    SelectionSet colorpickSS1 = colorpickResult1.Value;
-
-                    // set empty ?
-                    if (colorpickSS1 == null) { Application.SetSystemVariable("PICKSTYLE", var); return; }
-                    ObjectId[] colorpickids1 = colorpickSS1.GetObjectIds();
-                    using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
-                    {
-                        foreach (ObjectId fid in colorpickids1)
+                        else
                         {
-                            selFaces.Add((Autodesk.AutoCAD.DatabaseServices.Face)trans.GetObject(fid, OpenMode.ForRead));
+                            return;
                         }
-                    }
-                    break;
-                case 4: // pomocu xRecord-a
-                    // izlist svih povrsina sacuvanih pod ELRILOR_Surfaces
-                    List<string> sslist = BellaVan.NOD.ListaOsovina("ELRILOR_Surfaces");
-                    // With no surfaces stored under ELRILOR_Surfaces there is nothing to offer,
-                    // so the command ends.
-                    if (sslist.Count == 0) { Application.SetSystemVariable("PICKSTYLE", var); return; }
+                        SelectionFilter colorpickCriteria = new SelectionFilter(colorpickfilter.AsArray());
 
-                    // selekcija povrsine pomocu dijaloga
-                    SelectDesignItem pdlg = new SelectDesignItem("ELRILOR_Surfaces", false);
-                    pdlg.Text = "Select surface";
-                    DialogResult dres1 = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(null, pdlg, true);
-                    if (dres1 != DialogResult.OK) { Application.SetSystemVariable("PICKSTYLE", var); return; }
+                        colorpickfilter.Dispose();
+                        // As in case 0, the whole drawing is searched for faces with the picked
+                        // colour.
+                        PromptSelectionResult colorpickResult = ed.SelectAll(colorpickCriteria);
+                        SelectionSet colorpickSS = colorpickResult.Value;
 
-                    string ossurface = pdlg.strResult;
-
-                    // dohvatanje tacaka za koje se kreiraju povrsine
-                    List<facecrlist> fcrlist = GetSurfaceFromXRecord(ossurface);
-                    // These faces are built in memory from the stored vertices with all edges
-                    // visible and are not added to the drawing. Only their vertices are read by
-                    // the contour code.
-                    selFaces = fcrlist.Select(x => new { x, f = new Autodesk.AutoCAD.DatabaseServices.Face(x.Vertex1, x.Vertex2, x.Vertex3, true, true, true, true) })    // f kreira 3Dface na osnovu 3 tacke
-                            .Select(c => c.f)
-                            .ToList();
-                    break;
-                case 5: // povrsine odabrane filterom
-                    // pomoću filtera odabrati povrsine (3DFACE)
-                    ResultBuffer allpickfilter = new ResultBuffer();
-                    // Only the entity type is filtered here, so any 3DFACE the user selects is
-                    // accepted.
-                    allpickfilter.Add(new TypedValue((int)DxfCode.Start, "3DFACE"));
-
-                    SelectionFilter allpickcriteria = new SelectionFilter(allpickfilter.AsArray());
-
-                    allpickfilter.Dispose();
-                    PromptSelectionResult allpickresult = ed.GetSelection(allpickcriteria);
-                    SelectionSet allpickss = allpickresult.Value;
-
-                    // set empty ?
-                    if (allpickss == null) { Application.SetSystemVariable("PICKSTYLE", var); return; }
-                    ObjectId[] allpickids = allpickss.GetObjectIds();
-                    using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
-                    {
-                        foreach (ObjectId fid in allpickids)
+                        // set empty ?
+                        if (colorpickSS == null) return;
+                        ObjectId[] colorpickids = colorpickSS.GetObjectIds();
+                        using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
                         {
-                            selFaces.Add((Autodesk.AutoCAD.DatabaseServices.Face)trans.GetObject(fid, OpenMode.ForRead));
+                            foreach (ObjectId fid in colorpickids)
+                            {
+                                selFaces.Add((Autodesk.AutoCAD.DatabaseServices.Face)trans.GetObject(fid, OpenMode.ForRead));
+                            }
                         }
-                    }
-                    break;
+                        break;
+                    case 3: // po koloru  - single
+                        // pomoću pika zgrabiti jednu povrsinu (3DFACE) u modelu
+                        ResultBuffer colorpickfilter1 = new ResultBuffer();
+                        PromptEntityOptions peo3 = new PromptEntityOptions("\nPick 3DFACE entity for COLOR filtering:");
+                        peo3.SetRejectMessage("\nEntity of type 3DFACE must be picked!!");
+                        peo3.AddAllowedClass(typeof(Autodesk.AutoCAD.DatabaseServices.Face), false);
+                        PromptEntityResult per3 = ed.GetEntity(peo3);
+                        if (per3.Status == PromptStatus.OK)
+                        {
+                            using (Transaction t = doc.Database.TransactionManager.StartTransaction())
+                            {
+                                Autodesk.AutoCAD.DatabaseServices.Face f = (Autodesk.AutoCAD.DatabaseServices.Face)t.GetObject(per3.ObjectId, OpenMode.ForRead);
+
+                                // pomocu filtera odabrati povrsine (3DFACE)
+                                // koje imaju istu boju kao i odabrana 3DFACE povrsina
+                                colorpickfilter1.Add(new TypedValue((int)DxfCode.Start, "3DFACE"));
+                                colorpickfilter1.Add(new TypedValue((int)DxfCode.Color, f.ColorIndex));
+                            }
+                        }
+                        else
+                        {
+                            return;
+                        }
+                        SelectionFilter colorpickCriteria1 = new SelectionFilter(colorpickfilter1.AsArray());
+
+                        colorpickfilter1.Dispose();
+                        // The user selects interactively, and only faces with the picked colour are
+                        // accepted.
+                        PromptSelectionResult colorpickResult1 = ed.GetSelection(colorpickCriteria1);
+                        SelectionSet colorpickSS1 = colorpickResult1.Value;
+
+                        // set empty ?
+                        if (colorpickSS1 == null) return;
+                        ObjectId[] colorpickids1 = colorpickSS1.GetObjectIds();
+                        using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
+                        {
+                            foreach (ObjectId fid in colorpickids1)
+                            {
+                                selFaces.Add((Autodesk.AutoCAD.DatabaseServices.Face)trans.GetObject(fid, OpenMode.ForRead));
+                            }
+                        }
+                        break;
+                    case 4: // pomocu xRecord-a
+                        // izlist svih povrsina sacuvanih pod ELRILOR_Surfaces
+                        List<string> sslist = BellaVan.NOD.ListaOsovina("ELRILOR_Surfaces");
+                        // With no surfaces stored under ELRILOR_Surfaces there is nothing to offer,
+                        // so the command ends.
+                        if (sslist.Count == 0) return;
+
+                        // selekcija povrsine pomocu dijaloga
+                        SelectDesignItem pdlg = new SelectDesignItem("ELRILOR_Surfaces", false);
+                        pdlg.Text = "Select surface";
+                        DialogResult dres1 = Autodesk.AutoCAD.ApplicationServices.Application.ShowModalDialog(null, pdlg, true);
+                        if (dres1 != DialogResult.OK) return;
+
+                        string ossurface = pdlg.strResult;
+
+                        // dohvatanje tacaka za koje se kreiraju povrsine
+                        List<facecrlist> fcrlist = GetSurfaceFromXRecord(ossurface);
+                        // These faces are built in memory from the stored vertices with all edges
+                        // visible and are not added to the drawing. Only their vertices are read by
+                        // the contour code.
+                        selFaces = fcrlist.Select(x => new { x, f = new Autodesk.AutoCAD.DatabaseServices.Face(x.Vertex1, x.Vertex2, x.Vertex3, true, true, true, true) })    // f kreira 3Dface na osnovu 3 tacke
+                                .Select(c => c.f)
+                                .ToList();
+                        break;
+                    case 5: // povrsine odabrane filterom
+                        // pomoću filtera odabrati povrsine (3DFACE)
+                        ResultBuffer allpickfilter = new ResultBuffer();
+                        // Only the entity type is filtered here, so any 3DFACE the user selects is
+                        // accepted.
+                        allpickfilter.Add(new TypedValue((int)DxfCode.Start, "3DFACE"));
+
+                        SelectionFilter allpickcriteria = new SelectionFilter(allpickfilter.AsArray());
+
+                        allpickfilter.Dispose();
+                        PromptSelectionResult allpickresult = ed.GetSelection(allpickcriteria);
+                        SelectionSet allpickss = allpickresult.Value;
+
+                        // set empty ?
+                        if (allpickss == null) return;
+                        ObjectId[] allpickids = allpickss.GetObjectIds();
+                        using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = doc.Database.TransactionManager.StartTransaction())
+                        {
+                            foreach (ObjectId fid in allpickids)
+                            {
+                                selFaces.Add((Autodesk.AutoCAD.DatabaseServices.Face)trans.GetObject(fid, OpenMode.ForRead));
+                            }
+                        }
+                        break;
+                }
             }
-            Application.SetSystemVariable("PICKSTYLE", var);
+            finally
+            {
+                Application.SetSystemVariable("PICKSTYLE", var);
+            }
             short colindex = cdlg.colorindex;   // boja izolinija
             int highlight = cdlg.highlight;     // nacin prikaza
             double step = cdlg.step;            // korak izolinija
