@@ -57,7 +57,7 @@ namespace LorraLix
 
             ObjectId[] xSecIds = proSelRes.Value.GetObjectIds();
 
-            double widthRemaining = layoutWidth, heightRemaining = layoutHeight;
+            double widthRemaining = layoutWidth, heightRemaining = layoutHeight, columnWidth = 0;
             Point3d nextSectionGroupLoc = nextSheetLocation;
 
             using (Transaction acTr = activeDocument.Database.TransactionManager.StartTransaction())
@@ -196,13 +196,13 @@ namespace LorraLix
                         }
                         nextSectionGroupLoc = nextSectionGroupLoc.Add(new Vector3d(0, -1 * (secMax.Y - secMin.Y), 0));
                         heightRemaining -= secMax.Y - secMin.Y;
+                        columnWidth = Math.Max(columnWidth, secMax.X - secMin.X);
                     }
-                    else if (secMax.X - secMin.X <= widthRemaining - ((secMax.X - secMin.X) + 1.5))
+                    else if (secMax.X - secMin.X <= widthRemaining - 1.1 * columnWidth)
                     {
-                        // This moves right by 110% of the current section's width and back up to
-                        // the frame's top edge. Column spacing therefore depends on the section
-                        // being placed, not on the widest section in the previous column.
-                        nextSectionGroupLoc = nextSectionGroupLoc.Add(new Vector3d(1.1 * (secMax.X - secMin.X), nextSheetLocation.Y - nextSectionGroupLoc.Y, 0));
+                        // This moves right by 110% of the widest section in the previous column and
+                        // back up to the frame's top edge.
+                        nextSectionGroupLoc = nextSectionGroupLoc.Add(new Vector3d(1.1 * columnWidth, nextSheetLocation.Y - nextSectionGroupLoc.Y, 0));
 
                         moveVector = new Point3d(secMin.X, secMax.Y, 0).GetVectorTo(nextSectionGroupLoc);
 
@@ -215,7 +215,8 @@ namespace LorraLix
 
                         heightRemaining = layoutHeight;
                         heightRemaining -= secMax.Y - secMin.Y;
-                        widthRemaining -= secMax.X - secMin.X + 1.5;
+                        widthRemaining -= 1.1 * columnWidth;
+                        columnWidth = secMax.X - secMin.X;
                     }
                     else
                     {
@@ -259,6 +260,7 @@ namespace LorraLix
                         heightRemaining = layoutHeight;
                         heightRemaining -= secMax.Y - secMin.Y;
                         widthRemaining = layoutWidth;
+                        columnWidth = secMax.X - secMin.X;
 
                         nextStationStart = startStation;
                         nextOffsetStart = startOffset;

@@ -195,13 +195,13 @@ namespace ELRILOR.Tests
 
         // ---------------- cross-section sheets (LorraLix) ----------------
         /// <summary>Five section views 40 x 20 at x = 200 .. 1000, stations 50 .. 10 (offset 0), each with a text
-        /// inside; the frame 100 x 60 with its top left corner at (0,-40); then xsecGROUPVIEWS of all of them.</summary>
+        /// inside, the one at station 30 only 10 wide; the frame 100 x 60 with its top left corner at (0,-40); then xsecGROUPVIEWS of all of them.</summary>
         static string Grouped()
         {
             for (int i = 1; i <= 5; i++)
             {
-                int x = 200 * i, sta = 10 * (6 - i);
-                Run("PLINE", $"{x},0", $"{x + 40},0", $"{x + 40},20", $"{x},20", "C");
+                int x = 200 * i, sta = 10 * (6 - i), w = sta == 30 ? 10 : 40;
+                Run("PLINE", $"{x},0", $"{x + w},0", $"{x + w},20", $"{x},20", "C");
                 SetXData(Last(), "CECS_SectionView", new TypedValue(1000, ""), new TypedValue(1040, (double)sta), new TypedValue(1040, 0.0),
                     new TypedValue(1040, (double)sta), new TypedValue(1040, 0.0), new TypedValue(1040, 0.0), new TypedValue(1040, 0.0), new TypedValue(1040, 0.0));
                 Run("TEXT", $"{x + 10},10", "2", "0", "S" + sta);
@@ -216,7 +216,8 @@ namespace ELRILOR.Tests
             Assert.Contains("5 total", Grouped());
             var ents = ModelSpace();
             Polyline View(double sta) => ents.OfType<Polyline>().Single(p => XData(p, "CECS_SectionView") is TypedValue[] v && (double)v[2].Value == sta);
-            // padded by 3 left, 1.5 right, 1 above and below: two a column, two columns, the fifth in a new frame
+            // padded by 3 left, 1.5 right, 1 above and below: two a column, two columns, the fifth in a new frame;
+            // the narrow section's column starts past the wide sections of the first
             AssertPoint(3, -61, View(10).GetPoint3dAt(0));
             AssertPoint(3, -83, View(20).GetPoint3dAt(0));
             AssertPoint(51.95, -61, View(30).GetPoint3dAt(0));
